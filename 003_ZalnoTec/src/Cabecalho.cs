@@ -1,0 +1,9 @@
+namespace ZalnoTec
+{
+    public class Cabecalho
+    {
+        public Cabecalho()
+        {
+        }
+    }
+}

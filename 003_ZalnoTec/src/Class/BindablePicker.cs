@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using Xamarin.Forms;
+namespace ZalnoTec.Class
+{    public class BindablePicker : Picker
+    {
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+        public object SelectedItem
+        {
+            get { return (object)GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+        /// <summary>
+        /// The picker only shows text. Each item appears through ToString(), and a null item shows
+        /// as an empty string.
+        /// </summary>
+        public static readonly BindableProperty ItemsSourceProperty =
+            BindableProperty.Create<BindablePicker, IEnumerable>(p => p.ItemsSource,
+                                         default(IEnumerable), BindingMode.OneWay, propertyChanged: OnItemsSourcePropertyChanged);
+        public static readonly BindableProperty SelectedItemProperty =
+            BindableProperty.Create<BindablePicker, object>(p => p.SelectedItem,
+                                        default(object), BindingMode.TwoWay, propertyChanged: OnSelectedItemPropertyChanged);
+        static void OnItemsSourcePropertyChanged(BindableObject bindable, IEnumerable value, IEnumerable newValue)
+        {
+            var picker = (BindablePicker)bindable;
+            //Check if the list implements on CollectionChanged 
+            var observable = newValue as System.Collections.Specialized.INotifyCollectionChanged;
+            if (observable != null)
+            {
+                //If it does, we can subscribe to that event
+                observable.CollectionChanged += (sender, args) =>
+                {
+                    if (args.NewItems != null)
+                    {
+                        foreach (var item in args.NewItems)
+                        {
+                            picker.Items.Add((item ?? "").ToString());
+                        }
+                    }
+                    if (args.OldItems != null)
+                    {
+                        foreach (var item in args.OldItems)
+                        {
+                            picker.Items.Remove((item ?? "").ToString());
+                        }
+                    }
+                };
+            }
+            // A null source keeps the current Items rather than clearing them.
+            if (newValue == null)
+                return;
+            picker.Items.Clear();
+            foreach (var item in newValue)
+            {
+                picker.Items.Add((item ?? "").ToString());
+            }
+        }
+
+        private static void OnSelectedItemPropertyChanged(BindableObject bindable, object value, object newValue)
+        {
+            var picker = (BindablePicker)bindable;
+            if (picker.ItemsSource != null)
+            {
+                // Selection is mapped by position in ItemsSource. This matches Items only while
+                // both keep the same order.
+                picker.SelectedIndex = picker.ItemsSource.IndexOf(picker.SelectedItem);
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace ZalnoTec.Class
+{
+    /// <summary>
+    /// Actions a screen can request on a record: save, cancel, delete, deactivate, activate.
+    /// </summary>
+    public enum DratevikAcoes
+    {
+        SALVAR,
+        CANCELAR,
+        EXCLUIR,
+        INATIVO,
+        ATIVO
+    }
+}

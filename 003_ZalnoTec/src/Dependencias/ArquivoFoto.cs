@@ -1,0 +1,7 @@
+namespace ZalnoTec.Dependencias
+{
+    public class ArquivoFoto
+    {
+        public string Caminho { get; set; }
+    }
+}
