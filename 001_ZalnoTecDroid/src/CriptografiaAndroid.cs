@@ -10,8 +10,6 @@ using Android.Telephony;
 using ZalnoTec.Custom;
 using ZalnoTec.Dependencias;
 using ZalnoTec.Dependencias.Types;
-using ZalnoTec.Droid.Dependencies;
-using ZalnoTec.GenericsClasses;
 using ZalnoTec.Resx;
 using ZalnoTec.WS;
 using OxyPlot;
@@ -20,7 +18,6 @@ using Plugin.Messaging;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rivets;
-using SQLiteNetStandard;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 

@@ -5,7 +5,7 @@ using ZalnoTec.Class;
 using ZalnoTec.Droid;
 
 
-[assembly: ExportRenderer(typeof(NumericEntry), typeof(CustomNumericTextboxRenderer))]
+[assembly: ExportRenderer(typeof(NumericTextBox), typeof(CustomNumericTextboxRenderer))]
 
 namespace ZalnoTec.Droid
 {

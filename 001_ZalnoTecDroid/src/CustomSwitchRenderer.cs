@@ -14,7 +14,7 @@ namespace ZalnoTec.Droid
     /// Keeps the Forms CustomSwitch and a native Android Switch in step in both directions, using
     /// the element's TextOn and TextOff as the switch labels.
     /// </summary>
-    public class CustomSwitchRenderer : ViewRenderer<CustomSwitch, Switch>
+    public class CustomSwitchRenderer : ViewRenderer<CustomSwitch, Android.Widget.Switch>
     {
         protected override void OnElementChanged(ElementChangedEventArgs<CustomSwitch> e)
         {
@@ -33,7 +33,7 @@ namespace ZalnoTec.Droid
                 return;
 
             // Instantiate the native control and assign it to the Control property
-            var control2 = new Switch(global::Xamarin.Forms.Forms.Context) { TextOn = Element.TextOn, TextOff = Element.TextOff };
+            var control2 = new Android.Widget.Switch(global::Xamarin.Forms.Forms.Context) { TextOn = Element.TextOn, TextOff = Element.TextOff };
             // Checked changes on the native switch write back to IsToggled, and Toggled writes to
             // Checked; the echo stops because setting an unchanged value raises no further change.
             control2.CheckedChange += ControlValueChanged;

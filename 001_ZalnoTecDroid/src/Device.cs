@@ -79,7 +79,7 @@ namespace ZalnoTec.Droid
             if (IsAvailable(intent))
             {
                 intent.PutExtra(Intent.ExtraText, extraJSON);
-                ((Activity)(Forms.Context)).StartActivityForResult(intent, 0);
+                ((Android.App.Activity)(Forms.Context)).StartActivityForResult(intent, 0);
             }
             else
             {

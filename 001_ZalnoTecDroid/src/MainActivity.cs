@@ -74,7 +74,7 @@ namespace ZalnoTec.Droid
             Forms.Init(this, bundle);
             Xamarin.FormsMaps.Init(this, bundle);
             OxyPlot.Xamarin.Forms.Platform.Android.PlotViewRenderer.Init();
-            UserDialogs.Init(() => (Activity)Forms.Context);
+            UserDialogs.Init(() => (Android.App.Activity)Forms.Context);
 
             AppResources.Culture = System.Globalization.CultureInfo.CurrentCulture;
             var app = new App();

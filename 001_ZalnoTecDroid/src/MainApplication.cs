@@ -10,7 +10,6 @@ using Plugin.CurrentActivity;
 using ZalnoTec.Dependencias;
 using Xamarin.Forms;
 using Plugin.Permissions;
-using ZalnoTec.Droid.Dependencies;
 using Acr.UserDialogs;
 
 namespace ZalnoTec.Droid

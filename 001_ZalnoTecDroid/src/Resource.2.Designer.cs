@@ -7,6 +7,22 @@ namespace ZalnoTec.Droid {
 		
 		public partial class Styleable {
 			
+			public static int[] ActionBar, ActionBarLayout, ActionMenuItemView, ActionMenuView, ActionMode, ActivityChooserView, AlertDialog,
+				AnimatedStateListDrawableCompat, AnimatedStateListDrawableItem, AnimatedStateListDrawableTransition,
+				AppBarLayout, AppBarLayoutStates, AppBarLayout_Layout, AppCompatImageView, AppCompatSeekBar,
+				AppCompatTextHelper, AppCompatTextView, AppCompatTheme, BottomAppBar, BottomNavigationView,
+				BottomSheetBehavior_Layout, ButtonBarLayout, CardView, Chip, ChipGroup, CollapsingToolbarLayout,
+				CollapsingToolbarLayout_Layout, ColorStateListItem, CompoundButton, CoordinatorLayout,
+				CoordinatorLayout_Layout, DesignTheme, DrawerArrowToggle, FloatingActionButton,
+				FloatingActionButton_Behavior_Layout, FlowLayout, FontFamily, FontFamilyFont, ForegroundLinearLayout,
+				GradientColor, GradientColorItem, LinearLayoutCompat, LinearLayoutCompat_Layout, ListPopupWindow,
+				LoadingImageView, MapAttrs, MaterialButton, MaterialCardView, MaterialComponentsTheme, MediaRouteButton,
+				MenuGroup, MenuItem, MenuView, NavigationView, PopupWindow, PopupWindowBackgroundState, ProgressWheel,
+				RecycleListView, RecyclerView, ScrimInsetsFrameLayout, ScrollingViewBehavior_Layout, SearchView,
+				SignInButton, Snackbar, SnackbarLayout, Spinner, StateListDrawable, StateListDrawableItem, SwitchCompat,
+				TabItem, TabLayout, TextAppearance, TextInputLayout, ThemeEnforcement, Toolbar, View, ViewBackgroundHelper,
+				ViewStubCompat;
+			
 			static Styleable() {
 				ZalnoTec.Droid.Resource.Styleable.ActionBar = new int[] {
 							2130903102,

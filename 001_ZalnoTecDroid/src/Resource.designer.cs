@@ -3,8 +3,12 @@
 namespace ZalnoTec.Droid {
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.3.3.31")]
     public partial class Resource {
+        
+        public class Raw {
+            
+            public const int data = 2131689472;
+        }
         
         public class Drawable {
             

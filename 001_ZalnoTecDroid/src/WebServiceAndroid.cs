@@ -5,13 +5,13 @@ using ZalnoTec.Dependencias;
 using ZalnoTec.Droid;
 using ZalnoTec.Droid.wsHub;
 using ZalnoTec.WS;
+using ZalnoTec.Resx;
 using Plugin.DeviceInfo;
 using System;
 using System.Xml;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using Android.Telephony;
-using ZalnoTec.Droid.Dependencies;
 
 namespace ZalnoTec.Droid
 {
@@ -129,7 +129,7 @@ namespace ZalnoTec.Droid
 
         public void getUsers(RegistroHUB dados)
         {
-            XmlNode xmlBase = ZalnoTec.Util.createXmlParametersSync(dados, "DsFields", "getUserDataIfl");
+            XmlNode xmlBase = ZalnoTec.Droid.Util.createXmlParametersSync(dados, "DsFields", "getUserDataIfl");
 
             resetHandlers();
             ws.SyncCompleted += getUserComplete;
@@ -144,7 +144,7 @@ namespace ZalnoTec.Droid
 
         public void gerarBancoOs(RegistroHUB dados)
         {
-            XmlNode gerarHubXml = ZalnoTec.Util.createXmlParametersSync(dados, "DsFields", "gerarBancoOsIfl");
+            XmlNode gerarHubXml = ZalnoTec.Droid.Util.createXmlParametersSync(dados, "DsFields", "gerarBancoOsIfl");
             resetHandlers();
             ws.SyncCompleted += gerarBancoOsCompleted;
             ws.SyncAsync(gerarHubXml);
@@ -379,7 +379,7 @@ namespace ZalnoTec.Droid
         #region WSGETOS
         public void getOS(RegistroHUB dados)
         {
-            XmlNode xmlBase = ZalnoTec.Util.createXmlParametersSync(dados, "DsGetOS", "ordemServicoIfl");
+            XmlNode xmlBase = ZalnoTec.Droid.Util.createXmlParametersSync(dados, "DsGetOS", "ordemServicoIfl");
             resetHandlers();
             ws.SyncCompleted += getOSComplete;
             ws.SyncAsync(xmlBase);
@@ -462,32 +462,35 @@ namespace ZalnoTec.Droid
         {
             switch (item)
             {
-                case ZalnoTec.Dependencias.WSHandler.getOs:
+                case ZalnoTec.Dependencias.WSHandler.onOSCompleted:
                     this.onOSCompleted = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.getUsersError:
+                case ZalnoTec.Dependencias.WSHandler.onGetUserError:
                     this.onGetUserError = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.getUsersSucess:
+                case ZalnoTec.Dependencias.WSHandler.onGetUserCompleted:
                     this.onGetUserCompleted = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.hubError:
+                case ZalnoTec.Dependencias.WSHandler.onGerarBancoOsError:
                     this.onGerarBancoOsError = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.postRegisterError:
+                case ZalnoTec.Dependencias.WSHandler.onConfigurationError:
                     this.onConfigurationError = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.postRegisterSucess:
+                case ZalnoTec.Dependencias.WSHandler.onGerarBancoOsCompleted:
                     this.onGerarBancoOsCompleted = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.postResultado:
+                case ZalnoTec.Dependencias.WSHandler.onConfigurationSucceded:
                     this.onConfigurationSucceded = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.postResultadoError:
+                case ZalnoTec.Dependencias.WSHandler.onPostResultadoCompleted:
                     this.onPostResultadoCompleted = null;
                     break;
-                case ZalnoTec.Dependencias.WSHandler.postResultadoSucess:
+                case ZalnoTec.Dependencias.WSHandler.onRegistroCompleted:
                     this.onRegistroCompleted = null;
+                    break;
+                case ZalnoTec.Dependencias.WSHandler.onPostResultadoError:
+                    this.onPostResultadoError = null;
                     break;
                 default:
                     break;
@@ -527,19 +530,19 @@ namespace ZalnoTec.Droid
             {
                 XmlDocument d = new XmlDocument();
                 d.AppendChild(d.CreateXmlDeclaration("1.0", "UTF-8", null));
-                string FileContent = ZalnoTec.Util.RetornaString(dados.FileContent);
+                string FileContent = ZalnoTec.Droid.Util.RetornaString(dados.FileContent);
 
 
-                ElementoXML fileElemenet = new ElementoXML("FileContent", ZalnoTec.Util.RetornaString(dados.FileContent), FileContent.GetType());
+                ElementoXML fileElemenet = new ElementoXML("FileContent", ZalnoTec.Droid.Util.RetornaString(dados.FileContent), FileContent.GetType());
 
-                XmlNode postXml = ZalnoTec.Util.createXmlParametersSync(d, dados, "DsEnviarBoletim", "postBoletimIfl", fileElemenet);
+                XmlNode postXml = ZalnoTec.Droid.Util.createXmlParametersSync(d, dados, "DsEnviarBoletim", "postBoletimIfl", fileElemenet);
 
                 foreach (ImagemXML imagem in dados.SPP_IMPORTACAO_HUB_IMG)
                 {
                     List<ElementoXML> props = new List<ElementoXML>();
 
                     props.Add(new ElementoXML("Id", imagem.Id.ToString(), imagem.ID_PROJETO_IMG.GetType()));
-                    props.Add(new ElementoXML("NRO_PARCELA", ZalnoTec.Util.RetornaString(imagem.NRO_PARCELA_IMG), ZalnoTec.Util.RetornaString(imagem.NRO_PARCELA_IMG).GetType()));
+                    props.Add(new ElementoXML("NRO_PARCELA", ZalnoTec.Droid.Util.RetornaString(imagem.NRO_PARCELA_IMG), ZalnoTec.Droid.Util.RetornaString(imagem.NRO_PARCELA_IMG).GetType()));
                     props.Add(new ElementoXML("CD_OBJETIVO_MEDICAO", imagem.CD_OBJETIVO_MEDICAO_IMG == 0 ? "" : imagem.CD_OBJETIVO_MEDICAO_IMG.ToString(), imagem.CD_OBJETIVO_MEDICAO_IMG.GetType()));
                     props.Add(new ElementoXML("ID_REGIAO", imagem.ID_REGIAO_IMG.ToString(), imagem.ID_REGIAO_IMG.GetType()));
                     props.Add(new ElementoXML("CD_TALHAO", imagem.CD_TALHAO_IMG.ToString(), imagem.CD_TALHAO_IMG.GetType()));
@@ -549,7 +552,7 @@ namespace ZalnoTec.Droid
                     var b = Convert.ToBase64String(System.IO.File.ReadAllBytes(imagem.IMAGEM));
                     props.Add(new ElementoXML("IMAGEM", b, b.GetType()));
 
-                    XmlNode guarda = ZalnoTec.Util.getDadosFromElementos(d, "SPP_IMPORTACAO_HUB_IMG", props);
+                    XmlNode guarda = ZalnoTec.Droid.Util.getDadosFromElementos(d, "SPP_IMPORTACAO_HUB_IMG", props);
 
                     postXml.AppendChild(guarda);
 

@@ -11,7 +11,6 @@ using ZalnoTec.WS;
 using ZalnoTec.Dependencias;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ZalnoTec.DAL;
 
 namespace ZalnoTec
 {
@@ -234,9 +233,10 @@ namespace ZalnoTec
 
         /// <summary>
         /// Unlike Load, this does not update isLoading, so a page pushed here is not removed by
-        /// Ready.
+        /// Ready. Pages call it without an argument once their content is set, which closes the
+        /// loading page opened before building them.
         /// </summary>
-        public static void LoadPage(bool mostrar)
+        public static void LoadPage(bool mostrar = false)
         {
             if (Application.Current.MainPage != null)
             {

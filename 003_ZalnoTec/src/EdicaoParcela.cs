@@ -6,17 +6,16 @@ using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;
 using Xamarin.Forms;
 using Plugin.Permissions.Abstractions;
-using ZalnoTec.Services;
 using ZalnoTec.Class;
 using ZalnoTec.Resx;
 using Acr.UserDialogs;
-using ZalnoTec.View;
 using OxyPlot.Xamarin.Forms;
 using OxyPlot;
 using OxyPlot.Series;
 using Plugin.Media;
 using System.Globalization;
 using XLabs.Forms.Controls;
+using CheckBox = XLabs.Forms.Controls.CheckBox;
 
 namespace ZalnoTec
 {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace ZalnoTec.Class
 {
     /// <summary>
-    /// Actions a screen can request on a record: save, cancel, delete, deactivate, activate.
+    /// Actions a screen can request on a record: save, cancel, delete, deactivate, activate, send.
     /// </summary>
     public enum DratevikAcoes
     {
@@ -11,6 +11,7 @@ namespace ZalnoTec.Class
         CANCELAR,
         EXCLUIR,
         INATIVO,
-        ATIVO
+        ATIVO,
+        ENVIAR
     }
 }

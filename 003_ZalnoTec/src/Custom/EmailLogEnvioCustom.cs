@@ -2,8 +2,6 @@ using ZalnoTec.Dependencias;
 using ZalnoTec.Model;
 using ZalnoTec.Resx;
 using Plugin.Geolocator.Abstractions;
-using SQLite.Net;
-using SQLite.Net.Async;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using ZalnoTec.WS;
-using ZalnoTec.WS.NewOSResponse;
 
 namespace ZalnoTec.Dependencias
 {

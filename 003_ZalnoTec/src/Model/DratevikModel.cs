@@ -35,7 +35,7 @@ namespace ZalnoTec.Model
     [KnownType(typeof(SPP_LIMITES_VALIDACOES))]
     [KnownType(typeof(SPP_OBJETIVOS_MEDICAO))]
     [KnownType(typeof(SPP_PLANTIOS))]
-    [KnownType(typeof(SPP_RESULTADOS))]
+    [KnownType(typeof(SPP_RESULTADOS2))]
     [KnownType(typeof(SPP_OPERACOES))]
     [KnownType(typeof(SPP_MEDICOES))]
     [KnownType(typeof(SPP_MEDICOES_PARCELAS))]
@@ -124,6 +124,12 @@ namespace ZalnoTec.Model
     {
         public static string sim { get { return "S"; } }
         public static string nao { get { return "N"; } }
+    }
+
+    public class FLAG_VALUES
+    {
+        public static string S { get { return "S"; } }
+        public static string N { get { return "N"; } }
     }
 
     public class SIS_CONSTANTE : DratevikModel
@@ -265,6 +271,7 @@ namespace ZalnoTec.Model
         public int ID_COLETOR { get; set; } //INTEGER NOT NULL DEFAULT '1', -- Mobile: Identificador do coletor
         public string NOM_GRUPO_ATRIBUTO { get; set; } //VARCHAR (25) NOT NULL, -- Nome do grupo de atributo
         public string FLAG_FUSTE { get; set; } //CHARACTER (1) NOT NULL DEFAULT 'S' -- Flag atributo grupo de fuste 
+        public double VLR_NOTA { get; set; } //NUMERIC -- Nota do atributo, usada nos totalizadores
 
     }
 

@@ -4,7 +4,6 @@ using ZalnoTec.Class;
 using System.Collections.Generic;
 using System.Linq;
 using ZalnoTec.Resx;
-using ZalnoTec.backend.Dao;
 using Xamarin.Forms;
 
 namespace ZalnoTec.Model

@@ -100,6 +100,16 @@ namespace ZalnoTec.Model
         }
 
     }
+    public class FLAG_NATUREZA_VALUES
+    {
+        public static string botoes { get { return "B"; } }
+        public static string numerico { get { return "N"; } }
+    }
+    public class FLAG_ORIGEM_ITEM_MEDICAO_VALUES
+    {
+        public static string variavel { get { return "V"; } }
+        public static string grupoColeta { get { return "G"; } }
+    }
     public class FLAG_FOTO_OBRIGATORIA_VALUES
     {
         public static string SIM

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZalnoTec.Core;
 using ZalnoTec.Custom;
 using ZalnoTec.Model;
 using Xamarin.Forms;

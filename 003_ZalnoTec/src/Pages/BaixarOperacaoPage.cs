@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using GalbeVan.Classes;
 using ZalnoTec.Class;
 using ZalnoTec.Dependencias;
 using System.Threading.Tasks;

@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
 using GalbeVan;
-using ZalnoTec.Controller;
 using ZalnoTec.Model;
-using ZalnoTec.Model.Request;
 using ZalnoTec.Resx;
 using Newtonsoft.Json;
 using SQLite;

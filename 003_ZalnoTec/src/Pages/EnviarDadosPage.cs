@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
-using ZalnoTec.Utilitarios;
 using ZalnoTec.BO;
 using ZalnoTec.Dependencias;
 using ZalnoTec.WS;

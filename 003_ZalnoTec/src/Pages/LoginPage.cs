@@ -9,6 +9,7 @@ using ZalnoTec.Model;
 using ZalnoTec.Resx;
 using ZalnoTec.WS;
 using XLabs.Forms.Controls;
+using CheckBox = XLabs.Forms.Controls.CheckBox;
 using Xamarin.Forms;
 
 namespace ZalnoTec.Pages

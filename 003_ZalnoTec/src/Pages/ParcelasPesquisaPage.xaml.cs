@@ -1,8 +1,5 @@
-using Common.Helpers;
-using ZalnoTec.Banco;
 using ZalnoTec.Dependencias;
 using ZalnoTec.Model;
-using ZalnoTec.Servico.GPS;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;

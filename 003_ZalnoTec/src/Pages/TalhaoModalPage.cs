@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalnoTec.Classes;
+using ZalnoTec.Class;
 
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

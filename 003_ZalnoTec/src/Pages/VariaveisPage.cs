@@ -2,6 +2,7 @@ using ZalnoTec.Class;
 using ZalnoTec.Model;
 using ZalnoTec.Resx;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using System;
 using System.Collections.Generic;
 using System.Linq;

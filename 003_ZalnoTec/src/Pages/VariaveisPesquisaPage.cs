@@ -1798,7 +1798,7 @@ namespace ZalnoTec.Pages
 
             if (App.Respondendo.MEDICAO.FLAG_CUBAGEM == "S" && (this.vPosicaoSecao == null))
             {
-                if (!this.lItens.Any(a => a.FLAG_CUB_ALT_TOTAL == "S"))
+                if (!lItens.Any(a => a.FLAG_CUB_ALT_TOTAL == "S"))
                 {
                     await this.DisplayAlert(AppResources.error, AppResources.mesuaremetCubeCollectionError, AppResources.ok);
                     await Navigation.PopAsync(true);
