@@ -10,6 +10,7 @@ using Android.OS;
 using Android.Net;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.Atualizador))]
 namespace ZalnoTec.Droid
 {
     public class Atualizador : IAtualizador

@@ -17,6 +17,7 @@ using Xamarin.Forms;
 using ZalnoTec.Droid.wsHub;
 using ZalnoTec.Resx;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.ControleArquivoAndroid))]
 namespace ZalnoTec.Droid
 {
     public class ControleArquivoAndroid : Dependencias.iControleArquivo

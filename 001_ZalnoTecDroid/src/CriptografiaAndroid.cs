@@ -22,6 +22,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.CriptografiaAndroid))]
 namespace ZalnoTec.Droid
 {
     public class CriptografiaAndroid : ICriptografia

@@ -28,6 +28,7 @@ using ZalnoTec.Pages;
 using ZalnoTec.Class;
 using Plugin.DeviceInfo;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.Device))]
 namespace ZalnoTec.Droid
 {
     public class Device : iDevice

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using ZalnoTec.Resx;
 using ZalnoTec.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.DialogAndroid))]
 namespace ZalnoTec.Droid
 {
     public class DialogAndroid:iDialog

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using ZalnoTec.Dependencias;
 using Android.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.HashAndroid))]
 namespace ZalnoTec.Droid
 {
     public class HashAndroid : iHash

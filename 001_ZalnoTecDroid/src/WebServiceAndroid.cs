@@ -13,6 +13,7 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using Android.Telephony;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.WebServiceAndroid))]
 namespace ZalnoTec.Droid
 {
     public class WebServiceAndroid : iWSHub

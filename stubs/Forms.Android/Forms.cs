@@ -3,24 +3,19 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
 
 namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
         public static Context Context { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
-            Device.PlatformServices = new Platform.Android.PlatformServices();
-            DependencyService.Register<Internals.ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
-            DependencyService.Register<Internals.IDeserializer, Platform.Android.Deserializer>();
-            Device.SetIdiom(TargetIdiom.Phone);
-            IsInitialized = true;
+            Platform.Android.Screen.InitPlatform();
         }
     }
 }
@@ -29,20 +24,24 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsApplicationActivity : Activity
     {
-        /// <summary>The activity that loaded the application last.</summary>
-        public static FormsApplicationActivity Current { get; private set; }
-
-        /// <summary>The Application given to LoadApplication last; its MainPage is what the screen shows.</summary>
-        public static Xamarin.Forms.Application CurrentApplication { get; private set; }
-
-        /// <summary>Raised after LoadApplication, for the screen to take the application up.</summary>
-        public static event Action<Xamarin.Forms.Application> ApplicationLoaded;
-
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
-            Current = this;
-            CurrentApplication = application;
-            ApplicationLoaded?.Invoke(application);
+            // The screen shows the application; its hardware keys and answers reach this activity.
+            Screen.Load(application);
+            Screen.KeyHandler = name =>
+            {
+                var key = (Keycode)Enum.Parse(typeof(Keycode), name, true);
+                OnKeyDown(key, new KeyEvent(KeyEventActions.Down, key));
+            };
+            Screen.BackHandler = OnBackPressed;
+            Screen.ActivityResultHandler = AnswerPendingResult;
+            application.SendStart();
+        }
+
+        public override void OnBackPressed()
+        {
+            if (!Screen.DefaultBack())
+                base.OnBackPressed();
         }
     }
 }

@@ -1,0 +1,207 @@
+-- Stands in for the hub server's data: read at every start of the stand-in (stubs/Hub) into a
+-- fresh database. Tables without a schema prefix are the hub's own; tables in schema "app" (an
+-- attached file) are the app's data tables, named as the app's models (003_ZalnoTec/src/Model)
+-- name them. gerarBancoOsIfl copies schema "app", keeps the requested orders' rows and fills
+-- SEG_USUARIO from USUARIO.
+
+------------------------------------------------------------------------------------------------
+-- Hub tables
+------------------------------------------------------------------------------------------------
+CREATE TABLE EMPRESA (
+    CD_EMPRESA INTEGER PRIMARY KEY,
+    NOM_EMPRESA TEXT NOT NULL,
+    REG_KEY_ERP TEXT NOT NULL,          -- registration key handed to the company's devices
+    LOGO TEXT NOT NULL DEFAULT ''       -- base64 PNG, or empty
+);
+CREATE TABLE DISPOSITIVO (
+    CD_DISPOSITIVO INTEGER PRIMARY KEY,
+    CD_EMPRESA INTEGER NOT NULL REFERENCES EMPRESA,
+    SERIAL TEXT NOT NULL,
+    NOME TEXT,
+    GRUPO TEXT,
+    VERSAO_APP TEXT,
+    DATA_REGISTRO INTEGER,              -- ticks (UTC)
+    UNIQUE (CD_EMPRESA, SERIAL)
+);
+CREATE TABLE USUARIO (
+    CD_USUARIO INTEGER PRIMARY KEY,
+    CD_EMPRESA INTEGER NOT NULL REFERENCES EMPRESA,
+    DCR_USUARIO TEXT NOT NULL,
+    DCR_LOGIN TEXT NOT NULL,
+    DCR_SENHA TEXT NOT NULL,            -- CriptografiaAndroid.Criptografa(password)
+    DCR_EMAIL TEXT NOT NULL DEFAULT '',
+    CD_LANGUAGE TEXT NOT NULL DEFAULT '',
+    FLAG_LIDER TEXT NOT NULL DEFAULT 'N',
+    FLAG_CONFIG TEXT NOT NULL DEFAULT 'N',
+    FLAG_ADD_REMOVE_PARCELA TEXT NOT NULL DEFAULT 'N'
+);
+CREATE TABLE ORDEM_SERVICO (
+    CD_ORDEM_SERVICO INTEGER PRIMARY KEY,
+    CD_EMPRESA INTEGER NOT NULL REFERENCES EMPRESA,
+    FLAG_ORIGEM_OS TEXT NOT NULL,       -- prefix of the code in OSCode, e.g. I1001
+    FLAG_QUALIDADE TEXT NOT NULL,       -- 'S' quality orders, 'N' inventory orders
+    DCR_ORDEM_SERVICO TEXT NOT NULL,
+    CD_PROGRAM_MEDICAO INTEGER NOT NULL,
+    DCR_PROGRAM_MEDICAO TEXT NOT NULL,
+    DATA_PREVISTA TEXT NOT NULL,        -- yyyy-MM-dd
+    NOM_FORNECEDOR TEXT,
+    CD_UNIDADE_GESTAO INTEGER,
+    ABREV_UNIDADE_GESTAO TEXT,
+    CD_PROCESSO INTEGER,
+    ABREV_PROCESSO TEXT,
+    MAP_KEY_NORBEBEX TEXT,
+    LISTA_UNIDADE_OPERACIONAL TEXT
+);
+CREATE TABLE VERSAO_APK (
+    CD_VERSAO INTEGER PRIMARY KEY,
+    PACOTE TEXT NOT NULL,
+    CD_EMPRESA INTEGER,                 -- NULL: every company
+    DCR_VERSAO TEXT NOT NULL,
+    NUM_VERSAO INTEGER NOT NULL,
+    ARQUIVO TEXT NOT NULL               -- file name in the packages folder
+);
+CREATE TABLE BOLETIM (                  -- one row per received DataSet row
+    CD_BOLETIM INTEGER PRIMARY KEY AUTOINCREMENT,
+    CD_DISPOSITIVO INTEGER NOT NULL,
+    CD_EMPRESA INTEGER NOT NULL,
+    CD_USUARIO INTEGER,
+    UNIDADE_GESTAO TEXT,
+    TABELA TEXT NOT NULL,               -- ResultadoXML or ImagemXML
+    CD_MEDICAO INTEGER,
+    CD_MEDICAO_PARCELA INTEGER,
+    CD_CHAVE INTEGER,
+    CONTEUDO TEXT NOT NULL,             -- the row as XML
+    DATA_RECEBIMENTO INTEGER NOT NULL   -- ticks (UTC)
+);
+
+-- A 1x1 PNG logo for company 7; company 9 has none.
+INSERT INTO EMPRESA VALUES (7, 'Florestal Modelo', 'RK7-F3A9', 'iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGOQz7YCAAFxAMXg2FLsAAAAAElFTkSuQmCC');
+INSERT INTO EMPRESA VALUES (9, 'Reflorestadora Sul', 'RK9-0C21', '');
+
+INSERT INTO DISPOSITIVO (CD_EMPRESA, SERIAL, NOME, GRUPO, VERSAO_APP, DATA_REGISTRO)
+VALUES (7, 'demo-tablet_IFL01', 'Tablet demo', 'IFL01', '1', 0);
+
+-- Passwords: joao = 1234, maria = abcd, ana = 5678.
+INSERT INTO USUARIO VALUES (1, 7, 'João Silva', 'joao', '4aq/Ke1ssdY=', 'joao@florestal.example', 'pt-BR', 'S', 'S', 'S');
+INSERT INTO USUARIO VALUES (2, 7, 'Maria Souza', 'maria', 'rRpA8+wa5AE=', 'maria@florestal.example', '', 'N', 'N', 'N');
+INSERT INTO USUARIO VALUES (3, 9, 'Ana Lima', 'ana', 'klI/YwwriDo=', 'ana@reflorestadora.example', 'en-US', 'N', 'N', 'N');
+
+INSERT INTO ORDEM_SERVICO VALUES (1001, 7, 'I', 'N', 'Inventário pré-corte', 11, 'IPC 2026', '2026-03-15', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1001', 'norbebex_analytics_17');
+INSERT INTO ORDEM_SERVICO VALUES (1002, 7, 'I', 'N', 'Inventário contínuo', 12, 'IFC 2026', '2026-04-10', 'Equipe Sul', 32, 'UGS', 4, 'INV', 'mk-1002', 'norbebex_analytics_17');
+INSERT INTO ORDEM_SERVICO VALUES (1003, 7, 'Q', 'S', 'Auditoria de qualidade', 13, 'QLD 2026', '2026-05-05', 'Equipe Norte', 31, 'UGN', 5, 'QLD', 'mk-1003', 'norbebex_analytics_17');
+INSERT INTO ORDEM_SERVICO VALUES (2001, 9, 'I', 'N', 'Inventário anual', 21, 'INV 2026', '2026-06-01', 'Equipe Única', 41, 'UGU', 4, 'INV', 'mk-2001', 'norbebex_analytics_17');
+
+INSERT INTO VERSAO_APK VALUES (1, 'br.com.dratevik.inventario', NULL, '1.0', 1, 'inventario-1.apk');
+INSERT INTO VERSAO_APK VALUES (2, 'br.com.dratevik.inventario', 7, '1.1', 2, 'inventario-2.apk');
+
+------------------------------------------------------------------------------------------------
+-- App tables (schema "app"): columns as the app's models map them (int INTEGER, string TEXT,
+-- decimal/double/float REAL, DateTime ticks).
+------------------------------------------------------------------------------------------------
+CREATE TABLE app.SPP_MEDICOES (
+    CD_MEDICAO INTEGER PRIMARY KEY NOT NULL, CD_MEDICAO_PLANTIO INTEGER, CD_PRESCRICAO INTEGER,
+    CD_OBJETIVO_MEDICAO INTEGER, ABREV_OBJETIVO_MEDICAO TEXT, CD_PROGRAM_MEDICAO INTEGER,
+    DCR_PROGRAM_MEDICAO TEXT, CD_ORDEM_SERVICO INTEGER, DCR_ORDEM_SERVICO TEXT, CD_PLANTIO INTEGER,
+    CD_USO_SOLO INTEGER, ID_REGIAO TEXT, ID_PROJETO TEXT, CD_TALHAO TEXT, NUM_PARCELAS_PREV INTEGER,
+    NUM_PARCELAS_REAL INTEGER, DATA_PREV TEXT, FLAG_CUBAGEM TEXT, CD_UNIDADE_GESTAO INTEGER,
+    CD_FORNECEDOR INTEGER, FLAG_AUDITORIA TEXT, CD_UNIDADE_OPERACIONAL INTEGER);
+CREATE TABLE app.SPP_MEDICOES_PARCELAS (
+    CD_MEDICAO_PARCELA INTEGER PRIMARY KEY NOT NULL, CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER,
+    CD_PARCELA INTEGER, NRO_PARCELA TEXT, COORD_X TEXT, COORD_Y TEXT, NOM_TIPO_PARCELA TEXT,
+    CD_FORMA_PARCELA INTEGER, NOM_FORMA_PARCELA TEXT, FLAG_TIPO_TAMANHO TEXT, CD_TAMANHO_PARCELA INTEGER,
+    AREA_PARCELA REAL, QTD_TEMPO_COLETA REAL, FLAG_FINALIZADO TEXT, FLAG_REMEDICAO TEXT,
+    FLAG_ACAO_PARCELA TEXT, DCR_RAZAO TEXT);
+CREATE TABLE app.SPP_PLANTIOS (
+    CD_PLANTIO INTEGER, CD_USO_SOLO INTEGER, CD_TIPO_PLANTIO INTEGER, ID_REGIAO TEXT, ID_PROJETO TEXT,
+    CD_TALHAO TEXT, DCR_LOCALIDADE TEXT, NUM_CICLO INTEGER, NUM_ROTACAO INTEGER, VLR_AREA REAL,
+    DATA_PLANTIO TEXT, ESPACAMENTO TEXT, MAT_GEN TEXT, REGIME TEXT, ESPECIE TEXT, EST_REG TEXT);
+CREATE TABLE app.SPP_OBJETIVOS_MEDICAO (
+    CD_OBJETIVO_MEDICAO INTEGER, CD_PROCESSO INTEGER, PROCESSO TEXT, DCR_OBJETIVO_MEDICAO TEXT,
+    ABREV_OBJETIVO_MEDICAO TEXT, CD_ITENS_MEDICAO INTEGER, NUM_ITEM_MEDICAO_SEQ INTEGER, CD_NIVEL INTEGER,
+    DCR_NIVEL TEXT, FLAG_ORIGEM_ITEM_MEDICAO TEXT, FLAG_NATUREZA TEXT, CD_CHAVE INTEGER, NOM_CHAVE TEXT,
+    UNIDADE_MEDIDA TEXT, FLAG_ALTURA TEXT, FLAG_DOMINANTE TEXT, FLAG_CUB_SEC_ALT TEXT,
+    FLAG_CUB_ALT_TOTAL TEXT, FLAG_CUB_SEC_DI TEXT, VLR_PADRAO REAL, FLAG_READ_ONLY TEXT, DCR_CHAVE TEXT,
+    FLAG_EXCLUSIVO_AUDITORIA TEXT, POS_COLUMN INTEGER, FLAG_TIPO_COORDENADA TEXT,
+    FLAG_FOTO_OBRIGATORIA TEXT);
+CREATE TABLE app.SPP_OPERACOES (
+    CD_ASSOC_PRESC_OPER INTEGER, CD_OPERACAO INTEGER, NOM_OPERACAO TEXT, CD_PRESCRICAO INTEGER,
+    CD_OBJETIVO_MEDICAO INTEGER, ABREV_OBJETIVO_MEDICAO TEXT, CD_TAMANHO_PARCELA INTEGER,
+    NUM_TAMANHO_PARCELA REAL, FLAG_QUALIDADE TEXT, FLAG_PADRAO TEXT);
+-- Filled from USUARIO (the order's company) at download.
+CREATE TABLE app.SEG_USUARIO (
+    CD_USUARIO INTEGER PRIMARY KEY NOT NULL, DCR_USUARIO TEXT, DCR_LOGIN TEXT, DCR_SENHA TEXT,
+    CD_LANGUAGE TEXT, FLAG_LIDER TEXT, FLAG_CONFIG TEXT, FLAG_ADD_REMOVE_PARCELA TEXT);
+CREATE TABLE app.Config (Id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL, Nome TEXT, Valor TEXT);
+-- Tables the app reads but never creates; shipped empty.
+CREATE TABLE app.SPP_FORMA_TAMANHO (
+    CD_FORMA_TAMANHO INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL, CD_FORMA_PARCELA INTEGER,
+    NUM_SEQUENCIA INTEGER, NOM_FORMA_PARCELA TEXT, FLAG_TIPO_TAMANHO TEXT, CD_VARIAVEL INTEGER,
+    NOM_VARIAVEL TEXT, CD_TAMANHO_PARCELA INTEGER, NUM_TAMANHO_PARCELA REAL);
+CREATE TABLE app.SPP_DOMINANTES_AUDITORIA (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL, CD_MEDICAO_PARCELA INTEGER, NUM_FILA INTEGER,
+    NUM_ARVORE INTEGER, NUM_FUSTE INTEGER);
+CREATE TABLE app.SPP_RESULTADO_ANTERIOR_VAR (
+    CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER, CD_PARCELA INTEGER, NUM_FILA INTEGER,
+    NUM_ARVORE INTEGER, NUM_FUSTE INTEGER, CD_ITENS_MEDICAO INTEGER, VALOR_RESULTADO REAL,
+    OPERADOR_VALIDACAO TEXT, CD_VALIDACAO INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT,
+    PRIMARY KEY (CD_MEDICAO, CD_MEDICAO_PLANTIO, CD_PARCELA, NUM_FILA, NUM_ARVORE, NUM_FUSTE,
+                 CD_ITENS_MEDICAO, CD_VALIDACAO));
+CREATE TABLE app.SPP_RESULTADO_ANTERIOR_GC (
+    CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER, CD_PARCELA INTEGER, NUM_FILA INTEGER,
+    NUM_ARVORE INTEGER, NUM_FUSTE INTEGER, CD_ITENS_MEDICAO INTEGER, CD_CLASSE_GRUPO_ATRIB INTEGER,
+    CD_VALIDACAO INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT,
+    PRIMARY KEY (CD_MEDICAO, CD_MEDICAO_PLANTIO, CD_PARCELA, NUM_FILA, NUM_ARVORE, NUM_FUSTE,
+                 CD_ITENS_MEDICAO));
+CREATE TABLE app.SPP_ITENS_MED_TOTALIZADOR (
+    CD_ITEM_MED_TOTALIZADOR INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER,
+    VLR_ORDEM_CALCULO INTEGER, NOME_TOTALIZADOR TEXT, ID_NOME_FUNCAO TEXT, OPERADOR_CONSTANTE TEXT,
+    VLR_CONSTANTE REAL, OPERADOR_TOTALIZADOR TEXT, CD_ITEM_MED_TOTALIZADOR_CALC INTEGER);
+CREATE TABLE app.CFG_EMAIL_LOG (CD_USUARIO INTEGER, DCR_EMAIL TEXT, INV TEXT, QLD TEXT);
+
+-- Stands (CD_PLANTIO); 7001 is measured by orders 1001 and 1003.
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7001, 3101, 1, 'R1', 'P10', 'T001', 'Fazenda Boa Vista', 1, 1, 25.4, '2019-05-20', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7002, 3102, 1, 'R1', 'P10', 'T002', 'Fazenda Boa Vista', 1, 1, 18.0, '2020-02-11', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7003, 3201, 1, 'R2', 'P20', 'T010', 'Fazenda Santa Rita', 2, 1, 32.7, '2018-10-03', '3x3', 'Clone B07', 'Talhadia', 'Eucalyptus urophylla', 'A'),
+ (7101, 4101, 1, 'R9', 'P90', 'T100', 'Fazenda Horizonte', 1, 1, 40.0, '2017-08-15', '3x2', 'Semente', 'Alto fuste', 'Pinus taeda', 'A');
+
+-- Objectives x items: a plot-level variable and tree-level variables, all numeric.
+-- Columns: objective, process, process name, description, abbreviation, item, seq, level,
+-- level name, origin, nature, key, key name, unit, then the flags.
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (501, 4, 'INV', 'Inventário pré-corte', 'IPC', 9001, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
+ (501, 4, 'INV', 'Inventário pré-corte', 'IPC', 9002, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
+ (501, 4, 'INV', 'Inventário pré-corte', 'IPC', 9003, 3, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 3, 'G', 'N'),
+ (502, 4, 'INV', 'Inventário contínuo',  'IFC', 9011, 1, 2, 'Parcela', 'V', 'N', 31, 'SUB_BOSQUE',  '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Cobertura do sub-bosque', 'N', 1, 'G', 'N'),
+ (502, 4, 'INV', 'Inventário contínuo',  'IFC', 9012, 2, 1, 'Árvore',  'V', 'N', 13, 'CAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Circunferência à altura do peito', 'N', 2, 'G', 'N'),
+ (503, 5, 'QLD', 'Auditoria de inventário', 'AUD', 9021, 1, 1, 'Árvore', 'V', 'N', 12, 'DAP',      'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (601, 4, 'INV', 'Inventário anual',     'INA', 9101, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N');
+
+-- Default operation of each objective and prescription (plot size 400 m²).
+INSERT INTO app.SPP_OPERACOES VALUES
+ (1, 41, 'Inventário 400 m²', 801, 501, 'IPC', 1, 400, 'N', 'S'),
+ (2, 42, 'Inventário 400 m²', 802, 502, 'IFC', 1, 400, 'N', 'S'),
+ (3, 43, 'Auditoria 400 m²',  803, 503, 'AUD', 1, 400, 'S', 'S'),
+ (4, 44, 'Inventário 400 m²', 901, 601, 'INA', 1, 400, 'N', 'S');
+
+-- Measurements: order 1001 has 5001 (3 plots) and 5002 (2 plots), 1002 has 5003 (2 plots),
+-- 1003 has 5004 (1 plot), 2001 (company 9) has 5101 (1 plot).
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5001, 6001, 801, 501, 'IPC', 11, 'IPC 2026', 1001, 'Inventário pré-corte',  7001, 3101, 'R1', 'P10', 'T001', 3, 0, '2026-03-15', 'N', 31, 210, 'N', 17),
+ (5002, 6002, 801, 501, 'IPC', 11, 'IPC 2026', 1001, 'Inventário pré-corte',  7002, 3102, 'R1', 'P10', 'T002', 2, 0, '2026-03-20', 'N', 31, 210, 'N', 17),
+ (5003, 6003, 802, 502, 'IFC', 12, 'IFC 2026', 1002, 'Inventário contínuo',   7003, 3201, 'R2', 'P20', 'T010', 2, 0, '2026-04-10', 'N', 32, 220, 'N', 17),
+ (5004, 6004, 803, 503, 'AUD', 13, 'QLD 2026', 1003, 'Auditoria de qualidade', 7001, 3101, 'R1', 'P10', 'T001', 1, 0, '2026-05-05', 'N', 31, 210, 'N', 17),
+ (5101, 6101, 901, 601, 'INA', 21, 'INV 2026', 2001, 'Inventário anual',      7101, 4101, 'R9', 'P90', 'T100', 1, 0, '2026-06-01', 'N', 41, 310, 'N', 17);
+
+-- Plots: plot, measurement, measurement-stand, plot code, number, x, y, type, shape code, shape,
+-- size type, size code, area, collection time, finalized, remeasured, action, reason.
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50011, 5001, 6001, 90011, '1', '-47.061200', '-22.906400', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50012, 5001, 6001, 90012, '2', '-47.062100', '-22.907100', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50013, 5001, 6001, 90013, '3', '-47.063000', '-22.907900', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50021, 5002, 6002, 90021, '1', '-47.070500', '-22.911000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50022, 5002, 6002, 90022, '2', '-47.071300', '-22.911800', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50031, 5003, 6003, 90031, '1', '-48.120400', '-23.450200', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
+ (50032, 5003, 6003, 90032, '2', '-48.121200', '-23.451000', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
+ (50041, 5004, 6004, 90041, '1', '-47.061500', '-22.906600', 'Auditoria',  1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZalnoTec.Tests
+{
+    /// <summary>
+    /// A phone with a new device folder: the app is started through the Host's launch code in an
+    /// assembly context of its own, so each phone starts from fresh statics, and is driven with the
+    /// screen's commands.
+    /// </summary>
+    public sealed class Phone
+    {
+        static int count;
+        readonly Type screen;
+
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "zalnotec-phone-" + Guid.NewGuid().ToString("N"));
+
+        public Phone()
+        {
+            // The test's thread becomes the phone's main thread, without the test runner's context.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var context = new PhoneContext("phone" + Interlocked.Increment(ref count));
+            screen = context.LoadFromAssemblyName(new AssemblyName("Xamarin.Forms.Platform.Android")).GetType("Xamarin.Forms.Platform.Android.Screen");
+            var launcher = context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("ZalnoTec.Host.Launcher");
+            launcher.GetMethod("Start").Invoke(null, new object[] { Folder });
+        }
+
+        public string Text => (string)screen.GetProperty("Text").GetValue(null);
+
+        public string Run(string command) => (string)screen.GetMethod("Run").Invoke(null, new object[] { command });
+
+        /// <summary>Lets the app run until the screen shows the text; fails the test otherwise.</summary>
+        public string WaitFor(string text, int seconds = 20)
+        {
+            bool shown = (bool)screen.GetMethod("WaitFor").Invoke(null, new object[] { text, TimeSpan.FromSeconds(seconds) });
+            Assert.True(shown, "the screen never showed \"" + text + "\":\n" + Text);
+            return Text;
+        }
+
+        sealed class PhoneContext : AssemblyLoadContext
+        {
+            public PhoneContext(string name) : base(name)
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                bool shared = name.Name.StartsWith("System.") || name.Name.StartsWith("Microsoft.") || name.Name.StartsWith("xunit");
+                return !shared && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+    }
+}
