@@ -43,6 +43,32 @@ namespace ZalnoTec.Tests
             return Text;
         }
 
+        /// <summary>The number the screen gives the first line that shows the text.</summary>
+        public int Number(string text)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(Text, @"\[(\d+)\][^\n]*" + System.Text.RegularExpressions.Regex.Escape(text));
+            Assert.True(match.Success, "the screen shows no \"" + text + "\":\n" + Text);
+            return int.Parse(match.Groups[1].Value);
+        }
+
+        public string Tap(string text) => Run("tap " + Number(text));
+
+        /// <summary>Configures the new device against the hub, as ConfiguracaoPage asks for it.</summary>
+        public string Configure(string hubUrl, string company = "7")
+        {
+            WaitFor("[ConfiguracaoPage]");
+            Run("type 3 tablet-test");
+            Run("type 4 " + company);
+            Run("type 5 " + hubUrl);
+            return Tap("Validar");
+        }
+
+        public string Login(string login, string password)
+        {
+            Run("type " + Number("entry:") + " " + login);
+            return Run("type " + Number("password:") + " " + password);
+        }
+
         sealed class PhoneContext : AssemblyLoadContext
         {
             public PhoneContext(string name) : base(name)

@@ -295,7 +295,10 @@ namespace ZalnoTec.Pages
                 App.preferencias.salvaPreferencia("CD_USUARIO", user.cdUsuario.ToString());
 
                 App.usuarioLogado = user;
+                definirIdioma();
                 NavigationPage.SetHasNavigationBar(this, true);
+                App.PaginaPadrao = RetornaObjetivoPage();
+                App.Navegador.Navigation.PushAsync(App.PaginaPadrao);
             }
         }
 

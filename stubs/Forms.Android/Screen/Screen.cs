@@ -44,6 +44,9 @@ namespace Xamarin.Forms.Platform.Android
         static ModalNavigation nav = new ModalNavigation();
         static List<Page> visible = new List<Page>();
         static bool syncing, dirty, subscribed;
+        /// <summary>Modal pushes and pops whose animation is running: the pages' Appearing waits for its end, as on Android.</summary>
+        static int animating;
+        public static int AnimationMs = 200;
         static readonly object subscriber = new object();
 
         /// <summary>Forms.Init: the platform services of the Android platform, on the calling (main) thread.</summary>
@@ -88,6 +91,7 @@ namespace Xamarin.Forms.Platform.Android
             Quit = false;
             dialogs.Clear();
             nav = new ModalNavigation();
+            animating = 0;
             app.NavigationProxy.Inner = nav;
             app.PropertyChanged += AppChanged;
             MainLoop.Post(Sync);
@@ -122,7 +126,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Sends Disappearing/Appearing when the pages on screen change, and enables the platform for them.</summary>
         static void Sync()
         {
-            if (App == null) return;
+            if (App == null || animating > 0) return;
             if (syncing) { dirty = true; return; }
             syncing = true;
             try
@@ -321,18 +325,36 @@ namespace Xamarin.Forms.Platform.Android
             public Task PushModalAsync(Page modal, bool animated)
             {
                 Modals.Add(modal);
-                Sync();
-                return Task.CompletedTask;
+                return Transition(animated);
             }
 
             public Task<Page> PopModalAsync() => PopModalAsync(true);
-            public Task<Page> PopModalAsync(bool animated)
+            public async Task<Page> PopModalAsync(bool animated)
             {
-                if (Modals.Count == 0) return Task.FromResult<Page>(null);
+                if (Modals.Count == 0) return null;
                 var p = Modals[Modals.Count - 1];
                 Modals.RemoveAt(Modals.Count - 1);
-                Sync();
-                return Task.FromResult(p);
+                await Transition(animated);
+                return p;
+            }
+
+            static Task Transition(bool animated)
+            {
+                if (!animated)
+                {
+                    Sync();
+                    return Task.CompletedTask;
+                }
+                animating++;
+                var done = new TaskCompletionSource<bool>();
+                Device.StartTimer(TimeSpan.FromMilliseconds(AnimationMs), () =>
+                {
+                    animating--;
+                    Sync();
+                    done.SetResult(true);
+                    return false;
+                });
+                return done.Task;
             }
 
             static Exception Global() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
