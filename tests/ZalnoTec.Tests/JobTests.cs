@@ -40,6 +40,15 @@ namespace ZalnoTec.Tests
         }
 
         [Fact]
+        public void ConfigureWithAnUnreachableHubReportsTheNetworkError()
+        {
+            // Port 9 (discard) is closed here: the proxy reports the failure as a WebException.
+            var phone = new Phone();
+            phone.Configure("http://127.0.0.1:9");
+            phone.WaitFor("Ocorreu um erro");
+        }
+
+        [Fact]
         public void LoginChecksThePasswordOfTheCachedUser()
         {
             using var hub = new Hub();
