@@ -6,6 +6,7 @@ using ZalnoTec;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomScrollView), typeof(ZalnoTec.Droid.CustomScrollViewRenderer))]
 namespace ZalnoTec.Droid
 {
     public class CustomScrollViewRenderer : ScrollViewRenderer
