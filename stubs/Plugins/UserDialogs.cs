@@ -1,7 +1,9 @@
-// Stands in for the Acr.UserDialogs package (Android): the loading text and the progress dialog.
-// What they show is kept here (LoadingText, CurrentProgress) and Changed tells the screen.
+// Stands in for the Acr.UserDialogs package (Android): the loading text and the progress dialog
+// are lines on the text screen while they are shown.
 using System;
+using System.Collections.Generic;
 using Android.App;
+using Xamarin.Forms.Platform.Android;
 
 namespace Acr.UserDialogs
 {
@@ -13,9 +15,7 @@ namespace Acr.UserDialogs
 
     public interface IProgressDialog
     {
-        string Title { get; }
         int PercentComplete { get; set; }
-        bool IsShowing { get; }
         void Show();
         void Hide();
     }
@@ -24,73 +24,50 @@ namespace Acr.UserDialogs
     {
         public static UserDialogs Instance { get; } = new UserDialogs();
 
-        /// <summary>The activity the dialogs belong to, as given to Init.</summary>
-        public static Func<Activity> TopActivity { get; private set; }
+        string loading;
+        ProgressDialog progress;
 
-        /// <summary>The loading text on screen, null when none.</summary>
-        public string LoadingText { get; private set; }
+        UserDialogs()
+        {
+            Screen.Overlays.Add(Lines);
+        }
 
-        /// <summary>The progress dialog on screen, null when none.</summary>
-        public IProgressDialog CurrentProgress { get; private set; }
-
-        /// <summary>Raised when what the dialogs show changes.</summary>
-        public event EventHandler Changed;
-
+        /// <summary>The dialogs belong to the activity; the screen is the app's only window.</summary>
         public static void Init(Func<Activity> topActivity)
         {
-            TopActivity = topActivity;
         }
 
-        public void ShowLoading(string title)
-        {
-            LoadingText = title ?? "";
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
+        public void ShowLoading(string title) => loading = title ?? "";
 
-        public void HideLoading()
-        {
-            LoadingText = null;
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
+        public void HideLoading() => loading = null;
 
-        public IProgressDialog Progress(ProgressDialogConfig config)
+        public IProgressDialog Progress(ProgressDialogConfig config) => new ProgressDialog(this, config.Title);
+
+        IEnumerable<string> Lines()
         {
-            return new ProgressDialog(this, config);
+            if (loading != null) yield return "(loading) " + loading;
+            if (progress != null) yield return "(progress) " + progress.Title + ": " + progress.PercentComplete + "%";
         }
 
         class ProgressDialog : IProgressDialog
         {
             readonly UserDialogs owner;
-            int percent;
 
-            public ProgressDialog(UserDialogs owner, ProgressDialogConfig config)
+            public ProgressDialog(UserDialogs owner, string title)
             {
                 this.owner = owner;
-                Title = config.Title;
+                Title = title;
             }
 
             public string Title { get; }
-            public bool IsShowing { get; private set; }
+            public int PercentComplete { get; set; }
 
-            public int PercentComplete
-            {
-                get { return percent; }
-                set { percent = Math.Clamp(value, 0, 100); owner.Changed?.Invoke(owner, EventArgs.Empty); }
-            }
-
-            public void Show()
-            {
-                IsShowing = true;
-                owner.CurrentProgress = this;
-                owner.Changed?.Invoke(owner, EventArgs.Empty);
-            }
+            public void Show() => owner.progress = this;
 
             public void Hide()
             {
-                IsShowing = false;
-                if (owner.CurrentProgress == this)
-                    owner.CurrentProgress = null;
-                owner.Changed?.Invoke(owner, EventArgs.Empty);
+                if (owner.progress == this)
+                    owner.progress = null;
             }
         }
     }
