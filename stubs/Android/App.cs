@@ -97,15 +97,11 @@ namespace Android.App
         public ActionBar ActionBar => actionBar ??= new ActionBar();
         public Window Window => window ??= new Window(this);
 
-        /// <summary>The request sent to another app by StartActivityForResult and not answered yet, or null.</summary>
-        public static Intent PendingRequest { get; private set; }
-
         /// <summary>The other app answers the pending request: text is its Intent.ExtraText (Result.Ok), null cancels it.</summary>
         public static void AnswerPendingResult(string text)
         {
             var activity = pendingActivity;
             pendingActivity = null;
-            PendingRequest = null;
             if (text == null)
                 activity?.OnActivityResult(pendingRequestCode, Result.Canceled, null);
             else
@@ -134,7 +130,6 @@ namespace Android.App
             Console.WriteLine("StartActivityForResult " + requestCode + ": " + intent);
             pendingActivity = this;
             pendingRequestCode = requestCode;
-            PendingRequest = intent;
         }
 
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;

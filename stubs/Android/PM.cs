@@ -54,7 +54,7 @@ namespace Android.Content.PM
         static PackageInfo manifest;
 
         /// <summary>Activities of other apps on the device, as "package/.Class".</summary>
-        public static List<string> InstalledActivities { get; } = new List<string> { "br.dratevik.norbebex/.ExternalCallActivity" };
+        static readonly List<string> InstalledActivities = new List<string> { "br.dratevik.norbebex/.ExternalCallActivity" };
 
         /// <summary>The app's own package, from AndroidManifest.xml beside the app.</summary>
         internal static PackageInfo Manifest => manifest ??= Read(XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")));

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android (Forms.Init, FormsApplicationActivity): starts Xamarin.Forms on the activity and keeps the loaded Application.
+// Stand-in for Xamarin.Forms.Platform.Android (Forms.Init, FormsApplicationActivity): starts Xamarin.Forms on the activity and hands the loaded Application to the text screen.
 using System;
 using Android.App;
 using Android.Content;

@@ -39,7 +39,6 @@ namespace Xamarin.Forms.Platform.Android
         public static bool Quit;
 
         static readonly List<ScreenDialog> dialogs = new List<ScreenDialog>();
-        public static IReadOnlyList<ScreenDialog> Dialogs => dialogs;
 
         static ModalNavigation nav = new ModalNavigation();
         static List<Page> visible = new List<Page>();
@@ -104,8 +103,7 @@ namespace Xamarin.Forms.Platform.Android
             Sync();
         }
 
-        public static void ShowDialog(ScreenDialog d) => OnMain(() => dialogs.Add(d));
-        public static void CloseDialog(ScreenDialog d) => OnMain(() => dialogs.Remove(d));
+        static void ShowDialog(ScreenDialog d) => OnMain(() => dialogs.Add(d));
 
         static void OnMain(Action a)
         {
