@@ -1,5 +1,4 @@
 using System.IO;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace ZalnoTec.Tests
@@ -7,21 +6,11 @@ namespace ZalnoTec.Tests
     /// <summary>The jobs, each run from the app's start against the hub stand-in, through the screens.</summary>
     public class JobTests
     {
-        static Phone ConfiguredPhone(Hub hub)
-        {
-            var phone = new Phone();
-            phone.Configure(hub.Url);
-            phone.WaitFor("Dados validados");
-            phone.Run("yes");
-            phone.WaitFor("[LoginPage]");
-            return phone;
-        }
-
         [Fact]
         public void ConfigureRegistersTheDeviceAndDownloadsTheCompanysUsers()
         {
             using var hub = new Hub();
-            var phone = ConfiguredPhone(hub);
+            var phone = Phone.Configured(hub);
 
             Assert.Equal(1L, hub.Scalar("SELECT COUNT(*) FROM DISPOSITIVO WHERE NOME = 'tablet-test' AND CD_EMPRESA = 7"));
             var users = File.ReadAllText(Path.Combine(phone.Folder, "users.dat"));
@@ -52,7 +41,7 @@ namespace ZalnoTec.Tests
         public void LoginChecksThePasswordOfTheCachedUser()
         {
             using var hub = new Hub();
-            var phone = ConfiguredPhone(hub);
+            var phone = Phone.Configured(hub);
 
             Assert.Contains("Falha no login", phone.Login("joao", "errada"));
             phone.Run("yes");
@@ -64,7 +53,7 @@ namespace ZalnoTec.Tests
         public void LoginOnlineFetchesTheUsersFromTheHub()
         {
             using var hub = new Hub();
-            var phone = ConfiguredPhone(hub);
+            var phone = Phone.Configured(hub);
 
             phone.Run("check " + phone.Number("Login online"));
             phone.Login("maria", "abcd");
@@ -75,7 +64,7 @@ namespace ZalnoTec.Tests
         public void LogoutReturnsToTheLoginScreen()
         {
             using var hub = new Hub();
-            var phone = ConfiguredPhone(hub);
+            var phone = Phone.Configured(hub);
             phone.Login("joao", "1234");
             phone.WaitFor("[ObjetivoPage]");
 
@@ -88,7 +77,7 @@ namespace ZalnoTec.Tests
         public void DownloadedServiceOrdersShowTheirMeasurements()
         {
             using var hub = new Hub();
-            var phone = ConfiguredPhone(hub);
+            var phone = Phone.Configured(hub);
             phone.Login("joao", "1234");
             phone.WaitFor("[ObjetivoPage]");
 
@@ -101,12 +90,7 @@ namespace ZalnoTec.Tests
             phone.Run("no");
             var screen = phone.WaitFor("R1-P10-T001");
             Assert.Contains("R1-P10-T002", screen);
-
-            using var device = new SqliteConnection("Data Source=" + Path.Combine(phone.Folder, "data.sqlite") + ";Pooling=False");
-            device.Open();
-            using var query = device.CreateCommand();
-            query.CommandText = "SELECT group_concat(DISTINCT CD_ORDEM_SERVICO) FROM SPP_MEDICOES";
-            Assert.Equal("1001", query.ExecuteScalar());
+            Assert.Equal("1001", phone.DeviceScalar("SELECT group_concat(DISTINCT CD_ORDEM_SERVICO) FROM SPP_MEDICOES"));
         }
     }
 }

@@ -69,6 +69,44 @@ namespace ZalnoTec.Tests
             return Run("type " + Number("password:") + " " + password);
         }
 
+        /// <summary>A new phone, configured against the hub and back on the login screen.</summary>
+        public static Phone Configured(Hub hub)
+        {
+            var phone = new Phone();
+            phone.Configure(hub.Url);
+            phone.WaitFor("Dados validados");
+            phone.Run("yes");
+            phone.WaitFor("[LoginPage]");
+            return phone;
+        }
+
+        /// <summary>A configured phone, logged in, with the service orders downloaded (as "1001 - ..." in the list), on the measurement list.</summary>
+        public static Phone WithOrders(Hub hub, string login, string password, params string[] orders)
+        {
+            var phone = Configured(hub);
+            phone.Login(login, password);
+            phone.WaitFor("[ObjetivoPage]");
+            phone.Run("menu");
+            phone.Tap("Baixar operações");
+            phone.WaitFor(orders[0] + " - ");
+            foreach (var order in orders) phone.Tap(order + " - ");
+            phone.Tap("Baixar ordens de serviço");
+            phone.WaitFor("Ordens de serviço baixadas com sucesso");
+            phone.Run("no");
+            phone.WaitFor("[ObjetivoPage]");
+            return phone;
+        }
+
+        /// <summary>Runs a query on the device's database and returns the first column of the first row.</summary>
+        public object DeviceScalar(string sql)
+        {
+            using var device = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Folder, "data.sqlite") + ";Pooling=False");
+            device.Open();
+            using var query = device.CreateCommand();
+            query.CommandText = sql;
+            return query.ExecuteScalar();
+        }
+
         sealed class PhoneContext : AssemblyLoadContext
         {
             public PhoneContext(string name) : base(name)
