@@ -1940,6 +1940,30 @@ namespace ZalnoTec.Pages
 
             }
 
+            // The tree counter doubles as the plot index: tree n selects the nth plot in
+            // listaMedicoesParcelas.
+            int totalParcelas = App.Respondendo.listaMedicoesParcelas.Count();
+
+            if (totalParcelas > 0)
+            {
+                // Going beyond the last plot offers to finalize; declining returns to the first
+                // plot and first item.
+                if (App.Respondendo.Arvore > totalParcelas)
+                {
+                    if (await this.DisplayAlert(AppResources.measurementCompleted, AppResources.measurementCompletedMessage, AppResources.yes, AppResources.no))
+                    {
+                        this.gridsPage.BtnFinalizar_Clicked(null, null, this);
+                        return;
+                    }
+                    else {
+                        this.vPOSICAO = 0;
+                        App.Respondendo.Arvore = 1;
+                    }
+                }
+                
+                App.Respondendo.PARCELA = App.Respondendo.listaMedicoesParcelas.ToArray()[App.Respondendo.Arvore - 1];
+            }
+
             if (this.vPOSICAO >= 0)
             {
                 this.item = lItens.ToArray()[this.vPOSICAO.Value];
@@ -2384,30 +2408,6 @@ namespace ZalnoTec.Pages
                 this.stArvore.BackgroundColor = Color.White;
 
                 this.stFilaArvoreFuste.IsVisible = true;
-            }
-
-            // The tree counter doubles as the plot index: tree n selects the nth plot in
-            // listaMedicoesParcelas.
-            int totalParcelas = App.Respondendo.listaMedicoesParcelas.Count();
-
-            if (totalParcelas > 0)
-            {
-                // Going beyond the last plot offers to finalize; declining returns to the first
-                // plot and first item.
-                if (App.Respondendo.Arvore > totalParcelas)
-                {
-                    if (await this.DisplayAlert(AppResources.measurementCompleted, AppResources.measurementCompletedMessage, AppResources.yes, AppResources.no))
-                    {
-                        this.gridsPage.BtnFinalizar_Clicked(null, null, this);
-                        return;
-                    }
-                    else {
-                        this.vPOSICAO = 0;
-                        App.Respondendo.Arvore = 1;
-                    }
-                }
-                
-                App.Respondendo.PARCELA = App.Respondendo.listaMedicoesParcelas.ToArray()[App.Respondendo.Arvore - 1];
             }
             this.lbNroParcela.Text = App.Respondendo.PARCELA.NRO_PARCELA.ToString();
             this.lbArvore.Text = App.Respondendo.Arvore.ToString() + " / " + totalParcelas.ToString();

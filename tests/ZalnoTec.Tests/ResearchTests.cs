@@ -1,0 +1,45 @@
+using Xunit;
+
+namespace ZalnoTec.Tests
+{
+    /// <summary>
+    /// Research plots of order 1040 (R1-P11-T040): plots 101, 102 and 201 are single-tree and are
+    /// collected on one screen, one tree a plot; plot 202 is not.
+    /// </summary>
+    public class ResearchTests
+    {
+        /// <summary>A phone with order 1040, on the research plot list, opening the plot as a user does without a GPS fix.</summary>
+        static Phone OpenPlot(Hub hub, string plot)
+        {
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1040");
+            phone.Tap("R1-P11-T040");
+            phone.WaitFor("Parcela: 202");
+            phone.Tap("Parcela: " + plot);
+            phone.WaitFor("Coordenada GPS não obtida");
+            phone.Run("yes");
+            return phone;
+        }
+
+        static string Answer(Phone phone, string value) => phone.Run("type " + phone.Number("entry:") + " " + value);
+
+        [Fact]
+        public void ArrowsMoveBetweenTheSingleTreePlotsAndShowTheirAnswers()
+        {
+            using var hub = new Hub();
+            var phone = OpenPlot(hub, "101");
+            phone.WaitFor("1 / 3");
+
+            Answer(phone, "25");
+            Answer(phone, "1");
+            Answer(phone, "18");
+            phone.WaitFor("2 / 3");
+            Assert.Equal(3L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE CD_MEDICAO_PARCELA = 50401 AND NUM_ARVORE = 1"));
+
+            phone.Tap("(arrowLeft.png)");
+            Assert.Contains("1 / 3", phone.Text);
+            Assert.Contains("entry: \"25\"", phone.Text);
+            phone.Tap("(arrowRight.png)");
+            Assert.Contains("2 / 3", phone.Text);
+        }
+    }
+}
