@@ -41,5 +41,50 @@ namespace ZalnoTec.Tests
             phone.Tap("(arrowRight.png)");
             Assert.Contains("2 / 3", phone.Text);
         }
+
+        [Fact]
+        public void LimitsRefuseAndHeightIsAskedAndMandatoryOnlyOnAHealthyTree()
+        {
+            using var hub = new Hub();
+            var phone = OpenPlot(hub, "101");
+            phone.WaitFor("1 / 3");
+
+            Assert.Contains("Valor fora dos limites permitidos", Answer(phone, "90"));
+            phone.Run("no");
+            Answer(phone, "70");
+            phone.WaitFor("Valor fora dos limites recomendados");
+            phone.Run("yes");
+            Answer(phone, "12");
+            phone.WaitFor("2 / 3");
+
+            Answer(phone, "30");
+            Answer(phone, "1");
+            phone.WaitFor("tap: ALTURA");
+            Assert.Contains("Preencha o campo", Answer(phone, ""));
+            phone.Run("no");
+            Answer(phone, "18");
+            phone.WaitFor("3 / 3");
+            Assert.Equal(5L, phone.DeviceScalar("SELECT CD_OCORRENCIA FROM SPP_RESULTADOS2 WHERE CD_MEDICAO_PARCELA = 50401 AND CD_ITENS_MEDICAO = 9500"));
+        }
+
+        [Fact]
+        public void FinalizingFinalizesEachSingleTreePlotWithResultsOnce()
+        {
+            using var hub = new Hub();
+            var phone = OpenPlot(hub, "101");
+            foreach (var dap in new[] { "25", "30", "35" })
+            {
+                phone.WaitFor("tap: DAP");
+                Answer(phone, dap);
+                Answer(phone, "12");
+            }
+            phone.WaitFor("Coleta concluída");
+            phone.Run("yes");
+            phone.WaitFor("Validação concluída com sucesso");
+
+            Assert.DoesNotContain("Coleta concluída", phone.Text);
+            Assert.Equal("50401,50402,50403", phone.DeviceScalar("SELECT group_concat(CD_MEDICAO_PARCELA) FROM SPP_MEDICOES_PARCELAS WHERE CD_MEDICAO = 5040 AND FLAG_FINALIZADO = 'S'"));
+            Assert.Equal(3L, phone.DeviceScalar("SELECT NUM_PARCELAS_REAL FROM SPP_MEDICOES WHERE CD_MEDICAO = 5040"));
+        }
     }
 }

@@ -1982,11 +1982,11 @@ namespace ZalnoTec.Pages
                 this.eRespostaVariavelTexto.Text = this.item.VLR_PADRAO.ToString();
             }
             this._PERGUNTAOBRIGATORIA = false;
-            // A skipped item recurses forward; this call then carries on with the state left by
-            // the recursion.
+            // A skipped item recurses forward, and that call shows the next item.
             if (this.PulaVariavel(item))
             {
                 this.fcResponderProximo(null, true, true);
+                return;
             }
             if (this.item.FLAG_CUB_ALT_TOTAL == "S")
             {
