@@ -86,5 +86,16 @@ namespace ZalnoTec.Tests
             Assert.Equal("50401,50402,50403", phone.DeviceScalar("SELECT group_concat(CD_MEDICAO_PARCELA) FROM SPP_MEDICOES_PARCELAS WHERE CD_MEDICAO = 5040 AND FLAG_FINALIZADO = 'S'"));
             Assert.Equal(3L, phone.DeviceScalar("SELECT NUM_PARCELAS_REAL FROM SPP_MEDICOES WHERE CD_MEDICAO = 5040"));
         }
+
+        [Fact]
+        public void APlotThatIsNotSingleTreeOpensTheVariablesScreenOnThatPlot()
+        {
+            using var hub = new Hub();
+            var phone = OpenPlot(hub, "202");
+            phone.WaitFor("4 - Experimental [VariaveisPage]");
+
+            Answer(phone, "33");
+            Assert.Equal(50404L, phone.DeviceScalar("SELECT CD_MEDICAO_PARCELA FROM SPP_RESULTADOS2 WHERE VLR_VARIAVEL = 33"));
+        }
     }
 }
