@@ -86,7 +86,8 @@ namespace Xamarin.Forms.Platform.Android
                 foreach (var ti in path.SelectMany(x => x.ToolbarItems))
                 {
                     var item = ti;
-                    Num("toolbar: " + (string.IsNullOrEmpty(item.Text) ? ImageName(item.IconImageSource) : item.Text),
+                    var icon = ImageName(item.IconImageSource);
+                    Num("toolbar: " + (string.IsNullOrEmpty(item.Text) ? "(" + icon + ")" : item.Text + (icon.Length > 0 ? " (" + icon + ")" : "")),
                         new Target { Tap = () => ((IMenuItemController)item).Activate(), Enabled = item.IsEnabled });
                 }
             }
@@ -112,7 +113,7 @@ namespace Xamarin.Forms.Platform.Android
             switch (s)
             {
                 case null: return "";
-                case FileImageSource f: return f.File;
+                case FileImageSource f: return f.File ?? "";
                 case UriImageSource u: return u.Uri?.ToString() ?? "";
                 default: return "image";
             }
