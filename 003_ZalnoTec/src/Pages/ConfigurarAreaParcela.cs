@@ -333,7 +333,8 @@ namespace ZalnoTec.Pages
         {
             labelArea.Text = areaEntry.Text;
             SPP_MEDICOES_PARCELAS parcela = App.Respondendo.PARCELA;
-
+            try
+            {
             // The value is parsed with the device culture, then written with InvariantCulture so
             // the SQL always uses a dot. For example, "12,5" on a comma-decimal device becomes
             // 12.5 and is written as "12.5".
@@ -348,8 +349,6 @@ namespace ZalnoTec.Pages
             App.Respondendo.PARCELA.AREA_PARCELA = Convert.ToDecimal(labelArea.Text);
 
             App.Database.ExecuteEscalar<Model.SPP_MEDICOES_PARCELAS>(cmd);
-            try
-            {
                 // For a typed area, the value stored in the result record is the area itself.
                 salvarResultado(Convert.ToDouble(labelArea.Text));
 
@@ -465,6 +464,7 @@ namespace ZalnoTec.Pages
             catch (Exception)
             {
                 DisplayAlert(AppResources.error, AppResources.empatyFieldError, AppResources.ok);
+                return;
             }
 
             // Area of a circle, πr². For example, r = 10 gives 314.159…, shown as "314.16".
