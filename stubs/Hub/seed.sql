@@ -205,3 +205,55 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50032, 5003, 6003, 90032, '2', '-48.121200', '-23.451000', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
  (50041, 5004, 6004, 90041, '1', '-47.061500', '-22.906600', 'Auditoria',  1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
  (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+
+------------------------------------------------------------------------------------------------
+-- The plot tools of the variables screen (order 1030): plot area by size type (free, fixed,
+-- circular, agrosilvopastoral), height items and the stem chart of a cubing measurement, and
+-- an objective that asks for a photo.
+------------------------------------------------------------------------------------------------
+INSERT INTO ORDEM_SERVICO VALUES (1030, 7, 'I', 'N', 'Ferramentas da parcela', 330, 'FER 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1030', 'norbebex_analytics_17');
+
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7030, 3130, 1, 'R3', 'P30', 'T030', 'Fazenda Três Barras', 1, 1, 12.5, '2021-04-10', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7031, 3131, 1, 'R3', 'P30', 'T031', 'Fazenda Três Barras', 1, 1, 9.8, '2016-09-22', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A');
+
+-- 530 asks for a photo and has a height item; 531 is a cubing objective (level 5: sections).
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9400, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'S'),
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9401, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'S'),
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9402, 3, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'S', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 3, 'G', 'S'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9410, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'S', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9411, 2, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'N', 'N', 'N', 'S', 'N', 0, 'N', 'Altura total', 'N', 2, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9412, 3, 5, 'Seção',   'V', 'N', 342, 'ALT_SECAO',  'm',  'N', 'N', 'S', 'N', 'N', 0, 'N', 'Altura da seção', 'N', 3, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9413, 4, 5, 'Seção',   'V', 'N', 343, 'DIAM_SECAO', 'cm', 'N', 'N', 'N', 'N', 'S', 0, 'N', 'Diâmetro da seção', 'N', 4, 'G', 'N');
+
+-- The fixed plot sizes of prescription 330 (400 m² is the default) and the cubing operation.
+INSERT INTO app.SPP_OPERACOES VALUES
+ (300, 330, 'Parcela fixa 400 m²', 330, 530, 'FER', 330, 400, 'N', 'S'),
+ (301, 331, 'Parcela fixa 600 m²', 330, 530, 'FER', 331, 600, 'N', 'N'),
+ (302, 332, 'Cubagem',             331, 531, 'CUB', 332, 0,   'N', 'S');
+
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5030, 6030, 330, 530, 'FER', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7030, 3130, 'R3', 'P30', 'T030', 4, 0, '2026-07-01', 'N', 31, 210, 'N', 17),
+ (5031, 6031, 331, 531, 'CUB', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7031, 3131, 'R3', 'P30', 'T031', 1, 0, '2026-07-02', 'S', 31, 210, 'N', 17);
+
+-- One plot per size type: free area (L), fixed (F), circular radius (R), agrosilvopastoral (C).
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50300, 5030, 6030, 90300, '1', '-47.100000', '-22.950000', 'Temporária', 300, 'Livre',    'L', 0,   0,   0, 'N', 'N', 'I', NULL),
+ (50301, 5030, 6030, 90301, '2', '-47.100800', '-22.950700', 'Temporária', 1,   'Circular', 'F', 330, 400, 0, 'N', 'N', 'I', NULL),
+ (50302, 5030, 6030, 90302, '3', '-47.101600', '-22.951400', 'Temporária', 301, 'Circular', 'R', 0,   0,   0, 'N', 'N', 'I', NULL),
+ (50303, 5030, 6030, 90303, '4', '-47.102400', '-22.952100', 'Temporária', 302, 'Agrossilvipastoril', 'C', 0, 0, 0, 'N', 'N', 'I', NULL),
+ (50310, 5031, 6031, 90310, '1', '-47.110000', '-22.960000', 'Cubagem',    1,   'Circular', 'F', 332, 0,   0, 'N', 'N', 'I', NULL);
+
+-- The variables the area tools store: area, radius, length (8) and width (9).
+INSERT INTO app.SPP_FORMA_TAMANHO VALUES
+ (300, 300, 1, 'Livre',              'L', 340, 'ÁREA',        0, 0),
+ (301, 301, 1, 'Circular',           'R', 341, 'RAIO',        0, 0),
+ (302, 302, 1, 'Agrossilvipastoril', 'C', 8,   'COMPRIMENTO', 0, 0),
+ (303, 302, 2, 'Agrossilvipastoril', 'C', 9,   'LARGURA',     0, 0);
+
+-- Section heights of the cubing objective: 0.3 m, 1.3 m, then half the total height.
+CREATE TABLE IF NOT EXISTS app.SPP_CONFIG_SECOES (
+    CD_CONFIG_SECAO INTEGER PRIMARY KEY NOT NULL, CD_OBJETIVO_MEDICAO INTEGER, NUM_SEQ INTEGER,
+    VLR_ALTURA TEXT, FLAG_RELATIVO TEXT);
+INSERT INTO app.SPP_CONFIG_SECOES VALUES (300, 531, 1, '0.3', 'N'), (301, 531, 2, '1.3', 'N'), (302, 531, 3, '50', 'S');
