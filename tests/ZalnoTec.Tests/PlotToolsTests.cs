@@ -184,8 +184,8 @@ namespace ZalnoTec.Tests
             AnswerTree(phone);
             Answer(phone, "22");
             Answer(phone, "19");
-            var table = phone.Tap("Resultados");
-            table = phone.WaitFor("Total de registros: 2");
+            phone.Tap("Resultados");
+            var table = phone.WaitFor("Total de registros: 2");
             Assert.Contains("Total de covas: 2", table);
             Assert.Contains("F1 A1 Fu1\nF1 A2 Fu1\nDAP\nALTURA\n20\n18\n22\n19", table.Replace("\r", ""));
         }
