@@ -205,3 +205,21 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50032, 5003, 6003, 90032, '2', '-48.121200', '-23.451000', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
  (50041, 5004, 6004, 90041, '1', '-47.061500', '-22.906600', 'Auditoria',  1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
  (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+
+------------------------------------------------------------------------------------------------
+-- The send's log e-mail: order 1060 (company 7, objective 501) with one measurement and one plot,
+-- and the system configuration that turns the e-mail on. CD_ORDEM_SERVICO is the hub's own
+-- column there: the download keeps the row only for that order.
+------------------------------------------------------------------------------------------------
+INSERT INTO ORDEM_SERVICO VALUES (1060, 7, 'I', 'N', 'Inventário com log por e-mail', 11, 'IPC 2026', '2026-03-25', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1060', 'norbebex_analytics_17');
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7060, 3160, 1, 'R1', 'P10', 'T060', 'Fazenda Boa Vista', 1, 1, 12.5, '2019-06-10', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A');
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5060, 6060, 801, 501, 'IPC', 11, 'IPC 2026', 1060, 'Inventário com log por e-mail', 7060, 3160, 'R1', 'P10', 'T060', 1, 0, '2026-03-25', 'N', 31, 210, 'N', 17);
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50600, 5060, 6060, 90600, '1', '-47.065000', '-22.909000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+CREATE TABLE app.SPP_CONFIG_SISTEMA (
+    FLAG_MOBILE_ENVIA_EMAIL_BKP TEXT, CD_CONFIG_SISTEMA TEXT, CD_LISTA_VAR_DOMINANTE TEXT,
+    CD_LISTA_VAR_ALTURA TEXT, FLAG_TIPO_COORDENADA TEXT, FLAG_MOB_APRESENTACAO_VAR TEXT,
+    CD_ORDEM_SERVICO INTEGER);
+INSERT INTO app.SPP_CONFIG_SISTEMA (CD_CONFIG_SISTEMA, FLAG_MOBILE_ENVIA_EMAIL_BKP, CD_ORDEM_SERVICO) VALUES ('600', 'S', 1060);

@@ -23,8 +23,10 @@ namespace ZalnoTec.Custom
                 var smtp = new SmtpClient();
                 smtp.Credentials = new NetworkCredential(addressRemetente.Address, senha);
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
-                smtp.Host = host;
-                smtp.Port = porta;
+                // ZALNOTEC_SMTP=host:port points the mail at another server (a stand-in on this machine).
+                var servidor = Environment.GetEnvironmentVariable("ZALNOTEC_SMTP")?.Split(':');
+                smtp.Host = servidor?[0] ?? host;
+                smtp.Port = servidor != null ? int.Parse(servidor[1]) : porta;
                 smtp.EnableSsl = true;
                 smtp.UseDefaultCredentials = false;
 
