@@ -205,3 +205,70 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50032, 5003, 6003, 90032, '2', '-48.121200', '-23.451000', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
  (50041, 5004, 6004, 90041, '1', '-47.061500', '-22.906600', 'Auditoria',  1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
  (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+
+------------------------------------------------------------------------------------------------
+-- Plot lists and quality mode: order 1010 (inventory) has a plain measurement with a finished
+-- and a remeasured plot (5010), a finished measurement of another stand and inventory type
+-- (5011), research plots in two blocks (5012) and a stand-level (level 3) measurement (5013).
+-- Order 1011 (quality) has research plots (5014) and what a new quality measurement needs: the
+-- process's service order, a scheduled operation on stand 7001's land use, and its region.
+-- The removal motives are offered when a plot is removed.
+------------------------------------------------------------------------------------------------
+INSERT INTO ORDEM_SERVICO VALUES (1010, 7, 'I', 'N', 'Inventário de parcelas', 14, 'IPP 2026', '2026-02-20', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1010', 'norbebex_analytics_17');
+INSERT INTO ORDEM_SERVICO VALUES (1011, 7, 'Q', 'S', 'Auditoria de parcelas', 15, 'QLD 2026', '2026-05-20', 'Equipe Norte', 31, 'UGN', 5, 'QLD', 'mk-1011', 'norbebex_analytics_17');
+
+CREATE TABLE IF NOT EXISTS app.SPP_EXPERIMENTO_PARCELA (
+    CD_MEDICAO_PARCELA INTEGER PRIMARY KEY NOT NULL, CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER,
+    CD_PARCELA INTEGER, NOME_BLOCO TEXT, NOME_TRATAMENTO TEXT, NRO_PARCELA TEXT, DESC_PARCELA TEXT,
+    CD_EXP_TRATAMENTO INTEGER, SEQ INTEGER, FLAG_SINGLE_TREE TEXT);
+CREATE TABLE IF NOT EXISTS app.SPP_ORDEM_SERVICO_QUALI (
+    CD_ORDEM_SERVICO INTEGER, CD_UNIDADE_GESTAO INTEGER, CD_PROCESSO INTEGER, CD_FORNECEDOR INTEGER,
+    NOME_FORNECEDOR TEXT, DCR_ORDEM_SERVICO TEXT, ABREV_UNIDADE_GESTAO TEXT);
+CREATE TABLE IF NOT EXISTS app.PLA_OPERACAO_PROGRAMADA (
+    ID INTEGER, CD_OPERACAO_PROGRAMADA INTEGER, CD_ORDEM_SERVICO INTEGER, CD_OPERACAO INTEGER,
+    CD_PROCESSO INTEGER, CD_USO_SOLO INTEGER, CD_UNIDADE_GESTAO INTEGER);
+CREATE TABLE IF NOT EXISTS app.CFG_REGIAO_PROJETO (CD_REGIAO_PROJETO INTEGER, ID_REGIAO TEXT, ID_PROJETO TEXT);
+CREATE TABLE IF NOT EXISTS app.SPP_MOTIVOS_ANULACOES (CD_MOTIVO_ANULACAO INTEGER, DCR_MOTIVO_ANULACAO TEXT);
+
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7010, 3110, 1, 'R3', 'P30', 'T020', 'Fazenda Ipê', 1, 1, 21.0, '2019-09-10', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7011, 3111, 1, 'R3', 'P31', 'T021', 'Fazenda Ipê', 1, 1, 16.5, '2020-03-02', '3x2', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A'),
+ (7012, 3112, 1, 'R3', 'P31', 'T022', 'Fazenda Ipê', 1, 1, 12.0, '2021-01-15', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A');
+
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9200, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',    'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
+ (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9201, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
+ (511, 4, 'INV', 'Inventário final',       'IFI', 9210, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (512, 4, 'INV', 'Inventário de talhão',   'ITA', 9220, 1, 3, 'Talhão',  'V', 'N', 32, 'IDADE',       'anos', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Idade do talhão', 'N', 1, 'G', 'N'),
+ (513, 5, 'QLD', 'Auditoria de parcelas',  'AUP', 9230, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N');
+
+INSERT INTO app.SPP_OPERACOES VALUES (100, 100, 'Auditoria de parcelas', 100, 513, 'AUP', 1, 400, 'S', 'S');
+
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5010, 6010, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T020', 3, 1, '2026-02-20', 'N', 31, 210, 'N', 17),
+ (5011, 6011, 100, 511, 'IFI', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T021', 1, 1, '2026-02-21', 'N', 31, 210, 'N', 17),
+ (5012, 6012, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T021', 3, 1, '2026-02-22', 'N', 31, 210, 'N', 17),
+ (5013, 6013, 100, 512, 'ITA', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T020', 1, 0, '2026-02-23', 'N', 31, 210, 'N', 17),
+ (5014, 6014, 100, 513, 'AUP', 15, 'QLD 2026', 1011, 'Auditoria de parcelas', 7012, 3112, 'R3', 'P31', 'T022', 1, 0, '2026-05-20', 'N', 31, 210, 'N', 17);
+
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50100, 5010, 6010, 90100, '1', '-47.100100', '-22.950100', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50101, 5010, 6010, 90101, '2', '-47.100900', '-22.950800', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50102, 5010, 6010, 90102, '3', '-47.101700', '-22.951500', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
+ (50110, 5011, 6011, 90110, '1', '-47.110200', '-22.960300', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50120, 5012, 6012, 90120, '1', '-47.111000', '-22.961000', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50121, 5012, 6012, 90121, '2', '-47.111800', '-22.961700', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50122, 5012, 6012, 90122, '3', '-47.112600', '-22.962400', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50130, 5013, 6013, 90130, 'NIVEL 3', '-47.100500', '-22.950500', 'Talhão', 1, 'NIVEL 3', 'F', 1, 0, 0, 'N', 'N', 'I', NULL),
+ (50140, 5014, 6014, 90140, '1', '-47.120100', '-22.970100', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+
+INSERT INTO app.SPP_EXPERIMENTO_PARCELA VALUES
+ (50120, 5012, 6012, 90120, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N'),
+ (50121, 5012, 6012, 90121, 'B1', 'Adubado',    '102', 'Adubação NPK', 101, 2, 'N'),
+ (50122, 5012, 6012, 90122, 'B2', 'Testemunha', '201', 'Sem adubação', 100, 3, 'N'),
+ (50140, 5014, 6014, 90140, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N');
+
+INSERT INTO app.SPP_ORDEM_SERVICO_QUALI VALUES (1011, 31, 5, 210, 'Equipe Norte', 'Auditoria de parcelas', 'UGN');
+INSERT INTO app.PLA_OPERACAO_PROGRAMADA VALUES (100, 100, 1011, 100, 5, 3101, 31);
+INSERT INTO app.CFG_REGIAO_PROJETO VALUES (100, 'R1', 'P10'), (101, 'R3', 'P31');
+INSERT INTO app.SPP_MOTIVOS_ANULACOES VALUES (100, 'Parcela inacessível'), (101, 'Área cortada');

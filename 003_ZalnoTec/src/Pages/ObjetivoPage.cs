@@ -61,11 +61,10 @@ namespace ZalnoTec.Pages
         /// </summary>
         protected override async void OnBindingContextChanged()
         {
-            // The SPP_PLANTIOS branch casts to SPP_MEDICOES, so it relies on that cast succeeding
-            // at runtime.
+            // Both stand row types have CD_PLANTIO and LINHATALHAO.
             if (BindingContext.GetType() == typeof(SPP_MEDICOES) || BindingContext.GetType() == typeof(SPP_PLANTIOS))
             {
-                var borrowMedicao = (SPP_MEDICOES)BindingContext;
+                dynamic borrowMedicao = BindingContext;
                 App.Respondendo.CD_PLANTIO = borrowMedicao.CD_PLANTIO;
                 lbTalhao.Text = borrowMedicao.LINHATALHAO;
                 btnTalhao.Text = "X";
@@ -75,7 +74,7 @@ namespace ZalnoTec.Pages
             else
             if (BindingContext.GetType() == typeof(SPP_OBJETIVOS_MEDICAO))
             {
-                App.Respondendo.CD_OPERACAO = ((SPP_OBJETIVOS_MEDICAO)BindingContext).CD_OBJETIVO_MEDICAO;
+                App.Respondendo.CD_OBJETIVO_MEDICAO = ((SPP_OBJETIVOS_MEDICAO)BindingContext).CD_OBJETIVO_MEDICAO;
                 lbOperacao.Text = ((SPP_OBJETIVOS_MEDICAO)BindingContext).ABREV_OBJETIVO_MEDICAO.ToString();
                 lbOperacao.IsVisible = true;
                 btnOperacao.Text = "X";

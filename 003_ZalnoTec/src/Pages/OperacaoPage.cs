@@ -125,7 +125,7 @@ namespace ZalnoTec.Pages
 
                 var Abrev = new Label { VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = Color.Gray };
 
-                Abrev.SetBinding(Label.TextProperty, "ABREV_OBJETIVO_");
+                Abrev.SetBinding(Label.TextProperty, "ABREV_OBJETIVO_MEDICAO");
 
                 var cod = new Label { VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = Color.Gray };
 
