@@ -31,13 +31,14 @@ namespace ZalnoTec
         readonly ActivityIndicator loading;
         readonly Model.SPP_MEDICOES_PARCELAS parcela;
         readonly CheckBox cbIsRemovido;
+        Picker pkMotivoAnulacao;
 
         Color btnSubmitColor;
         string btnSubmitText;
 
         public EdicaoParcela(Model.SPP_MEDICOES_PARCELAS parcela)
         {
-            this.usCulture = CultureInfo.CurrentCulture;
+            this.usCulture = new CultureInfo("en-US");
             this.parcela = parcela;
             this.lbCordX = new NumericTextBox { Keyboard = Keyboard.Numeric };
             this.lbCordY = new DratevikEntry { Keyboard = Keyboard.Numeric };
@@ -231,6 +232,11 @@ namespace ZalnoTec
                     }
             };
 
+            if (this.pkMotivoAnulacao != null)
+            {
+                layout.Children.Insert(layout.Children.IndexOf(gridRemovedPlot), this.pkMotivoAnulacao);
+            }
+
             this.setConteudo(this.getTitulo(parcela) + " : " + parcela.NRO_PARCELA, layout);
             this.eBusca.IsVisible = false;
 
@@ -288,8 +294,8 @@ namespace ZalnoTec
                 {
                     // Waits up to 10 seconds for a fix.
                     position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
-                    x = position.Longitude.ToString();
-                    y = position.Latitude.ToString();
+                    x = position.Longitude.ToString(usCulture);
+                    y = position.Latitude.ToString(usCulture);
 
                     if (parcela.IsDmsFlagged == true) {
                         SexagesimalAngle coordenadaX = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude));
@@ -315,21 +321,19 @@ namespace ZalnoTec
                     lbCordY.Text = y;
 
                 }
-
-                // The plot number and reason are filled only when geolocation is enabled and
-                // available. Otherwise they stay empty until typed.
-                if (this.parcela.isNovaParcela == false)
-                {
-                    this.lbNumero.Text = this.parcela.NRO_PARCELA;
-                }
-                else
-                {
-                    // A new plot is offered the next free number of its measurement, which the
-                    // user may change.
-                    this.lbNumero.Text = this.lastNroPlotAddOne().ToString();
-                }
-                this.lbRazao.Text = this.parcela.DCR_RAZAO;
             }
+
+            if (this.parcela.isNovaParcela == false)
+            {
+                this.lbNumero.Text = this.parcela.NRO_PARCELA;
+            }
+            else
+            {
+                // A new plot is offered the next free number of its measurement, which the
+                // user may change.
+                this.lbNumero.Text = this.lastNroPlotAddOne().ToString();
+            }
+            this.lbRazao.Text = this.parcela.DCR_RAZAO;
 
             // The coordinate entries are disabled one by one in removal mode, in addition to
             // disabling their grids in the constructor.
@@ -442,6 +446,13 @@ namespace ZalnoTec
         void createDropdownListMotivoAnulacao()
         {
             var listaMotivos_Anulacao = App.Database.Get<Model.SPP_MOTIVOS_ANULACOES>().ToList();
+            this.pkMotivoAnulacao = new Picker
+            {
+                Title = AppResources.reasonForAnnulation,
+                ItemsSource = listaMotivos_Anulacao,
+                ItemDisplayBinding = new Binding("DCR_MOTIVO_ANULACAO"),
+                SelectedIndex = listaMotivos_Anulacao.Count > 0 ? 0 : -1
+            };
         }
 
         async Task adicionarParcelaAsync()
@@ -609,6 +620,7 @@ namespace ZalnoTec
                 var resultado = new Model.SPP_RESULTADOS2();
 
                 resultado.DCR_OBSERVACAO = this.lbRazao.Text;
+                resultado.CD_MOTIVO_ANULACAO = (this.pkMotivoAnulacao.SelectedItem as Model.SPP_MOTIVOS_ANULACOES)?.CD_MOTIVO_ANULACAO ?? 0;
                 resultado.CD_PARCELA = this.parcela.CD_PARCELA;
                 resultado.NRO_PARCELA = this.parcela.NRO_PARCELA;
                 resultado.CORD_X = this.parcela.COORD_X;

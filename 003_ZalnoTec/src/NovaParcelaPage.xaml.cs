@@ -70,7 +70,8 @@ namespace ZalnoTec
                             COORD_X = etCordX.Text,
                             COORD_Y = etCordY.Text,
                             FLAG_REMEDICAO = "N",
-                            FLAG_FINALIZADO = "N"
+                            FLAG_FINALIZADO = "N",
+                            FLAG_ACAO_PARCELA = FLAG_ACAO_PARCELA_VALUES.add
                         };
 
                         App.Database.Save(med);

@@ -181,7 +181,7 @@ namespace ZalnoTec.Model
 
         /// <summary>
         /// First list line, "number - type" with the type in sentence case, e.g. "7 - PERMANENTE"
-        /// becomes "7 - Permanente". A one-letter type is shown as it is; a null type throws.
+        /// becomes "7 - Permanente". A one-letter or null type is shown as it is.
         /// </summary>
         [Ignore]
         public string LINHA1
@@ -189,7 +189,7 @@ namespace ZalnoTec.Model
             get
             {
                 var tipoParcela = string.Empty;
-                if (NOM_TIPO_PARCELA.Length > 1)
+                if (NOM_TIPO_PARCELA?.Length > 1)
                 {
                     tipoParcela = Char.ToUpper(NOM_TIPO_PARCELA[0]) + NOM_TIPO_PARCELA.ToLower().Substring(1);
                 }

@@ -440,8 +440,8 @@ namespace ZalnoTec.Pages
 								// handler turns "," into ".". A null label converts to 0 and so
 								// leads to the "no GPS coordinate" prompt below. An empty or
 								// malformed label throws and the catch clears the selection.
-								coordX = Convert.ToString(Convert.ToDouble(lbCordX.Text, usCulture));
-								coordY = Convert.ToString(Convert.ToDouble(lbCordY.Text, usCulture));
+								coordX = Convert.ToString(Convert.ToDouble(lbCordX.Text, usCulture), usCulture);
+								coordY = Convert.ToString(Convert.ToDouble(lbCordY.Text, usCulture), usCulture);
 							}
 							// "0" in either axis is treated as having no GPS fix.
 							if (coordX != "0" && coordY != "0")
@@ -559,8 +559,8 @@ namespace ZalnoTec.Pages
 						// Live updates are wired only after a first fix has been obtained with
 						// permission granted.
 						locator.PositionChanged += Locator_PositionChanged;
-						text = position.Longitude.ToString();
-						text2 = position.Latitude.ToString();
+						text = position.Longitude.ToString().Replace(",", ".");
+						text2 = position.Latitude.ToString().Replace(",", ".");
 						if (objetivoMedicao != null && objetivoMedicao.FLAG_TIPO_COORDENADA == FLAG_TIPO_COORDENADA_VALUES.minutos)
 						{
 							text = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude)).ToString("WE");
@@ -860,7 +860,7 @@ namespace ZalnoTec.Pages
 						try
 						{
 							App.Database.UpdateTable(medicaoParcela);
-							string query = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + App.Respondendo.MEDICAO.NUM_PARCELAS_REAL + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO;
+							string query = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + (App.Respondendo.MEDICAO.NUM_PARCELAS_REAL -= 1) + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO;
 							App.Database.ExecuteEscalar<SPP_MEDICOES>(query);
 						}
 						catch (Exception ex)

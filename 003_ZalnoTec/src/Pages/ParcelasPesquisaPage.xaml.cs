@@ -230,8 +230,8 @@ namespace ZalnoTec.Pages
                         // holding "-20.5" reads as -20.5 whatever the device culture; an empty
                         // label throws FormatException here and lands in the catch, which only
                         // clears the selection.
-                        this.coordX = Convert.ToString(Convert.ToDouble(lbCordX.Text, usCulture));
-                        this.coordY = Convert.ToString(Convert.ToDouble(lbCordY.Text, usCulture));
+                        this.coordX = Convert.ToString(Convert.ToDouble(lbCordX.Text, usCulture), usCulture);
+                        this.coordY = Convert.ToString(Convert.ToDouble(lbCordY.Text, usCulture), usCulture);
 
                         // The comparison is on the converted string, so only an exact zero on
                         // either axis skips the update prompt; a fix at latitude 0 would be
@@ -241,12 +241,8 @@ namespace ZalnoTec.Pages
                             bool response = await this.DisplayAlert(Resx.AppResources.alert, Resx.AppResources.updateCoordinates + " X: '" + this.coordX + "' Y: '" + this.coordY + "' ?", Resx.AppResources.yes, Resx.AppResources.no);
                             if (response)
                             {
-                                // The parsed values are written back with Convert.ToString under
-                                // the device culture, so on a comma-decimal device the stored plot
-                                // gets "-20,5" while the SQL below stores the raw dot-formatted
-                                // label text.
-                                App.Respondendo.PARCELA.COORD_X = Convert.ToString(Convert.ToDouble(lbCordX.Text, usCulture));
-                                App.Respondendo.PARCELA.COORD_Y = Convert.ToString(Convert.ToDouble(lbCordY.Text, usCulture));
+                                App.Respondendo.PARCELA.COORD_X = this.coordX;
+                                App.Respondendo.PARCELA.COORD_Y = this.coordY;
 
                                 App.Database.UpdateTable(App.Respondendo.PARCELA);
 
@@ -824,10 +820,8 @@ namespace ZalnoTec.Pages
                                 {
                                     App.Database.UpdateTable(medicao);
 
-                                    // Writes back the count already held in memory for the
-                                    // measurement; the reopen does not change NUM_PARCELAS_REAL
-                                    // here.
-                                    string auxUpdate_file = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + (App.Respondendo.MEDICAO.NUM_PARCELAS_REAL) + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO;
+                                    // The reopened plot no longer counts as done.
+                                    string auxUpdate_file = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + (App.Respondendo.MEDICAO.NUM_PARCELAS_REAL -= 1) + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO;
 
                                     App.Database.ExecuteEscalar<SPP_MEDICOES>(auxUpdate_file);
 
@@ -839,17 +833,14 @@ namespace ZalnoTec.Pages
 
                                 }
 
-                                // These run even when the database update above failed, and they
-                                // write to whichever plot was current before, not to the reopened
-                                // one, unless that plot is single-tree, where it becomes current
-                                // on the next line.
+                                // These run even when the database update above failed.
+                                App.Respondendo.PARCELA = medicao;
                                 App.Respondendo.PARCELA.COORD_X = medicao.COORD_X;
                                 App.Respondendo.PARCELA.COORD_Y = medicao.COORD_Y;
 
 
                                 if (medicao.SINGLE_TREE)
                                 {
-                                    App.Respondendo.PARCELA = medicao;
                                     App.Respondendo.listaMedicoesParcelas = ParcelasPesquisaPage.listaParcelas.Where(a => a.SINGLE_TREE == true).OrderBy(x => x.BLOCO).ThenBy(y => y.TRATAMENTO).ThenBy(z => z.SEQ).ToList();
                                     VariaveisPesquisaPage q = new VariaveisPesquisaPage(false);
                                     q.BindingContext = App.Respondendo.MEDICAO;
