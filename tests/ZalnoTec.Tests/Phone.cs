@@ -21,8 +21,10 @@ namespace ZalnoTec.Tests
 
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "zalnotec-phone-" + Guid.NewGuid().ToString("N"));
 
-        public Phone()
+        /// <summary>A phone on the given device folder (a new one when none is given).</summary>
+        public Phone(string folder = null)
         {
+            if (folder != null) Folder = folder;
             // The test's thread becomes the phone's main thread, without the test runner's context.
             SynchronizationContext.SetSynchronizationContext(null);
             var context = new PhoneContext("phone" + Interlocked.Increment(ref count));
@@ -70,9 +72,9 @@ namespace ZalnoTec.Tests
         }
 
         /// <summary>A new phone, configured against the hub and back on the login screen.</summary>
-        public static Phone Configured(Hub hub)
+        public static Phone Configured(Hub hub, Phone phone = null)
         {
-            var phone = new Phone();
+            phone ??= new Phone();
             phone.Configure(hub.Url);
             phone.WaitFor("Dados validados");
             phone.Run("yes");
@@ -81,9 +83,13 @@ namespace ZalnoTec.Tests
         }
 
         /// <summary>A configured phone, logged in, with the service orders downloaded (as "1001 - ..." in the list), on the measurement list.</summary>
-        public static Phone WithOrders(Hub hub, string login, string password, params string[] orders)
+        public static Phone WithOrders(Hub hub, string login, string password, params string[] orders) =>
+            Configured(hub).LoggedInWithOrders(login, password, orders);
+
+        /// <summary>Logs the configured phone in and downloads the service orders.</summary>
+        public Phone LoggedInWithOrders(string login, string password, params string[] orders)
         {
-            var phone = Configured(hub);
+            var phone = this;
             phone.Login(login, password);
             phone.WaitFor("[ObjetivoPage]");
             phone.Run("menu");
