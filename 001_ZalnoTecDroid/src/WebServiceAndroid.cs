@@ -565,7 +565,7 @@ namespace ZalnoTec.Droid
                 if (EmailLogEnvioCustom.SendEmail(System.Net.Mail.Attachment.CreateAttachmentFromString(d.InnerXml, new System.Net.Mime.ContentType("text/xml"))))
                 {
                     ws.SyncCompleted += postResultado;
-                    ws.SyncAsync(d);
+                    ws.SyncAsync(d, dados);
                 }
 
             }
@@ -601,7 +601,7 @@ namespace ZalnoTec.Droid
 
                     ConfigArgs ret = new ConfigArgs();
 
-                    ret.dados = dados;
+                    ret.dados = (RegistroHUB)args.UserState;
                     ControleArquivoAndroid arq = new ControleArquivoAndroid();
 
                     onPostResultadoCompleted(this, ret);

@@ -28,7 +28,6 @@ namespace ZalnoTec.Pages
         private ListView listaVParcelas = new ListView { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
         public static List<ZalnoTec.Model.SPP_RESULTADOS2> lsResultados;
         private iPreferenciasLocais prefLocal = DependencyService.Get<iPreferenciasLocais>();
-        private int cdUnidadeGestaoEnviado;
         private int countEnviado;
         private int countEnviar;
         /// <summary>
@@ -188,7 +187,7 @@ namespace ZalnoTec.Pages
 
             // Both callbacks are raised by the hub service for each posted package. They are not
             // tied to the loop iteration that sent it.
-            webServiceHUB.onPostResultadoCompleted += async (s1, e1) => { await onPostSuccessAsync(); };
+            webServiceHUB.onPostResultadoCompleted += async (s1, e1) => { await onPostSuccessAsync(Convert.ToInt32(((ConfigArgs)e1).dados.ManagementUnit)); };
             webServiceHUB.onPostResultadoError += async (s1, e1) => { await onPostErrorAsync(e1); };
             // The loading modal pushed here is popped by the success callback, the error callback
             // or the catch in EnviarDadosAsync.
@@ -360,13 +359,13 @@ namespace ZalnoTec.Pages
             try
             {
                 var ugs = getBO().getUnidadesGestaoEnvio();
-                // Counts units, not results. The success callback compares its own count against
-                // this number.
-                countEnviar = ugs.Count();
+                // Counts the units posted, not results. The success callback compares its own
+                // count against this number.
+                countEnviar = 0;
                 foreach (var ug in ugs)
                 {
                     // A unit is packaged and posted only when the log e-mail step returns true.
-                    // Otherwise the unit is skipped, yet it still counts in countEnviar.
+                    // Otherwise the unit is skipped and not counted.
                     if (sendEmailLog())
                     {
                         var lsResultadoSend = getBO().getListNaoEnviadosByUG(ug);
@@ -414,13 +413,13 @@ namespace ZalnoTec.Pages
                         // FileContent, so the package carries them just as that string.
                         registro.SPP_IMPORTACAO_HUB_TEMP.Clear();
                         registro.SPP_IMPORTACAO_HUB_IMG.Clear();
-                        // The success callback reads this field to decide which management unit's
-                        // images and results to mark as sent. It always holds the last unit
-                        // assigned here.
-                        cdUnidadeGestaoEnviado = ug;
+                        // The success callback marks the unit named in the registro it gets back.
+                        countEnviar++;
                         webServiceHUB.enviarDados(registro);
                     }
                 }
+                if (countEnviar == 0)
+                    await Navigation.PopModalAsync(true);
             }
             catch (Exception ex)
             {
@@ -434,7 +433,7 @@ namespace ZalnoTec.Pages
         /// <summary>
         /// Callback de sucesso do envio dos dados para o servidor.
         /// </summary>
-        private async Task onPostSuccessAsync()
+        private async Task onPostSuccessAsync(int cdUnidadeGestaoEnviado)
         {
             try
             {
@@ -447,7 +446,7 @@ namespace ZalnoTec.Pages
                 {
                     await Navigation.PopModalAsync(true);
                     await DisplayAlert(AppResources.success, AppResources.sendMeasurementsMessage, AppResources.ok);
-                    App.MenuPadrao.Reload();
+                    ((MenuPage)((MasterDetailPage)App.Navegador.Parent).Master).Reload();
                     await Navigation.PopAsync(true);
                 }
             }
@@ -467,7 +466,7 @@ namespace ZalnoTec.Pages
 
             var configArgs = (ConfigArgs)e1;
             await DisplayAlert(AppResources.error, configArgs.message, AppResources.ok);
-            try { await Navigation.PopModalAsync(true); }
+            try { if (Navigation.ModalStack.Count > 0) await Navigation.PopModalAsync(true); }
             catch (Exception e) {
                 Console.WriteLine(e.Message);
                 await App.Navegador.DisplayAlert(AppResources.erro, e.Message, AppResources.ok);

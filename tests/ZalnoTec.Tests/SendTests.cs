@@ -1,0 +1,82 @@
+using Xunit;
+
+namespace ZalnoTec.Tests
+{
+    /// <summary>Sending to the hub, the update, the GIS app round trip and the start at a plot from an intent.</summary>
+    public class SendTests
+    {
+        /// <summary>Answers the plot of the stand with the values (and takes a photo), validates and finalizes it, and returns to the measurement list.</summary>
+        static void FinalizePlot(Phone phone, string stand, string plot, bool photo, params string[] values)
+        {
+            phone.Tap(stand);
+            phone.WaitFor("[ParcelasPage]");
+            phone.Tap(plot);
+            phone.WaitFor("Deseja continuar sem a coordenada");
+            phone.Run("yes");
+            phone.WaitFor("[VariaveisPage]");
+            foreach (var value in values)
+                phone.Run("type " + phone.Number("entry:") + " " + value);
+            if (photo)
+            {
+                // The second "Norbebex" toolbar item opens the photo gallery.
+                phone.Run("tap " + (phone.Number("toolbar: Norbebex") + 1));
+                phone.Tap("(add_p.png)");
+                phone.Run("answer Tirar foto");
+                phone.WaitFor(".jpg");
+                phone.Tap("(btnvoltar.png)");
+                phone.WaitFor("[VariaveisPage]");
+            }
+            phone.Tap("Validar");
+            phone.WaitFor("Validação concluída");
+            phone.Run("no");
+            phone.Tap("Finalizar");
+            phone.WaitFor("[ParcelasPage]");
+            phone.Run("no");
+            phone.Tap("<- (bar)");
+            phone.WaitFor("[ObjetivoPage]");
+        }
+
+        [Fact]
+        public void SendPostsEachManagementUnitAndMarksItsDataSent()
+        {
+            using var hub = new Hub();
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1001", "1002");
+            FinalizePlot(phone, "R1-P10-T001", "1 - Temporária", true, "12", "25", "18");
+            FinalizePlot(phone, "R2-P20-T010", "1 - Permanente", false, "30", "40");
+
+            phone.Run("menu");
+            phone.Tap("Enviar dados(2)");
+            phone.WaitFor("R2-P20-T010");
+            phone.Tap("button: Enviar medições");
+            phone.WaitFor("Medições enviadas com sucesso");
+            phone.Run("no");
+
+            Assert.Equal("31,32", hub.Scalar("SELECT group_concat(UNIDADE_GESTAO) FROM (SELECT DISTINCT UNIDADE_GESTAO FROM BOLETIM ORDER BY 1)"));
+            Assert.Equal(1L, hub.Scalar("SELECT COUNT(*) FROM BOLETIM WHERE TABELA = 'ImagemXML' AND UNIDADE_GESTAO = '31'"));
+            Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE FLAG_ENVIADO IS NOT 'S'"));
+            Assert.Equal("S", phone.DeviceScalar("SELECT group_concat(ENVIADO) FROM SPP_IMAGEM"));
+            phone.WaitFor("[ObjetivoPage]");
+            phone.Run("menu");
+            Assert.DoesNotContain("Enviar dados(", phone.Text);
+            phone.Tap("Enviar dados");
+            phone.WaitFor("Enviar medições (disabled)");
+        }
+
+        [Fact]
+        public void AHubErrorShowsItsMessageAndLeavesTheDataUnsent()
+        {
+            using var hub = new Hub();
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1001");
+            FinalizePlot(phone, "R1-P10-T001", "1 - Temporária", false, "12", "25", "18");
+            hub.Scalar("DELETE FROM DISPOSITIVO");
+
+            phone.Run("menu");
+            phone.Tap("Enviar dados(1)");
+            phone.WaitFor("R1-P10-T001");
+            phone.Tap("button: Enviar medições");
+            phone.WaitFor("Erro de comunicação com o HUB : nao.liberado");
+            Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE FLAG_ENVIADO = 'S'"));
+            Assert.Equal(0L, hub.Scalar("SELECT COUNT(*) FROM BOLETIM"));
+        }
+    }
+}
