@@ -1,8 +1,11 @@
-// Stand-in for Mono.Android (Android.Content.PM): the package manager, reading the app's AndroidManifest.xml; the installed external apps.
+// Stand-in for Mono.Android (Android.Content.PM): the package manager, reading the app's AndroidManifest.xml and the
+// certificate it was signed with (signing-certificate.pem beside it); package files; the installed external apps.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 
 namespace Android.Content.PM
@@ -32,8 +35,19 @@ namespace Android.Content.PM
         Granted = 0
     }
 
+    /// <summary>A signing certificate (its DER bytes); two are equal when the bytes are.</summary>
     public class Signature
     {
+        readonly byte[] certificate;
+
+        public Signature(byte[] certificate)
+        {
+            this.certificate = certificate;
+        }
+
+        public override bool Equals(object obj) => obj is Signature other && certificate.SequenceEqual(other.certificate);
+
+        public override int GetHashCode() => certificate.Length;
     }
 
     public class ResolveInfo
@@ -50,16 +64,17 @@ namespace Android.Content.PM
 
     public class PackageManager
     {
-        static readonly Signature appSignature = new Signature();
         static PackageInfo manifest;
 
         /// <summary>Activities of other apps on the device, as "package/.Class".</summary>
         static readonly List<string> InstalledActivities = new List<string> { "br.dratevik.norbebex/.ExternalCallActivity" };
 
         /// <summary>The app's own package, from AndroidManifest.xml beside the app.</summary>
-        internal static PackageInfo Manifest => manifest ??= Read(XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")));
+        internal static PackageInfo Manifest => manifest ??= Read(XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")),
+            File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "signing-certificate.pem")));
 
-        static PackageInfo Read(XDocument xml)
+        /// <summary>The package of a manifest, signed with the certificate (PEM text) when there is one.</summary>
+        static PackageInfo Read(XDocument xml, string certificate)
         {
             XNamespace android = "http://schemas.android.com/apk/res/android";
             var root = xml.Root;
@@ -68,12 +83,13 @@ namespace Android.Content.PM
                 PackageName = (string)root.Attribute("package"),
                 VersionName = (string)root.Attribute(android + "versionName"),
                 VersionCode = (int?)root.Attribute(android + "versionCode") ?? 0,
-                Signatures = new[] { appSignature }
+                Signatures = certificate == null ? new Signature[0] : new[] { new Signature(X509Certificate2.CreateFromPem(certificate).RawData) }
             };
         }
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => Manifest;
 
+        /// <summary>A package file is a zip holding AndroidManifest.xml and its signer's certificate, META-INF/CERT.pem.</summary>
         public PackageInfo GetPackageArchiveInfo(string archiveFilePath, PackageInfoFlags flags)
         {
             try
@@ -81,7 +97,8 @@ namespace Android.Content.PM
                 using (var zip = ZipFile.OpenRead(archiveFilePath))
                 {
                     var entry = zip.GetEntry("AndroidManifest.xml");
-                    return entry == null ? null : Read(XDocument.Load(entry.Open()));
+                    var certificate = zip.GetEntry("META-INF/CERT.pem");
+                    return entry == null ? null : Read(XDocument.Load(entry.Open()), certificate == null ? null : new StreamReader(certificate.Open()).ReadToEnd());
                 }
             }
             catch (InvalidDataException)

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace ZalnoTec.Tests
@@ -34,6 +36,30 @@ namespace ZalnoTec.Tests
             phone.Run("no");
             phone.Tap("<- (bar)");
             phone.WaitFor("[ObjetivoPage]");
+        }
+
+        /// <summary>Runs the command and returns what the phone prints on the console (the Android stand-in's requests to other apps) until it prints the text.</summary>
+        static string Printed(Phone phone, string command, string until)
+        {
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                phone.Run(command);
+                for (int i = 0; i < 50 && !printed.ToString().Contains(until); i++)
+                    phone.Run("show");
+            }
+            finally { Console.SetOut(console); }
+            return printed.ToString();
+        }
+
+        static Phone LoggedIn(Hub hub)
+        {
+            var phone = Phone.Configured(hub);
+            phone.Login("joao", "1234");
+            phone.WaitFor("[ObjetivoPage]");
+            return phone;
         }
 
         [Fact]
@@ -77,6 +103,38 @@ namespace ZalnoTec.Tests
             phone.WaitFor("Erro de comunicação com o HUB : nao.liberado");
             Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE FLAG_ENVIADO = 'S'"));
             Assert.Equal(0L, hub.Scalar("SELECT COUNT(*) FROM BOLETIM"));
+        }
+
+        [Fact]
+        public void UpdateIsOfferedForANewerVersionAndItsPackageIsHandedToTheInstaller()
+        {
+            using var hub = new Hub();
+            var phone = LoggedIn(hub);
+            hub.Scalar("UPDATE VERSAO_APK SET DCR_VERSAO = '1.0', NUM_VERSAO = 1");
+            phone.Run("menu");
+            phone.Tap("Procurar atualizações");
+            phone.WaitFor("O aplicativo já está na versão mais recente.");
+            phone.Run("no");
+
+            hub.Scalar("UPDATE VERSAO_APK SET DCR_VERSAO = '1.1', NUM_VERSAO = 2 WHERE CD_VERSAO = 2");
+            phone.Tap("Procurar atualizações");
+            phone.WaitFor("Nova versão disponível");
+            var printed = Printed(phone, "yes", "Install package");
+            Assert.Contains("Install package: file://" + Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk"), printed);
+        }
+
+        [Fact]
+        public void APackageSignedWithAnotherCertificateIsRefused()
+        {
+            using var hub = new Hub();
+            var phone = LoggedIn(hub);
+            hub.Scalar("UPDATE VERSAO_APK SET ARQUIVO = 'assinatura-errada.apk' WHERE CD_VERSAO = 2");
+            phone.Run("menu");
+            phone.Tap("Procurar atualizações");
+            phone.WaitFor("Nova versão disponível");
+            phone.Run("yes");
+            phone.WaitFor("Pacote de atualização inválido.");
+            Assert.False(File.Exists(Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk")));
         }
     }
 }
