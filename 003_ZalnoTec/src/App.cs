@@ -26,9 +26,9 @@ namespace ZalnoTec
             {
                 RETORNO_NORBEBEX = retorno;
 
-                // Only the first entry of return_obj is read, as the plot code; it must convert to
-                // an int or construction throws before any preferences are loaded.
-                int medicaoParcela = Convert.ToInt32(retorno.return_obj[0]);
+                // Only the first entry of return_obj is read, as the plot code. A reply without one
+                // (the map sync's) names no plot.
+                int medicaoParcela = retorno.return_obj?.FirstOrDefault() ?? 0;
 
                 string sql = @"SELECT 
                                 * 
@@ -45,9 +45,9 @@ namespace ZalnoTec
 
                 if (!p.isEmptyOrNull())
                 {
-                    // An already loaded measurement is kept; the measurement is read from the
-                    // database only when none is set yet.
-                    if (Respondendo.MEDICAO.isEmptyOrNull())
+                    // The plot's measurement is read from the database unless it is the one
+                    // already loaded.
+                    if (Respondendo.MEDICAO.isEmptyOrNull() || Respondendo.MEDICAO.CD_MEDICAO != p.CD_MEDICAO)
                     {
                         string sqlm = @"SELECT 
                                 * 

@@ -41,6 +41,8 @@ namespace Android.Net
 
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
 
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
         public override string ToString() => text;
     }
 

@@ -12,8 +12,12 @@ namespace ZalnoTec.Host
 {
     public static class Launcher
     {
-        /// <summary>Creates the app's [Application] class, then starts its MainLauncher activity.</summary>
-        public static void Start(string deviceFolder)
+        /// <summary>
+        /// Creates the app's [Application] class, then starts its MainLauncher activity. Extras (NAME=value) start the
+        /// app as another app or a notification does: a link in DATA is shared with the activity whose intent filter
+        /// takes its scheme and host; other extras go to MainActivity, as the app's own notification sends them.
+        /// </summary>
+        public static void Start(string deviceFolder, params string[] extras)
         {
             Directory.CreateDirectory(deviceFolder);
             Environment.SetEnvironmentVariable("HOME", deviceFolder);
@@ -25,8 +29,17 @@ namespace ZalnoTec.Host
             var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             application.OnCreate();
 
-            var launcher = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            application.StartActivity(new Intent(application, launcher));
+            var values = extras.Select(e => e.Split('=', 2)).ToDictionary(e => e[0], e => e.Length > 1 ? e[1] : "");
+            values.TryGetValue("DATA", out var link);
+            var activity = link != null ? types.First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => link.StartsWith(f.DataScheme + "://" + f.DataHost)))
+                : values.Count > 0 ? typeof(ZalnoTec.Droid.MainActivity)
+                : types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var intent = new Intent(application, activity);
+            if (link != null)
+                intent.SetData(Android.Net.Uri.Parse(link));
+            foreach (var extra in values)
+                intent.PutExtra(extra.Key, extra.Value);
+            application.StartActivity(intent);
         }
     }
 }

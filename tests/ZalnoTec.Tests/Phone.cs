@@ -21,14 +21,16 @@ namespace ZalnoTec.Tests
 
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "zalnotec-phone-" + Guid.NewGuid().ToString("N"));
 
-        public Phone()
+        /// <summary>A phone with a new device folder, or the app started again on a folder with intent extras (NAME=value).</summary>
+        public Phone(string folder = null, params string[] extras)
         {
+            Folder = folder ?? Folder;
             // The test's thread becomes the phone's main thread, without the test runner's context.
             SynchronizationContext.SetSynchronizationContext(null);
             var context = new PhoneContext("phone" + Interlocked.Increment(ref count));
             screen = context.LoadFromAssemblyName(new AssemblyName("Xamarin.Forms.Platform.Android")).GetType("Xamarin.Forms.Platform.Android.Screen");
             var launcher = context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("ZalnoTec.Host.Launcher");
-            launcher.GetMethod("Start").Invoke(null, new object[] { Folder });
+            launcher.GetMethod("Start").Invoke(null, new object[] { Folder, extras });
         }
 
         public string Text => (string)screen.GetProperty("Text").GetValue(null);

@@ -38,8 +38,8 @@ namespace ZalnoTec.Tests
             phone.WaitFor("[ObjetivoPage]");
         }
 
-        /// <summary>Runs the command and returns what the phone prints on the console (the Android stand-in's requests to other apps) until it prints the text.</summary>
-        static string Printed(Phone phone, string command, string until)
+        /// <summary>Runs the command and returns what the phone prints on the console (the Android stand-in's requests and toasts), waiting until it prints the text if one is given.</summary>
+        static string Printed(Phone phone, string command, string until = null)
         {
             var console = Console.Out;
             var printed = new StringWriter();
@@ -47,7 +47,7 @@ namespace ZalnoTec.Tests
             try
             {
                 phone.Run(command);
-                for (int i = 0; i < 50 && !printed.ToString().Contains(until); i++)
+                for (int i = 0; i < 50 && until != null && !printed.ToString().Contains(until); i++)
                     phone.Run("show");
             }
             finally { Console.SetOut(console); }
@@ -135,6 +135,57 @@ namespace ZalnoTec.Tests
             phone.Run("yes");
             phone.WaitFor("Pacote de atualização inválido.");
             Assert.False(File.Exists(Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk")));
+        }
+    
+        [Fact]
+        public void APlotPickedInTheGisAppOpensItsVariablesAfterTheGpsQuestion()
+        {
+            using var hub = new Hub();
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1001", "1002");
+            // A measurement opened before stays loaded; the picked plot belongs to another one.
+            phone.Tap("R2-P20-T010");
+            phone.WaitFor("[ParcelasPage]");
+            phone.Tap("<- (bar)");
+            phone.WaitFor("[ObjetivoPage]");
+
+            var request = Printed(phone, "tap " + phone.Number("toolbar: Norbebex"), "StartActivityForResult");
+            Assert.Contains("\"action\": \"SELECT\"", request);
+            Assert.Contains("90012", request);
+            phone.Run("result {\"success\":true,\"message\":\"\",\"return_obj\":[90012]}");
+            phone.WaitFor("GPS desligado");
+            phone.Run("no");
+            var screen = phone.WaitFor("[VariaveisPage]");
+            Assert.Contains("2 - Temporária", screen);
+            Assert.Contains("DECLIVIDADE", screen);
+        }
+
+        [Fact]
+        public void TheGisAppIsCalledFromThePlotListAndItsOtherAnswersAreHandled()
+        {
+            using var hub = new Hub();
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1001");
+            // The download's map sync is still waiting: its answer names no plot.
+            Assert.DoesNotContain("Toast", Printed(phone, "result {\"success\":true,\"message\":\"\",\"return_obj\":[]}"));
+            phone.WaitFor("[ObjetivoPage]");
+
+            phone.Tap("R1-P10-T001");
+            phone.WaitFor("[ParcelasPage]");
+            Assert.Contains("CD_PARCELA IN (0,90011,90012,90013)", Printed(phone, "tap " + phone.Number("toolbar: Norbebex"), "StartActivityForResult"));
+            Assert.Contains("Toast: Nenhuma parcela", Printed(phone, "result {\"success\":false,\"message\":\"Nenhuma parcela\",\"return_obj\":[]}"));
+            phone.Run("context " + phone.Number("2 - Temporária"));
+            Assert.Contains("CD_PARCELA = 90012", Printed(phone, "tap " + phone.Number("Abrir no mapa"), "StartActivityForResult"));
+            Assert.Contains("Toast: Erro geral", Printed(phone, "cancel"));
+        }
+
+        [Fact]
+        public void AnIntentWithAPlotStartsTheAppOnIt()
+        {
+            using var hub = new Hub();
+            var folder = Phone.WithOrders(hub, "joao", "1234", "1001").Folder;
+
+            var phone = new Phone(folder, "CD_MEDICAO_PARCELA=50012");
+            Assert.Contains("2 - Temporária", phone.WaitFor("[VariaveisPage]"));
+            new Phone(folder, "DATA=norbebexanalitycs://cdusosolo?id=3101").WaitFor("[ObjetivoPage]");
         }
     }
 }
