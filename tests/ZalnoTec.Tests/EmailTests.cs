@@ -52,8 +52,8 @@ namespace ZalnoTec.Tests
             {
                 var phone = FinalizedPlotToSend(hub);
                 phone.Tap("button: Enviar medições");
-                phone.WaitFor("Aguarde");
-                phone.Run("show");
+                // The unit is skipped: the loading page closes on the list, still to send.
+                Assert.Contains("1 - Temporária", phone.WaitFor("[EnviarDadosPage]"));
 
                 Assert.Equal(0L, hub.Scalar("SELECT COUNT(*) FROM BOLETIM"));
                 Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE FLAG_ENVIADO = 'S'"));
