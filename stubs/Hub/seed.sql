@@ -205,3 +205,85 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50032, 5003, 6003, 90032, '2', '-48.121200', '-23.451000', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
  (50041, 5004, 6004, 90041, '1', '-47.061500', '-22.906600', 'Auditoria',  1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
  (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+
+-- Recording variables, the results list, validation and cubing: order 1020 (stand R3-P30-T020 with
+-- attribute items, limits, intensity rules and previous results; stand R3-P30-T021 with the
+-- neural-network rule and a mandatory photo) and order 1021 (cubing of R3-P30-T022).
+INSERT INTO ORDEM_SERVICO VALUES (1020, 7, 'I', 'N', 'Inventário com atributos', 220, 'IAT 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1020', 'norbebex_analytics_17');
+INSERT INTO ORDEM_SERVICO VALUES (1021, 7, 'I', 'N', 'Cubagem rigorosa', 221, 'CUB 2026', '2026-07-10', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1021', 'norbebex_analytics_17');
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7020, 3120, 1, 'R3', 'P30', 'T020', 'Fazenda Três Rios', 1, 1, 20.0, '2019-09-01', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7021, 3121, 1, 'R3', 'P30', 'T021', 'Fazenda Três Rios', 1, 1, 21.0, '2019-09-01', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7022, 3122, 1, 'R3', 'P30', 'T022', 'Fazenda Três Rios', 1, 1, 22.0, '2019-09-01', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A');
+-- 520: a plot radius skipped through SPP_FORMA_TAMANHO, a plot variable, quality as buttons (group
+-- 200), health as a picker (group 201), DAP (the dominant variable) and ALTURA, asked only where an
+-- intensity rule's attribute was recorded on the tree. 522: neural network, photo required.
+-- 521: cubing, with the total height and the section height and diameter (level 5).
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9300, 1, 2, 'Parcela', 'V', 'N', 230, 'RAIO',        'm',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Raio da parcela', 'N', 1, 'G', 'N'),
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9301, 2, 2, 'Parcela', 'V', 'N', 231, 'DECLIVIDADE', '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 2, 'G', 'N'),
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9302, 3, 1, 'Árvore',  'G', 'B', 200, 'QUALIDADE',   NULL, 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Qualidade do fuste', 'N', 3, 'G', 'N'),
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9303, 4, 1, 'Árvore',  'G', 'N', 201, 'SANIDADE',    NULL, 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Sanidade', 'N', 4, 'G', 'N'),
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9304, 5, 1, 'Árvore',  'V', 'N', 232, 'DAP',         'cm', 'N', 'S', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 5, 'G', 'N'),
+ (520, 4, 'INV', 'Inventário com atributos', 'IAT', 9305, 6, 1, 'Árvore',  'V', 'N', 233, 'ALTURA',      'm',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 6, 'G', 'N'),
+ (522, 4, 'INV', 'Inventário redes neurais', 'IRN', 9320, 1, 1, 'Árvore', 'G', 'B', 200, 'QUALIDADE',   NULL, 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Qualidade do fuste', 'N', 1, 'G', 'S'),
+ (522, 4, 'INV', 'Inventário redes neurais', 'IRN', 9321, 2, 1, 'Árvore', 'V', 'N', 232, 'DAP',         'cm', 'N', 'S', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'S'),
+ (522, 4, 'INV', 'Inventário redes neurais', 'IRN', 9322, 3, 1, 'Árvore', 'V', 'N', 233, 'ALTURA',      'm',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 3, 'G', 'S'),
+ (521, 4, 'INV', 'Cubagem rigorosa', 'CUB', 9310, 1, 1, 'Árvore', 'V', 'N', 232, 'DAP',   'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (521, 4, 'INV', 'Cubagem rigorosa', 'CUB', 9311, 2, 1, 'Árvore', 'V', 'N', 235, 'HT',    'm',  'S', 'N', 'N', 'S', 'N', 0, 'N', 'Altura total', 'N', 2, 'G', 'N'),
+ (521, 4, 'INV', 'Cubagem rigorosa', 'CUB', 9312, 3, 5, 'Seção',  'V', 'N', 236, 'HSEC',  'm',  'S', 'N', 'S', 'N', 'N', 0, 'N', 'Altura da seção', 'N', 3, 'G', 'N'),
+ (521, 4, 'INV', 'Cubagem rigorosa', 'CUB', 9313, 4, 5, 'Seção',  'V', 'N', 237, 'DSEC',  'cm', 'N', 'N', 'N', 'N', 'S', 0, 'N', 'Diâmetro da seção', 'N', 4, 'G', 'N');
+INSERT INTO app.SPP_OPERACOES VALUES
+ (220, 220, 'Inventário 400 m²', 220, 520, 'IAT', 220, 400, 'N', 'S'),
+ (221, 221, 'Cubagem',           221, 521, 'CUB', 221, 400, 'N', 'S'),
+ (222, 222, 'Inventário 400 m²', 222, 522, 'IRN', 220, 400, 'N', 'S');
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5020, 6020, 220, 520, 'IAT', 220, 'IAT 2026', 1020, 'Inventário com atributos', 7020, 3120, 'R3', 'P30', 'T020', 2, 0, '2026-07-01', 'N', 31, 210, 'N', 17),
+ (5021, 6021, 222, 522, 'IRN', 220, 'IAT 2026', 1020, 'Inventário redes neurais', 7021, 3121, 'R3', 'P30', 'T021', 1, 0, '2026-07-01', 'N', 31, 210, 'N', 17),
+ (5022, 6022, 221, 521, 'CUB', 221, 'CUB 2026', 1021, 'Cubagem rigorosa',         7022, 3122, 'R3', 'P30', 'T022', 1, 0, '2026-07-10', 'S', 31, 210, 'N', 17);
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50200, 5020, 6020, 90200, '1', '-47.081200', '-22.926400', 'Temporária', 1, 'Circular', 'F', 220, 400, 0, 'N', 'N', 'I', NULL),
+ (50201, 5020, 6020, 90201, '2', '-47.082100', '-22.927100', 'Permanente', 1, 'Circular', 'F', 220, 400, 0, 'N', 'S', 'I', NULL),
+ (50210, 5021, 6021, 90210, '1', '-47.083000', '-22.927900', 'Temporária', 1, 'Circular', 'F', 220, 400, 0, 'N', 'N', 'I', NULL),
+ (50220, 5022, 6022, 90220, '1', '-47.084000', '-22.928900', 'Cubagem',    1, 'Circular', 'F', 221, 400, 0, 'N', 'N', 'I', NULL);
+INSERT INTO app.SPP_FORMA_TAMANHO VALUES (200, 1, 2, 'Circular', 'F', 230, 'Raio', 220, 400);
+CREATE TABLE IF NOT EXISTS app.SPP_GRUPOS_ATRIBUTOS (
+    CD_GRUPO_ATRIBUTO INTEGER PRIMARY KEY NOT NULL, CD_GRUPO INTEGER, ID_COLETOR INTEGER,
+    NOM_GRUPO_ATRIBUTO TEXT, FLAG_FUSTE TEXT, VLR_NOTA REAL);
+CREATE TABLE IF NOT EXISTS app.SPP_GRUPOS_FUNCIONAIS (
+    CD_ASSOC_GR_FUNCIONAL INTEGER, CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER);
+CREATE TABLE IF NOT EXISTS app.SPP_ITENS_MED_INTENSIDADE (
+    CD_ITENS_MED_INTENSIDADE INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, FLAG_ORIGEM TEXT,
+    CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER, FLAG_TIPO TEXT, VLR_FATOR REAL,
+    FLAG_OBRIGATORIO TEXT, CD_NIVEL INTEGER);
+CREATE TABLE IF NOT EXISTS app.SPP_LIMITES_VALIDACOES (
+    CD_LIMITE_VALIDACAO INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, CD_VARIAVEL INTEGER,
+    NUM_LIMITE_INF REAL, NUM_LIMITE_SUP REAL, NUM_LIMITE_AVISO_INF REAL, NUM_LIMITE_AVISO_SUP REAL,
+    CD_GRUPO_FUNCIONAL INTEGER, CD_OCORRENCIA_CAMPO INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
+CREATE TABLE IF NOT EXISTS app.SPP_CLASSIFICACOES (
+    CD_CLASSIFICACAO INTEGER, CD_ITENS_MEDICAO INTEGER, ORIGEM TEXT, VALOR_INICIO INTEGER,
+    VALOR_FIM INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
+CREATE TABLE IF NOT EXISTS app.SPP_CONFIG_SECOES (
+    CD_CONFIG_SECAO INTEGER PRIMARY KEY NOT NULL, CD_OBJETIVO_MEDICAO INTEGER, NUM_SEQ INTEGER,
+    VLR_ALTURA TEXT, FLAG_RELATIVO TEXT);
+-- Attributes (key, group, collector code, name, forked stem): a forked stem adds a stem to the tree.
+INSERT INTO app.SPP_GRUPOS_ATRIBUTOS VALUES
+ (200, 200, 10, 'Normal', 'N', 0), (201, 200, 11, 'Bifurcada', 'S', 0), (202, 200, 12, 'Quebrada', 'N', 0),
+ (210, 201, 20, 'Sadia', 'N', 0), (211, 201, 21, 'Doente', 'N', 0), (212, 201, 22, 'Morta', 'N', 0);
+-- Functional groups: 200 = broken trees, 201 = healthy trees.
+INSERT INTO app.SPP_GRUPOS_FUNCIONAIS VALUES (200, 200, 202), (201, 201, 210);
+-- ALTURA: on the dominant trees among the normal ones (one per 200 m²), and mandatory on broken
+-- trees (at least 1); on 522, the neural network's trees among the normal ones.
+INSERT INTO app.SPP_ITENS_MED_INTENSIDADE VALUES
+ (200, 9305, 'G', NULL, 200, 'H', 200, 'N', 1),
+ (201, 9305, 'F', 200, NULL, 'F', 1, 'S', 1),
+ (202, 9322, 'G', NULL, 200, 'N', 100, 'N', 1);
+-- DAP: refused at or below 5 and at or above 50, confirmed below 10 and above 40.
+INSERT INTO app.SPP_LIMITES_VALIDACOES VALUES (200, 9304, 232, 5, 50, 10, 40, 200, NULL, 'N');
+-- Previous measurement of tree 1 on plot 2: DAP 30 (a smaller one asks), healthy (a change of
+-- class with no transition rule is noted).
+INSERT INTO app.SPP_RESULTADO_ANTERIOR_VAR VALUES (5020, 6020, 90201, 1, 1, 1, 9304, 30, '>', 1, 'N');
+INSERT INTO app.SPP_RESULTADO_ANTERIOR_GC VALUES (5020, 6020, 90201, 1, 1, 1, 9303, 210, 0, 'N');
+INSERT INTO app.SPP_CLASSIFICACOES VALUES (200, 9303, 'F', 201, 201, 'N');
+-- Cubing sections: the first at 1 m, then at 50% and 100% of the total height.
+INSERT INTO app.SPP_CONFIG_SECOES VALUES (200, 521, 1, '1', 'N'), (201, 521, 2, '50', 'S'), (202, 521, 3, '100', 'S');
