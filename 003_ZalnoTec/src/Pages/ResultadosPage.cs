@@ -68,6 +68,7 @@ namespace ZalnoTec.Pages
                                      and   CD_MEDICAO         = {2}                    
                                      and   NUM_FILA           = {3}
                                      and   NUM_ARVORE        == {4}    
+                                     and   CD_NIVEL not in (2, 3)
                                     ";
                 sql = string.Format(sql, res.CD_MEDICAO_PLANTIO, res.CD_PARCELA, res.CD_MEDICAO, res.NUM_FILA, res.NUM_ARVORE);
                 App.Database.ExecuteEscalar<SPP_RESULTADOS2>(sql);
@@ -89,6 +90,7 @@ namespace ZalnoTec.Pages
                                      and   CD_MEDICAO         = {2}                    
                                      and   NUM_FILA           = {3}
                                      and   NUM_ARVORE        >= {4}    
+                                     and   CD_NIVEL not in (2, 3)
                                     ";
                 sql = string.Format(sql, res.CD_MEDICAO_PLANTIO, res.CD_PARCELA, res.CD_MEDICAO, res.NUM_FILA, res.NUM_ARVORE);
                 // This runs after the delete, so the ">=" range cannot touch the removed row
@@ -144,10 +146,12 @@ namespace ZalnoTec.Pages
 
                     nov.NUM_SECAO = nov.NUM_SECAO + 1;
                     App.Database.Save(nov);
-                    if (resultadogrupo != null)
-                    {
-                        App.Database.Save(resultadogrupo);
-                    }
+                }
+                // The list rows of those sections move up with them.
+                foreach (var grupo in App.Database.Get<SPP_RESULTADOS_LIST_GROUP>().Where(a => a.CD_MEDICAO == res.CD_MEDICAO && a.CD_MEDICAO_PARCELA == res.CD_MEDICAO_PARCELA && a.NUM_FILA == res.NUM_FILA && a.NUM_ARVORE == res.NUM_ARVORE && a.NUM_SECAO >= res.NUM_SECAO).ToList())
+                {
+                    grupo.NUM_SECAO = grupo.NUM_SECAO + 1;
+                    App.Database.Save(grupo);
                 }
                 #endregion
 
@@ -199,6 +203,7 @@ namespace ZalnoTec.Pages
                                      and   CD_MEDICAO         = {2}                    
                                      and   NUM_FILA           = {3}
                                      and   NUM_ARVORE        >= {4}    
+                                     and   CD_NIVEL not in (2, 3)
                                     ";
                 sqla = string.Format(sqla, res.CD_MEDICAO_PLANTIO, res.CD_PARCELA, res.CD_MEDICAO, res.NUM_FILA, res.NUM_ARVORE);
                 App.Database.ExecuteEscalar<SPP_RESULTADOS2>(sqla);
@@ -1030,6 +1035,8 @@ namespace ZalnoTec.Pages
         {
             //metodo que valida o botão de finalizar medição, setando as variaveis finalizarMedicaoDominante,finalizarMedicaoFixoRelativa,finalizarMedicaoNivel3,finalizarMedicaoNeurais,finalizarMedicaoFotos como false ou mensagemValidacaoErro = true caso tenha erro
             //e mensagemValidacaoSucesso = true caso seja validado medições
+            mensagemValidacaoSucesso = false;
+            mensagemValidacaoErro = false;
             try
             {
 

@@ -758,7 +758,7 @@ namespace ZalnoTec.Pages
             var medicaoParcela = variaveisPageBO.getSppMedicoesParcela(salvaId);
             if (!medicaoParcela.isEmptyOrNull())
             {
-                if (medicaoParcela.RemedicaoTipo == "Cubagem")
+                if (medicaoParcela.RemedicaoTipo == AppResources.cubing)
                 {
                     ToolbarItems.Remove(btnRedeNeural);
                     ToolbarItems.Remove(btnVisualizar);
@@ -1001,7 +1001,7 @@ namespace ZalnoTec.Pages
                         }
 
                     }
-                    else
+                    else if (pkListaValores.SelectedItem != null)
                     {
                         alterText = true;
                         pkListaValores.SelectedItem = null;
@@ -1019,7 +1019,8 @@ namespace ZalnoTec.Pages
         /// <summary>
         /// Marks every result of the parcel finished, with the operation and plot size of the
         /// current operation. All rows get the first row's start time and a common end time. The
-        /// parcel is flagged finished, and the measurement's real parcel count goes up by one.
+        /// parcel is flagged finished, and the measurement's real parcel count is the number of its
+        /// finished parcels.
         /// </summary>
         public bool ClickaFinalizar()
         {
@@ -1071,8 +1072,9 @@ namespace ZalnoTec.Pages
             status.FLAG_FINALIZADO = "S";
             try
             {
-                App.Respondendo.MEDICAO.NUM_PARCELAS_REAL = App.Respondendo.MEDICAO.NUM_PARCELAS_REAL + 1;
                 App.Database.UpdateTable<SPP_MEDICOES_PARCELAS>(status);
+                // The finished plots are counted, so a reopened plot finished again counts once.
+                App.Respondendo.MEDICAO.NUM_PARCELAS_REAL = App.Database.Get<SPP_MEDICOES_PARCELAS>().Where(p => p.CD_MEDICAO_PLANTIO == App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO && p.FLAG_FINALIZADO == "S").Count();
                 var queryUpdateMedicoes = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + App.Respondendo.MEDICAO.NUM_PARCELAS_REAL.ToString() + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO.ToString();
 
                 App.Database.UpdateTable<SPP_RESULTADOS2>(resultados2);
@@ -1161,8 +1163,9 @@ namespace ZalnoTec.Pages
             item = ITENS[pos];
 
             // An optional variable left blank is not an error. Any answer stored earlier for this
-            // exact tree position is deleted, and the walk may continue.
-            if (!_PERGUNTAOBRIGATORIA && item.FLAG_ORIGEM_ITEM_MEDICAO == FLAG_ORIGEM_ITEM_MEDICAO_VALUES.variavel && String.IsNullOrWhiteSpace(eRespostaVariavelTexto.Text))
+            // exact tree position is deleted, and the walk may continue. The cubing total height
+            // is required below.
+            if (!_PERGUNTAOBRIGATORIA && item.FLAG_ORIGEM_ITEM_MEDICAO == FLAG_ORIGEM_ITEM_MEDICAO_VALUES.variavel && item.FLAG_CUB_ALT_TOTAL != FLAG_VALUES.S && String.IsNullOrWhiteSpace(eRespostaVariavelTexto.Text))
             {
                 int cdPlantio = objetivo.CD_PLANTIO;
                 DeletaResultado2(cdPlantio, App.Respondendo.MEDICAO.CD_MEDICAO, App.Respondendo.PARCELA.CD_PARCELA, App.Respondendo.Arvore, App.Respondendo.Secao, App.Respondendo.Fila, App.Respondendo.Fuste, item.CD_ITENS_MEDICAO);
@@ -2326,7 +2329,7 @@ namespace ZalnoTec.Pages
             }
 
             //Todos os dados enviados nao sao editaveis
-            if (App.Respondendo.PARCELA.FLAG_FINALIZADO == "S" || App.Respondendo.PARCELA.FLAG_FINALIZADO == FLAG_ACAO_PARCELA_VALUES.remove)
+            if (App.Respondendo.PARCELA.FLAG_FINALIZADO == "S" || App.Respondendo.PARCELA.FLAG_ACAO_PARCELA == FLAG_ACAO_PARCELA_VALUES.remove)
             {
                 try
                 {
