@@ -1035,8 +1035,6 @@ namespace ZalnoTec.Pages
         {
             //metodo que valida o botão de finalizar medição, setando as variaveis finalizarMedicaoDominante,finalizarMedicaoFixoRelativa,finalizarMedicaoNivel3,finalizarMedicaoNeurais,finalizarMedicaoFotos como false ou mensagemValidacaoErro = true caso tenha erro
             //e mensagemValidacaoSucesso = true caso seja validado medições
-            mensagemValidacaoSucesso = false;
-            mensagemValidacaoErro = false;
             try
             {
 
