@@ -157,6 +157,48 @@ CREATE TABLE app.SPP_ITENS_MED_TOTALIZADOR (
     VLR_ORDEM_CALCULO INTEGER, NOME_TOTALIZADOR TEXT, ID_NOME_FUNCAO TEXT, OPERADOR_CONSTANTE TEXT,
     VLR_CONSTANTE REAL, OPERADOR_TOTALIZADOR TEXT, CD_ITEM_MED_TOTALIZADOR_CALC INTEGER);
 CREATE TABLE app.CFG_EMAIL_LOG (CD_USUARIO INTEGER, DCR_EMAIL TEXT, INV TEXT, QLD TEXT);
+-- Tables of the research plots, the attribute groups and the rules on the items (functional
+-- groups, intensity, limits, class transitions, cubing sections), quality orders and removal motives.
+CREATE TABLE app.SPP_EXPERIMENTO_PARCELA (
+    CD_MEDICAO_PARCELA INTEGER PRIMARY KEY NOT NULL, CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER,
+    CD_PARCELA INTEGER, NOME_BLOCO TEXT, NOME_TRATAMENTO TEXT, NRO_PARCELA TEXT, DESC_PARCELA TEXT,
+    CD_EXP_TRATAMENTO INTEGER, SEQ INTEGER, FLAG_SINGLE_TREE TEXT);
+CREATE TABLE app.SPP_EXP_TRATAMENTO_DADOS (
+    CD_EXP_TRATAMENTO_DADO INTEGER PRIMARY KEY NOT NULL, CD_EXP_TRATAMENTO INTEGER, NOME_VARIAVEL TEXT,
+    TXT_VARIAVEL TEXT, VLR_VARIAVEL REAL);
+CREATE TABLE app.SPP_GRUPOS_ATRIBUTOS (
+    CD_GRUPO_ATRIBUTO INTEGER PRIMARY KEY NOT NULL, CD_GRUPO INTEGER, ID_COLETOR INTEGER,
+    NOM_GRUPO_ATRIBUTO TEXT, FLAG_FUSTE TEXT, VLR_NOTA REAL);
+CREATE TABLE app.SPP_GRUPOS_FUNCIONAIS (
+    CD_ASSOC_GR_FUNCIONAL INTEGER, CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER);
+CREATE TABLE app.SPP_ITENS_MED_INTENSIDADE (
+    CD_ITENS_MED_INTENSIDADE INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, FLAG_ORIGEM TEXT,
+    CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER, FLAG_TIPO TEXT, VLR_FATOR REAL,
+    FLAG_OBRIGATORIO TEXT, CD_NIVEL INTEGER);
+CREATE TABLE app.SPP_LIMITES_VALIDACOES (
+    CD_LIMITE_VALIDACAO INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, CD_VARIAVEL INTEGER,
+    NUM_LIMITE_INF REAL, NUM_LIMITE_SUP REAL, NUM_LIMITE_AVISO_INF REAL, NUM_LIMITE_AVISO_SUP REAL,
+    CD_GRUPO_FUNCIONAL INTEGER, CD_OCORRENCIA_CAMPO INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
+CREATE TABLE app.SPP_CLASSIFICACOES (
+    CD_CLASSIFICACAO INTEGER, CD_ITENS_MEDICAO INTEGER, ORIGEM TEXT, VALOR_INICIO INTEGER,
+    VALOR_FIM INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
+CREATE TABLE app.SPP_CONFIG_SECOES (
+    CD_CONFIG_SECAO INTEGER PRIMARY KEY NOT NULL, CD_OBJETIVO_MEDICAO INTEGER, NUM_SEQ INTEGER,
+    VLR_ALTURA TEXT, FLAG_RELATIVO TEXT);
+CREATE TABLE app.SPP_ORDEM_SERVICO_QUALI (
+    CD_ORDEM_SERVICO INTEGER, CD_UNIDADE_GESTAO INTEGER, CD_PROCESSO INTEGER, CD_FORNECEDOR INTEGER,
+    NOME_FORNECEDOR TEXT, DCR_ORDEM_SERVICO TEXT, ABREV_UNIDADE_GESTAO TEXT);
+CREATE TABLE app.PLA_OPERACAO_PROGRAMADA (
+    ID INTEGER, CD_OPERACAO_PROGRAMADA INTEGER, CD_ORDEM_SERVICO INTEGER, CD_OPERACAO INTEGER,
+    CD_PROCESSO INTEGER, CD_USO_SOLO INTEGER, CD_UNIDADE_GESTAO INTEGER);
+CREATE TABLE app.CFG_REGIAO_PROJETO (CD_REGIAO_PROJETO INTEGER, ID_REGIAO TEXT, ID_PROJETO TEXT);
+CREATE TABLE app.SPP_MOTIVOS_ANULACOES (CD_MOTIVO_ANULACAO INTEGER, DCR_MOTIVO_ANULACAO TEXT);
+-- The system configuration; CD_ORDEM_SERVICO is the hub's own column: the download keeps a row
+-- only for its order.
+CREATE TABLE app.SPP_CONFIG_SISTEMA (
+    FLAG_MOBILE_ENVIA_EMAIL_BKP TEXT, CD_CONFIG_SISTEMA TEXT, CD_LISTA_VAR_DOMINANTE TEXT,
+    CD_LISTA_VAR_ALTURA TEXT, FLAG_TIPO_COORDENADA TEXT, FLAG_MOB_APRESENTACAO_VAR TEXT,
+    CD_ORDEM_SERVICO INTEGER);
 
 -- Stands (CD_PLANTIO); 7001 is measured by orders 1001 and 1003.
 INSERT INTO app.SPP_PLANTIOS VALUES
@@ -207,12 +249,6 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (51011, 5101, 6101, 91011, '1', '-50.010000', '-26.200000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
 
 ------------------------------------------------------------------------------------------------
--- Research plots (order 1040): measurement 5040 of stand 7040 has four experiment plots in two
--- blocks. Plots 1-3 are single-tree (one tree each, collected on one screen in block, treatment
--- and sequence order); plot 4 is not. The objective's tree items: DAP with limits (refused at or
--- beyond 5/80, confirmed between 5-10 and 60-80), the health attribute (codes 1 and 12) and the
--- height, asked (and then mandatory) only on a healthy tree.
-------------------------------------------------------------------------------------------------
 -- Plot lists and quality mode: order 1010 (inventory) has a plain measurement with a finished
 -- and a remeasured plot (5010), a finished measurement of another stand and inventory type
 -- (5011), research plots in two blocks (5012) and a stand-level (level 3) measurement (5013).
@@ -222,17 +258,48 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
 ------------------------------------------------------------------------------------------------
 INSERT INTO ORDEM_SERVICO VALUES (1010, 7, 'I', 'N', 'Inventário de parcelas', 14, 'IPP 2026', '2026-02-20', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1010', 'norbebex_analytics_17');
 INSERT INTO ORDEM_SERVICO VALUES (1011, 7, 'Q', 'S', 'Auditoria de parcelas', 15, 'QLD 2026', '2026-05-20', 'Equipe Norte', 31, 'UGN', 5, 'QLD', 'mk-1011', 'norbebex_analytics_17');
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7010, 3110, 1, 'R3', 'P30', 'T010', 'Fazenda Ipê', 1, 1, 21.0, '2019-09-10', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7011, 3111, 1, 'R3', 'P31', 'T011', 'Fazenda Ipê', 1, 1, 16.5, '2020-03-02', '3x2', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A'),
+ (7012, 3112, 1, 'R3', 'P31', 'T012', 'Fazenda Ipê', 1, 1, 12.0, '2021-01-15', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A');
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9200, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',    'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
+ (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9201, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
+ (511, 4, 'INV', 'Inventário final',       'IFI', 9210, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (512, 4, 'INV', 'Inventário de talhão',   'ITA', 9220, 1, 3, 'Talhão',  'V', 'N', 32, 'IDADE',       'anos', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Idade do talhão', 'N', 1, 'G', 'N'),
+ (513, 5, 'QLD', 'Auditoria de parcelas',  'AUP', 9230, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N');
+INSERT INTO app.SPP_OPERACOES VALUES (100, 100, 'Auditoria de parcelas', 100, 513, 'AUP', 1, 400, 'S', 'S');
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5010, 6010, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T010', 3, 1, '2026-02-20', 'N', 31, 210, 'N', 17),
+ (5011, 6011, 100, 511, 'IFI', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T011', 1, 1, '2026-02-21', 'N', 31, 210, 'N', 17),
+ (5012, 6012, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T011', 3, 1, '2026-02-22', 'N', 31, 210, 'N', 17),
+ (5013, 6013, 100, 512, 'ITA', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T010', 1, 0, '2026-02-23', 'N', 31, 210, 'N', 17),
+ (5014, 6014, 100, 513, 'AUP', 15, 'QLD 2026', 1011, 'Auditoria de parcelas', 7012, 3112, 'R3', 'P31', 'T012', 1, 0, '2026-05-20', 'N', 31, 210, 'N', 17);
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50100, 5010, 6010, 90100, '1', '-47.100100', '-22.950100', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50101, 5010, 6010, 90101, '2', '-47.100900', '-22.950800', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50102, 5010, 6010, 90102, '3', '-47.101700', '-22.951500', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
+ (50110, 5011, 6011, 90110, '1', '-47.110200', '-22.960300', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50120, 5012, 6012, 90120, '1', '-47.111000', '-22.961000', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50121, 5012, 6012, 90121, '2', '-47.111800', '-22.961700', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
+ (50122, 5012, 6012, 90122, '3', '-47.112600', '-22.962400', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
+ (50130, 5013, 6013, 90130, 'NIVEL 3', '-47.100500', '-22.950500', 'Talhão', 1, 'NIVEL 3', 'F', 1, 0, 0, 'N', 'N', 'I', NULL),
+ (50140, 5014, 6014, 90140, '1', '-47.120100', '-22.970100', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
+INSERT INTO app.SPP_EXPERIMENTO_PARCELA VALUES
+ (50120, 5012, 6012, 90120, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N'),
+ (50121, 5012, 6012, 90121, 'B1', 'Adubado',    '102', 'Adubação NPK', 101, 2, 'N'),
+ (50122, 5012, 6012, 90122, 'B2', 'Testemunha', '201', 'Sem adubação', 100, 3, 'N'),
+ (50140, 5014, 6014, 90140, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N');
+INSERT INTO app.SPP_ORDEM_SERVICO_QUALI VALUES (1011, 31, 5, 210, 'Equipe Norte', 'Auditoria de parcelas', 'UGN');
+INSERT INTO app.PLA_OPERACAO_PROGRAMADA VALUES (100, 100, 1011, 100, 5, 3101, 31);
+INSERT INTO app.CFG_REGIAO_PROJETO VALUES (100, 'R1', 'P10'), (101, 'R3', 'P31');
+INSERT INTO app.SPP_MOTIVOS_ANULACOES VALUES (100, 'Parcela inacessível'), (101, 'Área cortada');
 
-CREATE TABLE IF NOT EXISTS app.SPP_EXPERIMENTO_PARCELA (
-    CD_MEDICAO_PARCELA INTEGER PRIMARY KEY NOT NULL, CD_MEDICAO INTEGER, CD_MEDICAO_PLANTIO INTEGER,
-    CD_PARCELA INTEGER, NOME_BLOCO TEXT, NOME_TRATAMENTO TEXT, NRO_PARCELA TEXT, DESC_PARCELA TEXT,
-    CD_EXP_TRATAMENTO INTEGER, SEQ INTEGER, FLAG_SINGLE_TREE TEXT);
-CREATE TABLE IF NOT EXISTS app.SPP_EXP_TRATAMENTO_DADOS (
-    CD_EXP_TRATAMENTO_DADO INTEGER PRIMARY KEY NOT NULL, CD_EXP_TRATAMENTO INTEGER, NOME_VARIAVEL TEXT,
-    TXT_VARIAVEL TEXT, VLR_VARIAVEL REAL);
+------------------------------------------------------------------------------------------------
 -- Recording variables, the results list, validation and cubing: order 1020 (stand R3-P30-T020 with
 -- attribute items, limits, intensity rules and previous results; stand R3-P30-T021 with the
 -- neural-network rule and a mandatory photo) and order 1021 (cubing of R3-P30-T022).
+------------------------------------------------------------------------------------------------
 INSERT INTO ORDEM_SERVICO VALUES (1020, 7, 'I', 'N', 'Inventário com atributos', 220, 'IAT 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1020', 'norbebex_analytics_17');
 INSERT INTO ORDEM_SERVICO VALUES (1021, 7, 'I', 'N', 'Cubagem rigorosa', 221, 'CUB 2026', '2026-07-10', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1021', 'norbebex_analytics_17');
 INSERT INTO app.SPP_PLANTIOS VALUES
@@ -271,20 +338,77 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50210, 5021, 6021, 90210, '1', '-47.083000', '-22.927900', 'Temporária', 1, 'Circular', 'F', 220, 400, 0, 'N', 'N', 'I', NULL),
  (50220, 5022, 6022, 90220, '1', '-47.084000', '-22.928900', 'Cubagem',    1, 'Circular', 'F', 221, 400, 0, 'N', 'N', 'I', NULL);
 INSERT INTO app.SPP_FORMA_TAMANHO VALUES (200, 1, 2, 'Circular', 'F', 230, 'Raio', 220, 400);
-CREATE TABLE IF NOT EXISTS app.SPP_GRUPOS_ATRIBUTOS (
-    CD_GRUPO_ATRIBUTO INTEGER PRIMARY KEY NOT NULL, CD_GRUPO INTEGER, ID_COLETOR INTEGER,
-    NOM_GRUPO_ATRIBUTO TEXT, FLAG_FUSTE TEXT, VLR_NOTA REAL);
-CREATE TABLE IF NOT EXISTS app.SPP_GRUPOS_FUNCIONAIS (
-    CD_ASSOC_GR_FUNCIONAL INTEGER, CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER);
-CREATE TABLE IF NOT EXISTS app.SPP_ITENS_MED_INTENSIDADE (
-    CD_ITENS_MED_INTENSIDADE INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, FLAG_ORIGEM TEXT,
-    CD_GRUPO_FUNCIONAL INTEGER, CD_GRUPO_ATRIBUTO INTEGER, FLAG_TIPO TEXT, VLR_FATOR REAL,
-    FLAG_OBRIGATORIO TEXT, CD_NIVEL INTEGER);
-CREATE TABLE IF NOT EXISTS app.SPP_LIMITES_VALIDACOES (
-    CD_LIMITE_VALIDACAO INTEGER PRIMARY KEY NOT NULL, CD_ITENS_MEDICAO INTEGER, CD_VARIAVEL INTEGER,
-    NUM_LIMITE_INF REAL, NUM_LIMITE_SUP REAL, NUM_LIMITE_AVISO_INF REAL, NUM_LIMITE_AVISO_SUP REAL,
-    CD_GRUPO_FUNCIONAL INTEGER, CD_OCORRENCIA_CAMPO INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
+-- Attributes (key, group, collector code, name, forked stem): a forked stem adds a stem to the tree.
+INSERT INTO app.SPP_GRUPOS_ATRIBUTOS VALUES
+ (200, 200, 10, 'Normal', 'N', 0), (201, 200, 11, 'Bifurcada', 'S', 0), (202, 200, 12, 'Quebrada', 'N', 0),
+ (210, 201, 20, 'Sadia', 'N', 0), (211, 201, 21, 'Doente', 'N', 0), (212, 201, 22, 'Morta', 'N', 0);
+-- Functional groups: 200 = broken trees, 201 = healthy trees.
+INSERT INTO app.SPP_GRUPOS_FUNCIONAIS VALUES (200, 200, 202), (201, 201, 210);
+-- ALTURA: on the dominant trees among the normal ones (one per 200 m²), and mandatory on broken
+-- trees (at least 1); on 522, the neural network's trees among the normal ones.
+INSERT INTO app.SPP_ITENS_MED_INTENSIDADE VALUES
+ (200, 9305, 'G', NULL, 200, 'H', 200, 'N', 1),
+ (201, 9305, 'F', 200, NULL, 'F', 1, 'S', 1),
+ (202, 9322, 'G', NULL, 200, 'N', 100, 'N', 1);
+-- DAP: refused at or below 5 and at or above 50, confirmed below 10 and above 40.
+INSERT INTO app.SPP_LIMITES_VALIDACOES VALUES (200, 9304, 232, 5, 50, 10, 40, 200, NULL, 'N');
+-- Previous measurement of tree 1 on plot 2: DAP 30 (a smaller one asks), healthy (a change of
+-- class with no transition rule is noted).
+INSERT INTO app.SPP_RESULTADO_ANTERIOR_VAR VALUES (5020, 6020, 90201, 1, 1, 1, 9304, 30, '>', 1, 'N');
+INSERT INTO app.SPP_RESULTADO_ANTERIOR_GC VALUES (5020, 6020, 90201, 1, 1, 1, 9303, 210, 0, 'N');
+INSERT INTO app.SPP_CLASSIFICACOES VALUES (200, 9303, 'F', 201, 201, 'N');
+-- Cubing sections: the first at 1 m, then at 50% and 100% of the total height.
+INSERT INTO app.SPP_CONFIG_SECOES VALUES (200, 521, 1, '1', 'N'), (201, 521, 2, '50', 'S'), (202, 521, 3, '100', 'S');
 
+------------------------------------------------------------------------------------------------
+-- The plot tools of the variables screen (order 1030): plot area by size type (free, fixed,
+-- circular, agrosilvopastoral), height items and the stem chart of a cubing measurement, and
+-- an objective that asks for a photo.
+------------------------------------------------------------------------------------------------
+INSERT INTO ORDEM_SERVICO VALUES (1030, 7, 'I', 'N', 'Ferramentas da parcela', 330, 'FER 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1030', 'norbebex_analytics_17');
+INSERT INTO app.SPP_PLANTIOS VALUES
+ (7030, 3130, 1, 'R3', 'P30', 'T030', 'Fazenda Três Barras', 1, 1, 12.5, '2021-04-10', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A'),
+ (7031, 3131, 1, 'R3', 'P30', 'T031', 'Fazenda Três Barras', 1, 1, 9.8, '2016-09-22', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A');
+-- 530 asks for a photo and has a height item; 531 is a cubing objective (level 5: sections).
+INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9400, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'S'),
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9401, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'S'),
+ (530, 4, 'INV', 'Inventário com foto', 'FER', 9402, 3, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'S', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 3, 'G', 'S'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9410, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'S', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9411, 2, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'N', 'N', 'N', 'S', 'N', 0, 'N', 'Altura total', 'N', 2, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9412, 3, 5, 'Seção',   'V', 'N', 342, 'ALT_SECAO',  'm',  'N', 'N', 'S', 'N', 'N', 0, 'N', 'Altura da seção', 'N', 3, 'G', 'N'),
+ (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9413, 4, 5, 'Seção',   'V', 'N', 343, 'DIAM_SECAO', 'cm', 'N', 'N', 'N', 'N', 'S', 0, 'N', 'Diâmetro da seção', 'N', 4, 'G', 'N');
+-- The fixed plot sizes of prescription 330 (400 m² is the default) and the cubing operation.
+INSERT INTO app.SPP_OPERACOES VALUES
+ (300, 330, 'Parcela fixa 400 m²', 330, 530, 'FER', 330, 400, 'N', 'S'),
+ (301, 331, 'Parcela fixa 600 m²', 330, 530, 'FER', 331, 600, 'N', 'N'),
+ (302, 332, 'Cubagem',             331, 531, 'CUB', 332, 0,   'N', 'S');
+INSERT INTO app.SPP_MEDICOES VALUES
+ (5030, 6030, 330, 530, 'FER', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7030, 3130, 'R3', 'P30', 'T030', 4, 0, '2026-07-01', 'N', 31, 210, 'N', 17),
+ (5031, 6031, 331, 531, 'CUB', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7031, 3131, 'R3', 'P30', 'T031', 1, 0, '2026-07-02', 'S', 31, 210, 'N', 17);
+-- One plot per size type: free area (L), fixed (F), circular radius (R), agrosilvopastoral (C).
+INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
+ (50300, 5030, 6030, 90300, '1', '-47.100000', '-22.950000', 'Temporária', 300, 'Livre',    'L', 0,   0,   0, 'N', 'N', 'I', NULL),
+ (50301, 5030, 6030, 90301, '2', '-47.100800', '-22.950700', 'Temporária', 1,   'Circular', 'F', 330, 400, 0, 'N', 'N', 'I', NULL),
+ (50302, 5030, 6030, 90302, '3', '-47.101600', '-22.951400', 'Temporária', 301, 'Circular', 'R', 0,   0,   0, 'N', 'N', 'I', NULL),
+ (50303, 5030, 6030, 90303, '4', '-47.102400', '-22.952100', 'Temporária', 302, 'Agrossilvipastoril', 'C', 0, 0, 0, 'N', 'N', 'I', NULL),
+ (50310, 5031, 6031, 90310, '1', '-47.110000', '-22.960000', 'Cubagem',    1,   'Circular', 'F', 332, 0,   0, 'N', 'N', 'I', NULL);
+-- The variables the area tools store: area, radius, length (8) and width (9).
+INSERT INTO app.SPP_FORMA_TAMANHO VALUES
+ (300, 300, 1, 'Livre',              'L', 340, 'ÁREA',        0, 0),
+ (301, 301, 1, 'Circular',           'R', 341, 'RAIO',        0, 0),
+ (302, 302, 1, 'Agrossilvipastoril', 'C', 8,   'COMPRIMENTO', 0, 0),
+ (303, 302, 2, 'Agrossilvipastoril', 'C', 9,   'LARGURA',     0, 0);
+-- Section heights of the cubing objective: 0.3 m, 1.3 m, then half the total height.
+INSERT INTO app.SPP_CONFIG_SECOES VALUES (300, 531, 1, '0.3', 'N'), (301, 531, 2, '1.3', 'N'), (302, 531, 3, '50', 'S');
+
+------------------------------------------------------------------------------------------------
+-- Research plots (order 1040): measurement 5040 of stand 7040 has four experiment plots in two
+-- blocks. Plots 1-3 are single-tree (one tree each, collected on one screen in block, treatment
+-- and sequence order); plot 4 is not. The objective's tree items: DAP with limits (refused at or
+-- beyond 5/80, confirmed between 5-10 and 60-80), the health attribute (codes 1 and 12) and the
+-- height, asked (and then mandatory) only on a healthy tree.
+------------------------------------------------------------------------------------------------
 INSERT INTO ORDEM_SERVICO VALUES (1040, 7, 'I', 'N', 'Experimento clonal', 14, 'EXP 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1040', 'norbebex_analytics_17');
 INSERT INTO app.SPP_PLANTIOS VALUES
  (7040, 3140, 1, 'R1', 'P11', 'T040', 'Fazenda Experimental', 1, 1, 2.0, '2023-01-10', '3x2', 'Clone E01', 'Alto fuste', 'Eucalyptus grandis', 'A');
@@ -313,56 +437,8 @@ INSERT INTO app.SPP_LIMITES_VALIDACOES (CD_LIMITE_VALIDACAO, CD_ITENS_MEDICAO, C
  (401, 9500, 12, 5, 80, 10, 60, 401, 5, 'N');
 INSERT INTO app.SPP_ITENS_MED_INTENSIDADE (CD_ITENS_MED_INTENSIDADE, CD_ITENS_MEDICAO, FLAG_ORIGEM, CD_GRUPO_FUNCIONAL, CD_GRUPO_ATRIBUTO, FLAG_TIPO, VLR_FATOR, FLAG_OBRIGATORIO, CD_NIVEL) VALUES
  (401, 9502, 'G', 0, 401, 'F', 100, 'S', 1);
--- The plot tools of the variables screen (order 1030): plot area by size type (free, fixed,
--- circular, agrosilvopastoral), height items and the stem chart of a cubing measurement, and
--- an objective that asks for a photo.
+
 ------------------------------------------------------------------------------------------------
-INSERT INTO ORDEM_SERVICO VALUES (1030, 7, 'I', 'N', 'Ferramentas da parcela', 330, 'FER 2026', '2026-07-01', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1030', 'norbebex_analytics_17');
-
-INSERT INTO app.SPP_PLANTIOS VALUES
- (7030, 3130, 1, 'R3', 'P30', 'T030', 'Fazenda Três Barras', 1, 1, 12.5, '2021-04-10', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A'),
- (7031, 3131, 1, 'R3', 'P30', 'T031', 'Fazenda Três Barras', 1, 1, 9.8, '2016-09-22', '3x2', 'Clone C03', 'Alto fuste', 'Eucalyptus grandis', 'A');
-
--- 530 asks for a photo and has a height item; 531 is a cubing objective (level 5: sections).
-INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
- (530, 4, 'INV', 'Inventário com foto', 'FER', 9400, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',  'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'S'),
- (530, 4, 'INV', 'Inventário com foto', 'FER', 9401, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'S'),
- (530, 4, 'INV', 'Inventário com foto', 'FER', 9402, 3, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'S', 'N', 'N', 'N', 'N', 0, 'N', 'Altura total', 'N', 3, 'G', 'S'),
- (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9410, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm', 'N', 'S', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
- (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9411, 2, 1, 'Árvore',  'V', 'N', 14, 'ALTURA',      'm',  'N', 'N', 'N', 'S', 'N', 0, 'N', 'Altura total', 'N', 2, 'G', 'N'),
- (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9412, 3, 5, 'Seção',   'V', 'N', 342, 'ALT_SECAO',  'm',  'N', 'N', 'S', 'N', 'N', 0, 'N', 'Altura da seção', 'N', 3, 'G', 'N'),
- (531, 4, 'INV', 'Cubagem rigorosa',    'CUB', 9413, 4, 5, 'Seção',   'V', 'N', 343, 'DIAM_SECAO', 'cm', 'N', 'N', 'N', 'N', 'S', 0, 'N', 'Diâmetro da seção', 'N', 4, 'G', 'N');
-
--- The fixed plot sizes of prescription 330 (400 m² is the default) and the cubing operation.
-INSERT INTO app.SPP_OPERACOES VALUES
- (300, 330, 'Parcela fixa 400 m²', 330, 530, 'FER', 330, 400, 'N', 'S'),
- (301, 331, 'Parcela fixa 600 m²', 330, 530, 'FER', 331, 600, 'N', 'N'),
- (302, 332, 'Cubagem',             331, 531, 'CUB', 332, 0,   'N', 'S');
-
-INSERT INTO app.SPP_MEDICOES VALUES
- (5030, 6030, 330, 530, 'FER', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7030, 3130, 'R3', 'P30', 'T030', 4, 0, '2026-07-01', 'N', 31, 210, 'N', 17),
- (5031, 6031, 331, 531, 'CUB', 330, 'FER 2026', 1030, 'Ferramentas da parcela', 7031, 3131, 'R3', 'P30', 'T031', 1, 0, '2026-07-02', 'S', 31, 210, 'N', 17);
-
--- One plot per size type: free area (L), fixed (F), circular radius (R), agrosilvopastoral (C).
-INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
- (50300, 5030, 6030, 90300, '1', '-47.100000', '-22.950000', 'Temporária', 300, 'Livre',    'L', 0,   0,   0, 'N', 'N', 'I', NULL),
- (50301, 5030, 6030, 90301, '2', '-47.100800', '-22.950700', 'Temporária', 1,   'Circular', 'F', 330, 400, 0, 'N', 'N', 'I', NULL),
- (50302, 5030, 6030, 90302, '3', '-47.101600', '-22.951400', 'Temporária', 301, 'Circular', 'R', 0,   0,   0, 'N', 'N', 'I', NULL),
- (50303, 5030, 6030, 90303, '4', '-47.102400', '-22.952100', 'Temporária', 302, 'Agrossilvipastoril', 'C', 0, 0, 0, 'N', 'N', 'I', NULL),
- (50310, 5031, 6031, 90310, '1', '-47.110000', '-22.960000', 'Cubagem',    1,   'Circular', 'F', 332, 0,   0, 'N', 'N', 'I', NULL);
-
--- The variables the area tools store: area, radius, length (8) and width (9).
-INSERT INTO app.SPP_FORMA_TAMANHO VALUES
- (300, 300, 1, 'Livre',              'L', 340, 'ÁREA',        0, 0),
- (301, 301, 1, 'Circular',           'R', 341, 'RAIO',        0, 0),
- (302, 302, 1, 'Agrossilvipastoril', 'C', 8,   'COMPRIMENTO', 0, 0),
- (303, 302, 2, 'Agrossilvipastoril', 'C', 9,   'LARGURA',     0, 0);
-
--- Section heights of the cubing objective: 0.3 m, 1.3 m, then half the total height.
-CREATE TABLE IF NOT EXISTS app.SPP_CONFIG_SECOES (
-    CD_CONFIG_SECAO INTEGER PRIMARY KEY NOT NULL, CD_OBJETIVO_MEDICAO INTEGER, NUM_SEQ INTEGER,
-    VLR_ALTURA TEXT, FLAG_RELATIVO TEXT);
-INSERT INTO app.SPP_CONFIG_SECOES VALUES (300, 531, 1, '0.3', 'N'), (301, 531, 2, '1.3', 'N'), (302, 531, 3, '50', 'S');
 -- The send's log e-mail: order 1060 (company 7, objective 501) with one measurement and one plot,
 -- and the system configuration that turns the e-mail on. CD_ORDEM_SERVICO is the hub's own
 -- column there: the download keeps the row only for that order.
@@ -374,86 +450,4 @@ INSERT INTO app.SPP_MEDICOES VALUES
  (5060, 6060, 801, 501, 'IPC', 11, 'IPC 2026', 1060, 'Inventário com log por e-mail', 7060, 3160, 'R1', 'P10', 'T060', 1, 0, '2026-03-25', 'N', 31, 210, 'N', 17);
 INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
  (50600, 5060, 6060, 90600, '1', '-47.065000', '-22.909000', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
-CREATE TABLE app.SPP_CONFIG_SISTEMA (
-    FLAG_MOBILE_ENVIA_EMAIL_BKP TEXT, CD_CONFIG_SISTEMA TEXT, CD_LISTA_VAR_DOMINANTE TEXT,
-    CD_LISTA_VAR_ALTURA TEXT, FLAG_TIPO_COORDENADA TEXT, FLAG_MOB_APRESENTACAO_VAR TEXT,
-    CD_ORDEM_SERVICO INTEGER);
 INSERT INTO app.SPP_CONFIG_SISTEMA (CD_CONFIG_SISTEMA, FLAG_MOBILE_ENVIA_EMAIL_BKP, CD_ORDEM_SERVICO) VALUES ('600', 'S', 1060);
-CREATE TABLE IF NOT EXISTS app.SPP_ORDEM_SERVICO_QUALI (
-    CD_ORDEM_SERVICO INTEGER, CD_UNIDADE_GESTAO INTEGER, CD_PROCESSO INTEGER, CD_FORNECEDOR INTEGER,
-    NOME_FORNECEDOR TEXT, DCR_ORDEM_SERVICO TEXT, ABREV_UNIDADE_GESTAO TEXT);
-CREATE TABLE IF NOT EXISTS app.PLA_OPERACAO_PROGRAMADA (
-    ID INTEGER, CD_OPERACAO_PROGRAMADA INTEGER, CD_ORDEM_SERVICO INTEGER, CD_OPERACAO INTEGER,
-    CD_PROCESSO INTEGER, CD_USO_SOLO INTEGER, CD_UNIDADE_GESTAO INTEGER);
-CREATE TABLE IF NOT EXISTS app.CFG_REGIAO_PROJETO (CD_REGIAO_PROJETO INTEGER, ID_REGIAO TEXT, ID_PROJETO TEXT);
-CREATE TABLE IF NOT EXISTS app.SPP_MOTIVOS_ANULACOES (CD_MOTIVO_ANULACAO INTEGER, DCR_MOTIVO_ANULACAO TEXT);
-
-INSERT INTO app.SPP_PLANTIOS VALUES
- (7010, 3110, 1, 'R3', 'P30', 'T020', 'Fazenda Ipê', 1, 1, 21.0, '2019-09-10', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
- (7011, 3111, 1, 'R3', 'P31', 'T021', 'Fazenda Ipê', 1, 1, 16.5, '2020-03-02', '3x2', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A'),
- (7012, 3112, 1, 'R3', 'P31', 'T022', 'Fazenda Ipê', 1, 1, 12.0, '2021-01-15', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A');
-
-INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
- (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9200, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',    'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
- (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9201, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
- (511, 4, 'INV', 'Inventário final',       'IFI', 9210, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
- (512, 4, 'INV', 'Inventário de talhão',   'ITA', 9220, 1, 3, 'Talhão',  'V', 'N', 32, 'IDADE',       'anos', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Idade do talhão', 'N', 1, 'G', 'N'),
- (513, 5, 'QLD', 'Auditoria de parcelas',  'AUP', 9230, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N');
-
-INSERT INTO app.SPP_OPERACOES VALUES (100, 100, 'Auditoria de parcelas', 100, 513, 'AUP', 1, 400, 'S', 'S');
-
-INSERT INTO app.SPP_MEDICOES VALUES
- (5010, 6010, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T020', 3, 1, '2026-02-20', 'N', 31, 210, 'N', 17),
- (5011, 6011, 100, 511, 'IFI', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T021', 1, 1, '2026-02-21', 'N', 31, 210, 'N', 17),
- (5012, 6012, 100, 510, 'IPP', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7011, 3111, 'R3', 'P31', 'T021', 3, 1, '2026-02-22', 'N', 31, 210, 'N', 17),
- (5013, 6013, 100, 512, 'ITA', 14, 'IPP 2026', 1010, 'Inventário de parcelas', 7010, 3110, 'R3', 'P30', 'T020', 1, 0, '2026-02-23', 'N', 31, 210, 'N', 17),
- (5014, 6014, 100, 513, 'AUP', 15, 'QLD 2026', 1011, 'Auditoria de parcelas', 7012, 3112, 'R3', 'P31', 'T022', 1, 0, '2026-05-20', 'N', 31, 210, 'N', 17);
-
-INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
- (50100, 5010, 6010, 90100, '1', '-47.100100', '-22.950100', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
- (50101, 5010, 6010, 90101, '2', '-47.100900', '-22.950800', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
- (50102, 5010, 6010, 90102, '3', '-47.101700', '-22.951500', 'Permanente', 1, 'Circular', 'F', 1, 400, 0, 'N', 'S', 'I', NULL),
- (50110, 5011, 6011, 90110, '1', '-47.110200', '-22.960300', 'Temporária', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
- (50120, 5012, 6012, 90120, '1', '-47.111000', '-22.961000', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
- (50121, 5012, 6012, 90121, '2', '-47.111800', '-22.961700', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'S', 'N', 'I', NULL),
- (50122, 5012, 6012, 90122, '3', '-47.112600', '-22.962400', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL),
- (50130, 5013, 6013, 90130, 'NIVEL 3', '-47.100500', '-22.950500', 'Talhão', 1, 'NIVEL 3', 'F', 1, 0, 0, 'N', 'N', 'I', NULL),
- (50140, 5014, 6014, 90140, '1', '-47.120100', '-22.970100', 'Experimental', 1, 'Circular', 'F', 1, 400, 0, 'N', 'N', 'I', NULL);
-
-INSERT INTO app.SPP_EXPERIMENTO_PARCELA VALUES
- (50120, 5012, 6012, 90120, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N'),
- (50121, 5012, 6012, 90121, 'B1', 'Adubado',    '102', 'Adubação NPK', 101, 2, 'N'),
- (50122, 5012, 6012, 90122, 'B2', 'Testemunha', '201', 'Sem adubação', 100, 3, 'N'),
- (50140, 5014, 6014, 90140, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N');
-
-INSERT INTO app.SPP_ORDEM_SERVICO_QUALI VALUES (1011, 31, 5, 210, 'Equipe Norte', 'Auditoria de parcelas', 'UGN');
-INSERT INTO app.PLA_OPERACAO_PROGRAMADA VALUES (100, 100, 1011, 100, 5, 3101, 31);
-INSERT INTO app.CFG_REGIAO_PROJETO VALUES (100, 'R1', 'P10'), (101, 'R3', 'P31');
-INSERT INTO app.SPP_MOTIVOS_ANULACOES VALUES (100, 'Parcela inacessível'), (101, 'Área cortada');
-CREATE TABLE IF NOT EXISTS app.SPP_CLASSIFICACOES (
-    CD_CLASSIFICACAO INTEGER, CD_ITENS_MEDICAO INTEGER, ORIGEM TEXT, VALOR_INICIO INTEGER,
-    VALOR_FIM INTEGER, FLAG_EXCLUSIVO_AUDITORIA TEXT);
-CREATE TABLE IF NOT EXISTS app.SPP_CONFIG_SECOES (
-    CD_CONFIG_SECAO INTEGER PRIMARY KEY NOT NULL, CD_OBJETIVO_MEDICAO INTEGER, NUM_SEQ INTEGER,
-    VLR_ALTURA TEXT, FLAG_RELATIVO TEXT);
--- Attributes (key, group, collector code, name, forked stem): a forked stem adds a stem to the tree.
-INSERT INTO app.SPP_GRUPOS_ATRIBUTOS VALUES
- (200, 200, 10, 'Normal', 'N', 0), (201, 200, 11, 'Bifurcada', 'S', 0), (202, 200, 12, 'Quebrada', 'N', 0),
- (210, 201, 20, 'Sadia', 'N', 0), (211, 201, 21, 'Doente', 'N', 0), (212, 201, 22, 'Morta', 'N', 0);
--- Functional groups: 200 = broken trees, 201 = healthy trees.
-INSERT INTO app.SPP_GRUPOS_FUNCIONAIS VALUES (200, 200, 202), (201, 201, 210);
--- ALTURA: on the dominant trees among the normal ones (one per 200 m²), and mandatory on broken
--- trees (at least 1); on 522, the neural network's trees among the normal ones.
-INSERT INTO app.SPP_ITENS_MED_INTENSIDADE VALUES
- (200, 9305, 'G', NULL, 200, 'H', 200, 'N', 1),
- (201, 9305, 'F', 200, NULL, 'F', 1, 'S', 1),
- (202, 9322, 'G', NULL, 200, 'N', 100, 'N', 1);
--- DAP: refused at or below 5 and at or above 50, confirmed below 10 and above 40.
-INSERT INTO app.SPP_LIMITES_VALIDACOES VALUES (200, 9304, 232, 5, 50, 10, 40, 200, NULL, 'N');
--- Previous measurement of tree 1 on plot 2: DAP 30 (a smaller one asks), healthy (a change of
--- class with no transition rule is noted).
-INSERT INTO app.SPP_RESULTADO_ANTERIOR_VAR VALUES (5020, 6020, 90201, 1, 1, 1, 9304, 30, '>', 1, 'N');
-INSERT INTO app.SPP_RESULTADO_ANTERIOR_GC VALUES (5020, 6020, 90201, 1, 1, 1, 9303, 210, 0, 'N');
-INSERT INTO app.SPP_CLASSIFICACOES VALUES (200, 9303, 'F', 201, 201, 'N');
--- Cubing sections: the first at 1 m, then at 50% and 100% of the total height.
-INSERT INTO app.SPP_CONFIG_SECOES VALUES (200, 521, 1, '1', 'N'), (201, 521, 2, '50', 'S'), (202, 521, 3, '100', 'S');

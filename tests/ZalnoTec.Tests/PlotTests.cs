@@ -16,13 +16,13 @@ namespace ZalnoTec.Tests
             int search = phone.Number("search");
 
             Assert.Contains("Operação:ITA", phone.Run("type " + search + " T0"));
-            Assert.DoesNotContain("R3-P30-T020", phone.Run("type " + search + " T021"));
+            Assert.DoesNotContain("R3-P30-T010", phone.Run("type " + search + " T011"));
             phone.Run("type " + search + " ");
             Assert.DoesNotContain("Operação:IFI", phone.WaitFor("Operação:ITA"));
             phone.Run("check " + phone.Number("Ver todas"));
             phone.WaitFor("Operação:IFI");
             int grouping = phone.Number("Agrupar por");
-            foreach (var (choice, header) in new[] { (1, "-- P31"), (2, "-- R3-P31-T021"), (3, "-- Operação:IFI"), (0, "-- Inventário de parcelas") })
+            foreach (var (choice, header) in new[] { (1, "-- P31"), (2, "-- R3-P31-T011"), (3, "-- Operação:IFI"), (0, "-- Inventário de parcelas") })
             {
                 phone.Run("pick " + grouping + " " + choice);
                 phone.WaitFor(header);
@@ -37,19 +37,19 @@ namespace ZalnoTec.Tests
 
             phone.Run("menu");
             phone.Tap("Filtrar talhão");
-            phone.Tap("row: R3-P31-T021");
-            Assert.DoesNotContain("R3-P30-T020", phone.WaitFor("[ObjetivoPage]"));
+            phone.Tap("row: R3-P31-T011");
+            Assert.DoesNotContain("R3-P30-T010", phone.WaitFor("[ObjetivoPage]"));
             phone.Run("menu");
             phone.Tap("Filtrar operação");
             phone.Tap("row: IPP");
             phone.WaitFor("[ObjetivoPage]");
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(phone.Text, "row:"));
-            Assert.Contains("R3-P31-T021 | Operação:IPP", phone.Text);
+            Assert.Contains("R3-P31-T011 | Operação:IPP", phone.Text);
 
             phone.Tap("button: X");
             phone.Tap("button: X");
             phone.WaitFor("Operação:ITA");
-            Assert.Contains("R3-P30-T020 | Operação:IPP", phone.Text);
+            Assert.Contains("R3-P30-T010 | Operação:IPP", phone.Text);
         }
 
         [Fact]
@@ -63,12 +63,12 @@ namespace ZalnoTec.Tests
             phone.Run("back");
             phone.Run("yes");
             phone.WaitFor("[ObjetivoPage]");
-            phone.Tap("R3-P31-T021 | Operação:IPP");
+            phone.Tap("R3-P31-T011 | Operação:IPP");
             phone.WaitFor("-- Bloco: B2");
             Assert.Contains("[ParcelasPesquisaPage]", phone.Text);
             phone.Run("back");
             phone.WaitFor("[ObjetivoPage]");
-            phone.Tap("R3-P30-T020 | Operação:IPP");
+            phone.Tap("R3-P30-T010 | Operação:IPP");
             phone.WaitFor("3 - Permanente");
             Assert.Contains("[ParcelasPage]", phone.Text);
         }
@@ -83,7 +83,7 @@ namespace ZalnoTec.Tests
             {
                 using var hub = new Hub();
                 var phone = Phone.WithOrders(hub, "joao", "1234", "1010");
-                phone.Tap("R3-P30-T020 | Operação:IPP");
+                phone.Tap("R3-P30-T010 | Operação:IPP");
                 phone.WaitFor("GPS desligado");
 
                 phone.Tap("2 - Temporária");
@@ -111,7 +111,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = Phone.WithOrders(hub, "joao", "1234", "1010");
-            phone.Tap("R3-P30-T020 | Operação:IPP");
+            phone.Tap("R3-P30-T010 | Operação:IPP");
             phone.WaitFor("3 - Permanente");
 
             phone.Tap("button: +");
@@ -149,7 +149,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = Phone.WithOrders(hub, "maria", "abcd", "1010");
-            phone.Tap("R3-P30-T020 | Operação:IPP");
+            phone.Tap("R3-P30-T010 | Operação:IPP");
             phone.WaitFor("3 - Permanente");
 
             var screen = phone.Run("context " + phone.Number("1 - Temporária"));
@@ -164,7 +164,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = QualityPhone(hub);
-            phone.Tap("R3-P31-T022");
+            phone.Tap("R3-P31-T012");
             phone.Tap("button: +");
             phone.WaitFor("[NovaParcelaPage]");
             phone.Tap("Salvar parcela");
@@ -185,7 +185,7 @@ namespace ZalnoTec.Tests
             phone.Run("back");
             phone.Run("yes");
             phone.Run("back");
-            phone.WaitFor("R3-P31-T022 | Operação:AUP | Qtd. prev.: 2");
+            phone.WaitFor("R3-P31-T012 | Operação:AUP | Qtd. prev.: 2");
 
             phone.Tap("button: +");
             foreach (var picker in new[] { "Processo:", "Fornecedor:", "Selecione a operação:", "Selecione o modelo" })
@@ -208,7 +208,7 @@ namespace ZalnoTec.Tests
             phone.Run("menu");
             phone.Tap("Filtrar talhão");
             phone.Tap("row: R1-P10-T001");
-            Assert.DoesNotContain("R3-P31-T022", phone.WaitFor("button: X"));
+            Assert.DoesNotContain("R3-P31-T012", phone.WaitFor("button: X"));
         }
 
         /// <summary>A phone in quality mode (the configuration screen keeps its mode choice hidden, so the mode is set in the device's preferences before the first start), with the quality orders 1003 and 1011 downloaded.</summary>
