@@ -67,14 +67,8 @@ namespace ZalnoTec.Tests
         /// <summary>Order 1060 downloaded, its plot answered and finalized, and the send page open.</summary>
         static Phone FinalizedPlotToSend(Hub hub)
         {
-            var phone = Phone.WithOrders(hub, "joao", "1234", "1060");
-            phone.Tap("R1-P10-T060");
-            phone.WaitFor("[ParcelasPage]");
-            phone.Tap("1 - Temporária");
-            phone.WaitFor("Deseja continuar sem a coordenada");
-            phone.Run("yes");
-            phone.WaitFor("[VariaveisPage]");
-            phone.Run("type " + phone.Number("entry:") + " 12");
+            var phone = Phone.WithOrders(hub, "joao", "1234", "1060").OpenPlot("R1-P10-T060", "1 - Temporária");
+            phone.Answer("12");
             phone.Tap("Finalizar");
             phone.WaitFor("iconeverde");
             phone.Run("no");

@@ -103,6 +103,21 @@ namespace ZalnoTec.Tests
             return phone;
         }
 
+        /// <summary>From the measurement list, opens the plot of the stand on the variables screen, going on without a GPS fix.</summary>
+        public Phone OpenPlot(string stand, string plot)
+        {
+            Tap(stand);
+            WaitFor("[ParcelasPage]");
+            Tap(plot);
+            WaitFor("Deseja continuar sem a coordenada");
+            Run("yes");
+            WaitFor("[VariaveisPage]");
+            return this;
+        }
+
+        /// <summary>Answers the current item (the first entry on the screen).</summary>
+        public string Answer(string value) => Run("type " + Number("entry:") + " " + value);
+
         /// <summary>Runs a query on the device's database and returns the first column of the first row.</summary>
         public object DeviceScalar(string sql)
         {

@@ -14,25 +14,15 @@ namespace ZalnoTec.Tests
         /// <summary>A phone with order 1030 on the variables screen of the plot.</summary>
         static Phone OnPlot(Hub hub, string stand, string plot)
         {
-            var phone = Phone.WithOrders(hub, "joao", "1234", "1030");
-            phone.Tap(stand);
-            phone.WaitFor("[ParcelasPage]");
-            phone.Tap(plot);
-            phone.WaitFor("Deseja continuar sem a coordenada?");
-            phone.Run("yes");
-            phone.WaitFor("[VariaveisPage]");
-            return phone;
+            return Phone.WithOrders(hub, "joao", "1234", "1030").OpenPlot(stand, plot);
         }
-
-        /// <summary>Answers the current item (the first entry on the screen).</summary>
-        static string Answer(Phone phone, string value) => phone.Run("type " + phone.Number("entry:") + " " + value);
 
         /// <summary>The plot variable, then DAP and height of tree 1: the last item is saved.</summary>
         static void AnswerTree(Phone phone)
         {
-            Answer(phone, "5");
-            Answer(phone, "20");
-            Answer(phone, "18");
+            phone.Answer("5");
+            phone.Answer("20");
+            phone.Answer("18");
         }
 
         [Fact]
@@ -44,11 +34,11 @@ namespace ZalnoTec.Tests
             phone.Tap("Calcular área(0)");
             phone.WaitFor("L - Livre");
 
-            Answer(phone, "abc");
+            phone.Answer("abc");
             Assert.Contains("Ocorreu um erro", phone.Tap("OK"));
             Assert.Equal(0.0, phone.DeviceScalar("SELECT AREA_PARCELA FROM SPP_MEDICOES_PARCELAS WHERE CD_MEDICAO_PARCELA = 50300"));
             phone.Run("yes");
-            Answer(phone, "250");
+            phone.Answer("250");
             phone.Tap("OK");
             phone.WaitFor("Dados salvos com sucesso");
             phone.Run("yes");
@@ -66,11 +56,11 @@ namespace ZalnoTec.Tests
             phone.Tap("Calcular área(0)");
             phone.WaitFor("RAIO");
 
-            Answer(phone, "x");
+            phone.Answer("x");
             Assert.Contains("Preencha", phone.Tap("OK"));
             phone.Run("yes");
             Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE CD_CHAVE = 341"));
-            Answer(phone, "10");
+            phone.Answer("10");
             phone.Tap("OK");
             phone.WaitFor("Dados salvos com sucesso");
             phone.Run("yes");
@@ -101,7 +91,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OnPlot(hub, "R3-P30-T030", "4 - Temporária");
-            Answer(phone, "5");
+            phone.Answer("5");
             phone.Tap("Calcular área(0)");
             phone.WaitFor("COMPRIMENTO");
 
@@ -126,12 +116,12 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OnPlot(hub, "R3-P30-T030", "1 - Temporária");
-            Answer(phone, "5");
-            Assert.Contains("tap: ALTURA", Answer(phone, "20"));
-            Answer(phone, "18");
+            phone.Answer("5");
+            Assert.Contains("tap: ALTURA", phone.Answer("20"));
+            phone.Answer("18");
 
             Assert.Contains("Altura (btnaltura.png)", phone.Tap("Altura (btnalturaon.png)"));
-            var screen = Answer(phone, "22");
+            var screen = phone.Answer("22");
             Assert.Contains("tap: DAP", screen);
             Assert.Contains("Árvore\n3", screen.Replace("\r", ""));
         }
@@ -142,7 +132,7 @@ namespace ZalnoTec.Tests
             using var hub = new Hub();
             var phone = OnPlot(hub, "R3-P30-T031", "1 - Cubagem");
             foreach (var value in new[] { "24", "20", "0.3", "26", "1.3", "24" })
-                Answer(phone, value);
+                phone.Answer(value);
 
             var chart = phone.Tap("Altura (btnaltura.png)");
             Assert.Contains("[GraficoAlturaModal]", chart);
@@ -158,7 +148,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OnPlot(hub, "R3-P30-T030", "1 - Temporária");
-            Answer(phone, "5");
+            phone.Answer("5");
             phone.Tap("Observação");
             phone.WaitFor("[EditorTextoModal]");
 
@@ -182,8 +172,8 @@ namespace ZalnoTec.Tests
             phone.WaitFor("[VariaveisPage]");
 
             AnswerTree(phone);
-            Answer(phone, "22");
-            Answer(phone, "19");
+            phone.Answer("22");
+            phone.Answer("19");
             phone.Tap("Resultados");
             var table = phone.WaitFor("Total de registros: 2");
             Assert.Contains("Total de covas: 2", table);

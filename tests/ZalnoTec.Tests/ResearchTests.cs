@@ -20,8 +20,6 @@ namespace ZalnoTec.Tests
             return phone;
         }
 
-        static string Answer(Phone phone, string value) => phone.Run("type " + phone.Number("entry:") + " " + value);
-
         [Fact]
         public void ArrowsMoveBetweenTheSingleTreePlotsAndShowTheirAnswers()
         {
@@ -29,9 +27,9 @@ namespace ZalnoTec.Tests
             var phone = OpenPlot(hub, "101");
             phone.WaitFor("1 / 3");
 
-            Answer(phone, "25");
-            Answer(phone, "1");
-            Answer(phone, "18");
+            phone.Answer("25");
+            phone.Answer("1");
+            phone.Answer("18");
             phone.WaitFor("2 / 3");
             Assert.Equal(3L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE CD_MEDICAO_PARCELA = 50401 AND NUM_ARVORE = 1"));
 
@@ -49,20 +47,20 @@ namespace ZalnoTec.Tests
             var phone = OpenPlot(hub, "101");
             phone.WaitFor("1 / 3");
 
-            Assert.Contains("Valor fora dos limites permitidos", Answer(phone, "90"));
+            Assert.Contains("Valor fora dos limites permitidos", phone.Answer("90"));
             phone.Run("no");
-            Answer(phone, "70");
+            phone.Answer("70");
             phone.WaitFor("Valor fora dos limites recomendados");
             phone.Run("yes");
-            Answer(phone, "12");
+            phone.Answer("12");
             phone.WaitFor("2 / 3");
 
-            Answer(phone, "30");
-            Answer(phone, "1");
+            phone.Answer("30");
+            phone.Answer("1");
             phone.WaitFor("tap: ALTURA");
-            Assert.Contains("Preencha o campo", Answer(phone, ""));
+            Assert.Contains("Preencha o campo", phone.Answer(""));
             phone.Run("no");
-            Answer(phone, "18");
+            phone.Answer("18");
             phone.WaitFor("3 / 3");
             Assert.Equal(5L, phone.DeviceScalar("SELECT CD_OCORRENCIA FROM SPP_RESULTADOS2 WHERE CD_MEDICAO_PARCELA = 50401 AND CD_ITENS_MEDICAO = 9500"));
         }
@@ -75,8 +73,8 @@ namespace ZalnoTec.Tests
             foreach (var dap in new[] { "25", "30", "35" })
             {
                 phone.WaitFor("tap: DAP");
-                Answer(phone, dap);
-                Answer(phone, "12");
+                phone.Answer(dap);
+                phone.Answer("12");
             }
             phone.WaitFor("Coleta concluída");
             phone.Run("yes");
@@ -94,7 +92,7 @@ namespace ZalnoTec.Tests
             var phone = OpenPlot(hub, "202");
             phone.WaitFor("4 - Experimental [VariaveisPage]");
 
-            Answer(phone, "33");
+            phone.Answer("33");
             Assert.Equal(50404L, phone.DeviceScalar("SELECT CD_MEDICAO_PARCELA FROM SPP_RESULTADOS2 WHERE VLR_VARIAVEL = 33"));
         }
     }

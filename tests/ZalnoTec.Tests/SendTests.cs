@@ -10,14 +10,9 @@ namespace ZalnoTec.Tests
         /// <summary>Answers the plot of the stand with the values (and takes a photo), validates and finalizes it, and returns to the measurement list.</summary>
         static void FinalizePlot(Phone phone, string stand, string plot, bool photo, params string[] values)
         {
-            phone.Tap(stand);
-            phone.WaitFor("[ParcelasPage]");
-            phone.Tap(plot);
-            phone.WaitFor("Deseja continuar sem a coordenada");
-            phone.Run("yes");
-            phone.WaitFor("[VariaveisPage]");
+            phone.OpenPlot(stand, plot);
             foreach (var value in values)
-                phone.Run("type " + phone.Number("entry:") + " " + value);
+                phone.Answer(value);
             if (photo)
             {
                 // The second "Norbebex" toolbar item opens the photo gallery.

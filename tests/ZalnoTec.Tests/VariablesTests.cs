@@ -13,14 +13,7 @@ namespace ZalnoTec.Tests
         /// <summary>Downloads orders 1020 and 1021 and opens the plot of the stand on the variables screen.</summary>
         static Phone OpenPlot(Hub hub, string stand, string plot)
         {
-            var phone = Phone.WithOrders(hub, "joao", "1234", "1020", "1021");
-            phone.Tap(stand);
-            phone.WaitFor("[ParcelasPage]");
-            phone.Tap(plot);
-            phone.WaitFor("Coordenada GPS não obtida");
-            phone.Run("yes");
-            phone.WaitFor("[VariaveisPage]");
-            return phone;
+            return Phone.WithOrders(hub, "joao", "1234", "1020", "1021").OpenPlot(stand, plot);
         }
 
         /// <summary>The row, tree and stem (or section) the screen shows, e.g. "1 2 1".</summary>
@@ -29,8 +22,6 @@ namespace ZalnoTec.Tests
             var m = Regex.Match(phone.Text, @"(?:Fila\n(\d+)\n)?Árvore\n(\d+)\n(?:Fuste|Seção)\n(\d+)");
             return (m.Groups[1].Value + " " + m.Groups[2].Value + " " + m.Groups[3].Value).Trim();
         }
-
-        static void Type(Phone phone, string value) => phone.Run("type " + phone.Number("entry:") + " " + value);
 
         static object Stored(Phone phone, string column, int item, int tree = 1) =>
             phone.DeviceScalar($"SELECT {column} FROM SPP_RESULTADOS2 WHERE CD_ITENS_MEDICAO = {item} AND NUM_ARVORE = {tree}");
@@ -43,7 +34,7 @@ namespace ZalnoTec.Tests
             phone.Tap("Próximo");
             phone.Tap("Próximo");
             phone.WaitFor("tap: ALTURA");
-            Type(phone, height);
+            phone.Answer(height);
         }
 
         [Fact]
@@ -52,14 +43,14 @@ namespace ZalnoTec.Tests
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T020", "1 - Temporária");
 
-            Type(phone, "12");
+            phone.Answer("12");
             phone.Tap("12-Quebrada");
             phone.Run("pick " + phone.Number("picker:") + " 1");
             phone.Tap("Próximo");
-            Type(phone, "3");
+            phone.Answer("3");
             phone.WaitFor("Valor fora dos limites permitidos.");
             phone.Run("yes");
-            Type(phone, "45");
+            phone.Answer("45");
             phone.WaitFor("Valor fora dos limites recomendados. Deseja continuar?");
             phone.Run("yes");
             phone.WaitFor("tap: ALTURA");
@@ -71,7 +62,7 @@ namespace ZalnoTec.Tests
             phone.Tap("Próximo");
             phone.Run("yes");
             phone.WaitFor("tap: ALTURA");
-            Type(phone, "20");
+            phone.Answer("20");
 
             phone.WaitFor("F1 A1 Fu1 | | QUA:  12 | SAN:  21 | DAP:  45 | ALT:  20 |");
             Assert.Equal("1 2 1", Position(phone));
@@ -88,7 +79,7 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T020", "1 - Temporária");
-            Type(phone, "12");
+            phone.Answer("12");
 
             phone.Tap("arrowRight.png");
             Assert.Equal("1 2 1", Position(phone));
@@ -109,7 +100,7 @@ namespace ZalnoTec.Tests
             // A forked stem asks the tree's items again for its second stem.
             phone.Tap("11-Bifurcada");
             phone.Tap("Próximo");
-            Type(phone, "22");
+            phone.Answer("22");
             phone.WaitFor("tap: QUALIDADE");
             Assert.Equal("1 1 2", Position(phone));
         }
@@ -119,14 +110,14 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T020", "1 - Temporária");
-            Type(phone, "12");
+            phone.Answer("12");
             foreach (var (quality, dap) in new[] { ("10-Normal", "25"), ("12-Quebrada", "30"), ("10-Normal", "35") })
             {
                 phone.Tap(quality);
                 phone.Tap("Próximo");
-                Type(phone, dap);
+                phone.Answer(dap);
                 phone.WaitFor("tap: ALTURA");
-                Type(phone, "18");
+                phone.Answer("18");
             }
             phone.WaitFor("F1 A3 Fu1");
 
@@ -165,10 +156,10 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T020", "1 - Temporária");
-            Type(phone, "12");
+            phone.Answer("12");
             phone.Tap("10-Normal");
             phone.Tap("Próximo");
-            Type(phone, "25");
+            phone.Answer("25");
             phone.WaitFor("tap: ALTURA");
             phone.Tap("Próximo");
 
@@ -181,7 +172,7 @@ namespace ZalnoTec.Tests
             }
             phone.Tap("12-Quebrada");
             phone.Tap("Próximo");
-            Type(phone, "30");
+            phone.Answer("30");
             phone.WaitFor("tap: ALTURA");
             phone.Run("key DpadRight");
             AnswerHeight(phone, "F1 A1 Fu1", "18");
@@ -218,8 +209,8 @@ namespace ZalnoTec.Tests
             foreach (var (quality, dap) in new[] { ("12-Quebrada", "20"), ("10-Normal", "25"), ("10-Normal", "30"), ("10-Normal", "35"), ("10-Normal", "40") })
             {
                 phone.Tap(quality);
-                Type(phone, dap);
-                if (quality == "10-Normal") Type(phone, "20");
+                phone.Answer(dap);
+                if (quality == "10-Normal") phone.Answer("20");
             }
             phone.WaitFor("F1 A5 Fu1");
 
@@ -243,16 +234,16 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T022", "1 - Cubagem");
-            Type(phone, "25");
+            phone.Answer("25");
             phone.Tap("Próximo");
             phone.WaitFor("Preencha o campo antes de continuar.");
             phone.Run("yes");
-            Type(phone, "20");
+            phone.Answer("20");
             foreach (var (height, diameter) in new[] { ("1", "22"), ("10", "15"), ("20", "5") })
             {
                 Assert.Contains("entry: \"" + height + "\"", phone.WaitFor("tap: HSEC"));
                 phone.Tap("Próximo");
-                Type(phone, diameter);
+                phone.Answer(diameter);
             }
             phone.WaitFor("tap: DAP");
             Assert.Equal("1 2 1", Position(phone));
@@ -261,8 +252,8 @@ namespace ZalnoTec.Tests
             phone.Tap("Adicionar");
             phone.WaitFor("F1 A1 S4");
             Assert.Equal("1 2", Position(phone));
-            Type(phone, "5");
-            Type(phone, "18");
+            phone.Answer("5");
+            phone.Answer("18");
             phone.WaitFor("F1 A1 S2 | 5  18");
             Assert.Contains("F1 A1 S3 | 10  15", phone.Text);
             Assert.Contains("F1 A1 S4 | 20  5", phone.Text);
