@@ -15,8 +15,7 @@ namespace ZalnoTec.Tests
                 phone.Answer(value);
             if (photo)
             {
-                // The second "Norbebex" toolbar item opens the photo gallery.
-                phone.Run("tap " + (phone.Number("toolbar: Norbebex") + 1));
+                phone.Tap("Norbebex (btnTakePhotoExclamtion.png)");
                 phone.Tap("(add_p.png)");
                 phone.Run("answer Tirar foto");
                 phone.WaitFor(".jpg");
