@@ -52,8 +52,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Invoke(Action a)
         {
+            // Main-thread work always runs in the main context, as on a Looper thread, even where an async
+            // method has put back the caller's context; the caller's (a test's) is restored after.
+            var caller = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
             try { a(); } catch (Exception e) { OnError(e); }
             try { AfterEach?.Invoke(); } catch (Exception e) { OnError(e); }
+            SynchronizationContext.SetSynchronizationContext(caller);
         }
 
         /// <summary>Waits up to ms for work to be queued; true when some is there.</summary>
