@@ -179,6 +179,11 @@ namespace ZalnoTec.Tests
 
             var phone = new Phone(folder, "CD_MEDICAO_PARCELA=50012");
             Assert.Contains("2 - Temporária", phone.WaitFor("[VariaveisPage]"));
+            foreach (var value in new[] { "12", "25", "18" })
+                phone.Answer(value);
+            phone.Tap("Finalizar");
+            phone.WaitFor("Validação concluída com sucesso.");
+            Assert.Equal("S", phone.DeviceScalar("SELECT FLAG_FINALIZADO FROM SPP_MEDICOES_PARCELAS WHERE CD_MEDICAO_PARCELA = 50012"));
             new Phone(folder, "DATA=norbebexanalitycs://cdusosolo?id=3101").WaitFor("[ObjetivoPage]");
         }
     }

@@ -859,6 +859,7 @@ namespace ZalnoTec.Pages
                 if (App.Respondendo.MEDICAO != null && App.ComeLocalNotification == true)
                 {
                     App.ComeLocalNotification = false;
+                    App.Respondendo.nivelTotal = "nivel2";
                     var pages = new VariaveisPage(false);
                     pages.BindingContext = App.Respondendo.MEDICAO;
                     Navigation.PushAsync(pages);
