@@ -440,8 +440,8 @@ namespace ZalnoTec.Pages
                 alterarStatusDeImagensEnviadasAsync(cdUnidadeGestaoEnviado);
                 alterarStatusDeResultadosEnviados(cdUnidadeGestaoEnviado);
                 countEnviado++;
-                // countEnviar is the number of management units, so the loading modal closes and
-                // the page pops only after one success has arrived for every unit.
+                // countEnviar is the number of management units posted, so the loading modal closes
+                // and the page pops only after one success has arrived for every posted unit.
                 if (countEnviado == countEnviar)
                 {
                     await Navigation.PopModalAsync(true);

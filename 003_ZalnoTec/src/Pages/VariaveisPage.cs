@@ -758,7 +758,7 @@ namespace ZalnoTec.Pages
             var medicaoParcela = variaveisPageBO.getSppMedicoesParcela(salvaId);
             if (!medicaoParcela.isEmptyOrNull())
             {
-                if (medicaoParcela.RemedicaoTipo == AppResources.cubing)
+                if (medicaoParcela.RemedicaoTipo == "Cubagem")
                 {
                     ToolbarItems.Remove(btnRedeNeural);
                     ToolbarItems.Remove(btnVisualizar);
@@ -1019,8 +1019,7 @@ namespace ZalnoTec.Pages
         /// <summary>
         /// Marks every result of the parcel finished, with the operation and plot size of the
         /// current operation. All rows get the first row's start time and a common end time. The
-        /// parcel is flagged finished, and the measurement's real parcel count is the number of its
-        /// finished parcels.
+        /// parcel is flagged finished, and the measurement's real parcel count goes up by one.
         /// </summary>
         public bool ClickaFinalizar()
         {
@@ -1072,9 +1071,8 @@ namespace ZalnoTec.Pages
             status.FLAG_FINALIZADO = "S";
             try
             {
+                App.Respondendo.MEDICAO.NUM_PARCELAS_REAL = App.Respondendo.MEDICAO.NUM_PARCELAS_REAL + 1;
                 App.Database.UpdateTable<SPP_MEDICOES_PARCELAS>(status);
-                // The finished plots are counted, so a reopened plot finished again counts once.
-                App.Respondendo.MEDICAO.NUM_PARCELAS_REAL = App.Database.Get<SPP_MEDICOES_PARCELAS>().Where(p => p.CD_MEDICAO_PLANTIO == App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO && p.FLAG_FINALIZADO == "S").Count();
                 var queryUpdateMedicoes = "update SPP_MEDICOES set NUM_PARCELAS_REAL= " + App.Respondendo.MEDICAO.NUM_PARCELAS_REAL.ToString() + " where SPP_MEDICOES.CD_MEDICAO_PLANTIO= " + App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO.ToString();
 
                 App.Database.UpdateTable<SPP_RESULTADOS2>(resultados2);
