@@ -253,7 +253,8 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
 -- and a remeasured plot (5010), a finished measurement of another stand and inventory type
 -- (5011), research plots in two blocks (5012) and a stand-level (level 3) measurement (5013).
 -- Order 1011 (quality) has research plots (5014) and what a new quality measurement needs: the
--- process's service order, a scheduled operation on stand 7001's land use, and its region.
+-- process's service order, a scheduled operation on the land use of stand 7013 (which the download
+-- then carries), and its region.
 -- The removal motives are offered when a plot is removed.
 ------------------------------------------------------------------------------------------------
 INSERT INTO ORDEM_SERVICO VALUES (1010, 7, 'I', 'N', 'Inventário de parcelas', 14, 'IPP 2026', '2026-02-20', 'Equipe Norte', 31, 'UGN', 4, 'INV', 'mk-1010', 'norbebex_analytics_17');
@@ -261,7 +262,8 @@ INSERT INTO ORDEM_SERVICO VALUES (1011, 7, 'Q', 'S', 'Auditoria de parcelas', 15
 INSERT INTO app.SPP_PLANTIOS VALUES
  (7010, 3110, 1, 'R3', 'P30', 'T010', 'Fazenda Ipê', 1, 1, 21.0, '2019-09-10', '3x2', 'Clone A12', 'Alto fuste', 'Eucalyptus grandis', 'A'),
  (7011, 3111, 1, 'R3', 'P31', 'T011', 'Fazenda Ipê', 1, 1, 16.5, '2020-03-02', '3x2', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A'),
- (7012, 3112, 1, 'R3', 'P31', 'T012', 'Fazenda Ipê', 1, 1, 12.0, '2021-01-15', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A');
+ (7012, 3112, 1, 'R3', 'P31', 'T012', 'Fazenda Ipê', 1, 1, 12.0, '2021-01-15', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A'),
+ (7013, 3113, 1, 'R3', 'P31', 'T013', 'Fazenda Ipê', 1, 1, 14.0, '2021-01-20', '3x3', 'Clone B07', 'Alto fuste', 'Eucalyptus urophylla', 'A');
 INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
  (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9200, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',    'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
  (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9201, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
@@ -291,7 +293,7 @@ INSERT INTO app.SPP_EXPERIMENTO_PARCELA VALUES
  (50122, 5012, 6012, 90122, 'B2', 'Testemunha', '201', 'Sem adubação', 100, 3, 'N'),
  (50140, 5014, 6014, 90140, 'B1', 'Testemunha', '101', 'Sem adubação', 100, 1, 'N');
 INSERT INTO app.SPP_ORDEM_SERVICO_QUALI VALUES (1011, 31, 5, 210, 'Equipe Norte', 'Auditoria de parcelas', 'UGN');
-INSERT INTO app.PLA_OPERACAO_PROGRAMADA VALUES (100, 100, 1011, 100, 5, 3101, 31);
+INSERT INTO app.PLA_OPERACAO_PROGRAMADA VALUES (100, 100, 1011, 100, 5, 3113, 31);
 INSERT INTO app.CFG_REGIAO_PROJETO VALUES (100, 'R1', 'P10'), (101, 'R3', 'P31');
 INSERT INTO app.SPP_MOTIVOS_ANULACOES VALUES (100, 'Parcela inacessível'), (101, 'Área cortada');
 

@@ -163,7 +163,7 @@ namespace ZalnoTec.Tests
         public void QualityModeCreatesPlotsAndMeasurementsByHand()
         {
             using var hub = new Hub();
-            var phone = QualityPhone(hub);
+            var phone = QualityPhone(hub, "1011");
             phone.Tap("R3-P31-T012");
             phone.Tap("button: +");
             phone.WaitFor("[NovaParcelaPage]");
@@ -191,19 +191,19 @@ namespace ZalnoTec.Tests
             foreach (var picker in new[] { "Processo:", "Fornecedor:", "Selecione a operação:", "Selecione o modelo" })
                 phone.Run("pick " + Line(phone, picker) + " 0");
             phone.Tap("Buscar fazenda");
-            phone.Tap("row: R1-P10-T001");
-            phone.WaitFor("picker: R1-P10-T001");
+            phone.Tap("row: R3-P31-T013");
+            phone.WaitFor("picker: R3-P31-T013");
             phone.Tap("Salvar medição");
             phone.WaitFor("-- QUALIDADE");
-            phone.Tap("R1-P10-T001 | Operação:AUP");
-            phone.WaitFor("R1-P10-T001 [ParcelasPage]");
+            phone.Tap("R3-P31-T013 | Operação:AUP");
+            phone.WaitFor("R3-P31-T013 [ParcelasPage]");
         }
 
         [Fact]
         public void InQualityModeTheStandFilterListsStands()
         {
             using var hub = new Hub();
-            var phone = QualityPhone(hub);
+            var phone = QualityPhone(hub, "1003", "1011");
 
             phone.Run("menu");
             phone.Tap("Filtrar talhão");
@@ -211,13 +211,13 @@ namespace ZalnoTec.Tests
             Assert.DoesNotContain("R3-P31-T012", phone.WaitFor("button: X"));
         }
 
-        /// <summary>A phone in quality mode (the configuration screen keeps its mode choice hidden, so the mode is set in the device's preferences before the first start), with the quality orders 1003 and 1011 downloaded.</summary>
-        static Phone QualityPhone(Hub hub)
+        /// <summary>A phone in quality mode (the configuration screen keeps its mode choice hidden, so the mode is set in the device's preferences before the first start), with the quality orders downloaded.</summary>
+        static Phone QualityPhone(Hub hub, params string[] orders)
         {
             var folder = Path.Combine(Path.GetTempPath(), "zalnotec-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "shared_prefs"));
             File.WriteAllText(Path.Combine(folder, "shared_prefs", "Constantes.SERVER_URL.xml"), "<map><string name=\"MODO\">Qualidade</string></map>");
-            return Phone.Configured(hub, new Phone(folder)).LoggedInWithOrders("joao", "1234", "1003", "1011");
+            return Phone.Configured(hub, new Phone(folder)).LoggedInWithOrders("joao", "1234", orders);
         }
 
         static void Context(Phone phone, string row, string action)
