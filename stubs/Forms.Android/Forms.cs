@@ -9,7 +9,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
         public static Context Context { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)

@@ -118,13 +118,15 @@ namespace ZalnoTec.Tests
         /// <summary>Answers the current item (the first entry on the screen).</summary>
         public string Answer(string value) => Run("type " + Number("entry:") + " " + value);
 
-        /// <summary>Runs a query on the device's database and returns the first column of the first row.</summary>
-        public object DeviceScalar(string sql)
+        /// <summary>Runs a query on the device's database, with the values as @p0, @p1..., and returns the first column of the first row.</summary>
+        public object DeviceScalar(string sql, params object[] values)
         {
             using var device = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Folder, "data.sqlite") + ";Pooling=False");
             device.Open();
             using var query = device.CreateCommand();
             query.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+                query.Parameters.AddWithValue("@p" + i, values[i]);
             return query.ExecuteScalar();
         }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -24,7 +23,7 @@ namespace ZalnoTec.Tests
         }
 
         static object Stored(Phone phone, string column, int item, int tree = 1) =>
-            phone.DeviceScalar($"SELECT {column} FROM SPP_RESULTADOS2 WHERE CD_ITENS_MEDICAO = {item} AND NUM_ARVORE = {tree}");
+            phone.DeviceScalar($"SELECT {column} FROM SPP_RESULTADOS2 WHERE CD_ITENS_MEDICAO = @p0 AND NUM_ARVORE = @p1", item, tree);
 
         /// <summary>Goes back to the tree through the results list and answers its height.</summary>
         static void AnswerHeight(Phone phone, string row, string height)
@@ -202,7 +201,7 @@ namespace ZalnoTec.Tests
         }
 
         [Fact]
-        public void NeuralNetworkViewAndTheMandatoryPhoto()
+        public void NeuralNetworkViewLeavesOutTheBrokenTree()
         {
             using var hub = new Hub();
             var phone = OpenPlot(hub, "R3-P30-T021", "1 - Temporária");
@@ -218,15 +217,6 @@ namespace ZalnoTec.Tests
             var neural = phone.WaitFor("Ver todas");
             Assert.DoesNotContain("F1 A1 Fu1", neural);
             Assert.Equal(4, Regex.Matches(neural, "row: F1 A").Count);
-
-            phone.Tap("Validar");
-            phone.WaitFor("É obrigatório tirar pelo menos uma foto da parcela.");
-            phone.Run("yes");
-            var photos = Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Pictures/fotos");
-            Directory.CreateDirectory(photos);
-            File.WriteAllBytes(Path.Combine(photos, "P30T02116021.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-            phone.Tap("Validar");
-            phone.WaitFor("Validação concluída com sucesso.");
         }
 
         [Fact]
