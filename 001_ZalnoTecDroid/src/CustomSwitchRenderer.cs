@@ -25,7 +25,7 @@ namespace ZalnoTec.Droid
             {
                 // When the renderer moves off an element, the handler is removed and no new
                 // control is built; the return skips the setup below.
-                this.Element.Toggled -= ElementToggled;
+                e.OldElement.Toggled -= ElementToggled;
                 return;
             }
 
