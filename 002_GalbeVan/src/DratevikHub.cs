@@ -82,19 +82,15 @@ namespace GalbeVan
         /// <summary>
         /// Registra o dispositivo no servidor HUB
         /// </summary>
-        public Task<RegistroHub> RegistraDispositivo(RegisterDeviceRequest registerData)
+        public async Task<RegistroHub> RegistraDispositivo(RegisterDeviceRequest registerData)
         {
             if (!registerData.serialNumber.Contains(registerData.groupDeviceId))
             {
                 registerData.serialNumber = registerData.serialNumber + "_" + registerData.groupDeviceId;
             }
-            Task<RegistroHub> task = new RegisterDevice().registraDispositivo(registerData);
-            isRegistered = true;
-            task.ContinueWith(registro =>
-            {
-                RegistroHub = registro.Result;
-            });
-            return task;
+            RegistroHub registro = await new RegisterDevice().registraDispositivo(registerData);
+            RegistroHub = registro;
+            return registro;
         }
 
         /// <summary>
