@@ -16,6 +16,9 @@ namespace GalbeVan.Model
         [System.Runtime.Serialization.IgnoreDataMemberAttribute(), XmlElement(ElementName = "LogoCompany")]
         internal string logo { get; set; }
 
+        [System.Runtime.Serialization.IgnoreDataMemberAttribute(), XmlElement(ElementName = "LogoCompany")]
+        public string LogoCompany { get { return logo; } set { logo = value; } }
+
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         [System.Runtime.Serialization.DataMemberAttribute()]
         public byte[] Logo { get { return System.Convert.FromBase64String(logo); } }
