@@ -357,6 +357,9 @@ namespace ZalnoTec
 
                 Respondendo.PARCELA = Database.ExecuteEscalar<SPP_MEDICOES_PARCELAS>(sql).FirstOrDefault();
 
+                if (Respondendo.PARCELA == null)
+                    return;
+
                 string sqlm = @"SELECT 
                                 * 
                             FROM 
@@ -364,7 +367,7 @@ namespace ZalnoTec
                             WHERE 
                                 A.CD_MEDICAO = {0} 
                             LIMIT 1";
-                // If no plot matches the code, PARCELA is null and reading CD_MEDICAO throws here.
+                // If no plot matches the code, PARCELA is null and the measurement is not read.
                 sqlm = string.Format(sqlm, Respondendo.PARCELA.CD_MEDICAO);
 
                 Respondendo.MEDICAO = Database.ExecuteEscalar<SPP_MEDICOES>(sqlm).FirstOrDefault();

@@ -185,6 +185,8 @@ namespace ZalnoTec.Tests
             phone.WaitFor("Validação concluída com sucesso.");
             Assert.Equal("S", phone.DeviceScalar("SELECT FLAG_FINALIZADO FROM SPP_MEDICOES_PARCELAS WHERE CD_MEDICAO_PARCELA = 50012"));
             new Phone(folder, "DATA=norbebexanalitycs://cdusosolo?id=3101").WaitFor("[ObjetivoPage]");
+            // A plot code that the device does not hold starts the app as usual.
+            new Phone(folder, "CD_MEDICAO_PARCELA=99999").WaitFor("[ObjetivoPage]");
         }
     }
 }
