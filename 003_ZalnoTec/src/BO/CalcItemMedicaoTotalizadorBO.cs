@@ -40,12 +40,27 @@ namespace ZalnoTec.BO
                 .Where(a => a.CD_MEDICAO_PARCELA == CD_MEDICAO_PARCELA)
                 .Select(i => i.CD_ITENS_MEDICAO).Distinct().ToList();
 
-            listaItensMedicao.ForEach(cdItemMedica =>
+            ordenarPorDependencia(listaItensMedicao).ForEach(cdItemMedica =>
             {
                 calcItemMedicao(CD_MEDICAO_PARCELA, cdItemMedica);
             });
 
             return totalizadores;
+        }
+
+        private static List<int> ordenarPorDependencia(List<int> itens)
+        {
+            List<SPP_ITENS_MED_TOTALIZADOR> defs = App.Database.Get<SPP_ITENS_MED_TOTALIZADOR>().Where(a => itens.Contains(a.CD_ITENS_MEDICAO)).ToList();
+            List<int> pendentes = new List<int>(itens);
+            List<int> ordenados = new List<int>();
+            while (pendentes.Count > 0)
+            {
+                int idx = pendentes.FindIndex(i => defs.Where(d => d.CD_ITENS_MEDICAO == i).All(d => !defs.Any(o => o.CD_ITEM_MED_TOTALIZADOR == d.CD_ITEM_MED_TOTALIZADOR_CALC && o.CD_ITENS_MEDICAO != i && pendentes.Contains(o.CD_ITENS_MEDICAO))));
+                if (idx < 0) idx = 0;
+                ordenados.Add(pendentes[idx]);
+                pendentes.RemoveAt(idx);
+            }
+            return ordenados;
         }
 
         private static void calcItemMedicao(int CD_MEDICAO_PARCELA, int CD_ITEM_MEDICAO)
@@ -75,7 +90,8 @@ namespace ZalnoTec.BO
                     double totalizadorCalc = 0.0;
 
                     // An aggregated totalizer must come earlier in the calculation order, or in an
-                    // earlier item; if absent, Find returns null and reading valor throws.
+                    // item that totalizar orders first; if absent, Find returns null and reading
+                    // valor throws.
                     if (cdTotalizadorAgregado != null && cdTotalizadorAgregado != 0)
                     {
                         totalizadorCalc = totalizadores.Find(t => cdTotalizadorAgregado == t.cdItemMedTotalizador).valor;
