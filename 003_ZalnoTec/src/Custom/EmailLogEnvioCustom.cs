@@ -42,8 +42,8 @@ namespace ZalnoTec.Custom
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
-                    // Any failure while building or sending, including an empty pending list,
-                    // shows its message to the user and gives false.
+                    // Any failure while building or sending shows its message to the user
+                    // and gives false.
                     App.Navegador.DisplayAlert(AppResources.erro, e.Message, AppResources.ok);
                 }
                 return false;
@@ -103,8 +103,7 @@ namespace ZalnoTec.Custom
         }
 
         /// <summary>
-        /// Expects at least one pending row, because the UG code is taken only from the first row.
-        /// An empty list throws at dados[0].
+        /// The UG code is taken only from the first row, and is left blank when no row is pending.
         /// </summary>
         private static string getTableDadosNaoEnviados()
         {
@@ -123,7 +122,7 @@ namespace ZalnoTec.Custom
             });
             string table = $@"
                 <div class=""title"">Dados Solicitados Para Envio no HUB</div>
-                <div>Cód. UG: { dados[0].CD_UNIDADE_GESTAO.ToString()}
+                <div>Cód. UG: { dados.FirstOrDefault()?.CD_UNIDADE_GESTAO.ToString()}
                     <table class=""table-dados"" cellspacing=""0"">
                         <tr>
                             <th>cd_medicao</th>
