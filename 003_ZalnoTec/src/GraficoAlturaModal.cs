@@ -76,6 +76,9 @@ namespace ZalnoTec
 
                 // Both outline series start at the apex: diameter 0 at total height, so the two
                 // sides meet at the top.
+                series1.Points.Clear();
+                series2.Points.Clear();
+                series3.Points.Clear();
                 series1.Points.Add(new DataPoint(0, alturaTotal.VLR_VARIAVEL));
                 series2.Points.Add(new DataPoint(0, alturaTotal.VLR_VARIAVEL));
 
@@ -97,11 +100,13 @@ namespace ZalnoTec
 
                // Series are added to the model only after every query succeeds, so a failure
                // leaves no partial chart.
+               plotModel.Series.Clear();
                plotModel.Series.Add(series1);
                 plotModel.Series.Add(series2);
                 plotModel.Series.Add(series3);
 
                 plot.Model = plotModel;
+                plotModel.InvalidatePlot(true);
             }
             catch (Exception)
             {
