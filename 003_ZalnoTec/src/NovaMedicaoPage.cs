@@ -328,6 +328,7 @@ namespace ZalnoTec
                         catch (Exception ex)
                         {
                             await DisplayAlert(AppResources.erro, ex.Message, AppResources.ok);
+                            return;
                         }
 
 
@@ -373,8 +374,7 @@ namespace ZalnoTec
                         }
 
                         // This passes the new record to whatever screen reads App.Respondendo
-                        // after this page is popped. It runs even when the Save above threw and
-                        // was reported.
+                        // after this page is popped.
                         App.Respondendo.NOVA_MEDICAO = medicao;
 
                         await Navigation.PopAsync();
@@ -408,7 +408,6 @@ namespace ZalnoTec
                      pkOperacao,
                     new Label { Text = AppResources.selectQuality + ":" },
                     pkModeloQualidade,
-                    pkProcesso,
                     lblUg,
                     pkUnidGestao,
                     btnBusca,
