@@ -14,6 +14,7 @@ namespace ZalnoTec
     {
         Entry etCordX, etCordY, etAREA_PARCELA,etNRO_PARCELA;
         ActivityIndicator loading;
+        EventHandler<PositionEventArgs> positionHandler;
 
         CultureInfo usCulture = new System.Globalization.CultureInfo("en-US");
 
@@ -66,7 +67,7 @@ namespace ZalnoTec
                             CD_MEDICAO_PARCELA = new SPP_MEDICOES_PARCELAS().LAST_CD(),
                             CD_MEDICAO_PLANTIO = App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO,
                             NRO_PARCELA = etNRO_PARCELA.Text,
-                            AREA_PARCELA = Convert.ToDecimal(etAREA_PARCELA.Text, usCulture),
+                            AREA_PARCELA = Convert.ToDecimal(etAREA_PARCELA.Text.Replace(',', '.'), usCulture),
                             COORD_X = etCordX.Text,
                             COORD_Y = etCordY.Text,
                             FLAG_REMEDICAO = "N",
@@ -142,9 +143,11 @@ namespace ZalnoTec
                 // written.
                 await locator.StartListeningAsync(TimeSpan.FromMilliseconds(1000), 10d, false, null);
 
-                // A handler is added on every call, and the shared locator keeps earlier handlers,
-                // so each later fix runs all of them.
-                locator.PositionChanged += (sender, e) =>
+                // The handler from an earlier call is removed before a new one is added, so the
+                // shared locator holds at most one handler from this page.
+                if (positionHandler != null)
+                    locator.PositionChanged -= positionHandler;
+                positionHandler = (sender, e) =>
                 {
                     Position p = e.Position;
                     // X holds longitude and Y latitude, both written with en-US formatting to
@@ -155,6 +158,7 @@ namespace ZalnoTec
 
                     locator.StopListeningAsync();
                 };
+                locator.PositionChanged += positionHandler;
 
             }
 
@@ -174,6 +178,11 @@ namespace ZalnoTec
             base.OnDisappearing();
             // Stops the shared locator so no fix arrives after the page is gone.
             Plugin.Geolocator.CrossGeolocator.Current.StopListeningAsync();
+            if (positionHandler != null)
+            {
+                Plugin.Geolocator.CrossGeolocator.Current.PositionChanged -= positionHandler;
+                positionHandler = null;
+            }
         }
 
         protected override bool OnBackButtonPressed()
