@@ -128,13 +128,15 @@ namespace ZalnoTec.Pages
 
         private async void BtnBaixar_Clicked(object sender, EventArgs e)
         {
+            bool modalAberto = false;
             try
             {
 
                 btnBaixar.IsEnabled = false;
                 if (await verificaResultado())
                 {
-                    Navigation.PushModalAsync(new LoadingPage());
+                    await Navigation.PushModalAsync(new LoadingPage());
+                    modalAberto = true;
                     if (!App.Database.DeleteDatabasePictures())
                     {
                         await DisplayAlert(Resx.AppResources.errorOccurred, Resx.AppResources.erroDeletarImagem, Resx.AppResources.ok);
@@ -226,6 +228,8 @@ namespace ZalnoTec.Pages
             }
             catch (Exception ex)
             {
+                if (modalAberto)
+                    await Navigation.PopModalAsync(true);
                 await DisplayAlert(Resx.AppResources.error, Resx.AppResources.ocorreuErroAoBaixarDados, Resx.AppResources.ok);
             }
             finally
