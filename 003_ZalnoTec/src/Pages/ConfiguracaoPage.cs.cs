@@ -207,9 +207,11 @@ namespace ZalnoTec.Pages
 
 			Constantes.SERVER_URL_VALUE = etUrlHub.Text;
 			Constantes.COMPANY_CODE = etCodigoEmpresa.Text;
-			// This throws on an empty or non-numeric timeout, after the settings have already been
-			// saved.
-			Constantes.timeout = int.Parse(etTimeoutHub.Text);
+			// An empty or non-numeric timeout keeps the current value; the settings have already
+			// been saved.
+			int timeoutHub;
+			if (int.TryParse(etTimeoutHub.Text, out timeoutHub))
+				Constantes.timeout = timeoutHub;
 			var WSReference = DependencyService.Get<iWSHub>();
 
 			WSReference.atualizaUrl();
@@ -245,9 +247,16 @@ namespace ZalnoTec.Pages
 			WSReference.onGetUserCompleted += WsReference_OnGetUserCompleted;
 
 			// Registration runs asynchronously, and its outcome arrives through the handlers
-			// subscribed above. int.Parse throws if the company code is empty or not an integer;
+			// subscribed above. An empty or non-integer company code shows an error instead;
 			// the numeric keyboard does not rule that out.
-			WSReference.configureDevice(etNomeDispositivo.Text, int.Parse(etCodigoEmpresa.Text));
+			int codigoEmpresa;
+			if (!int.TryParse(etCodigoEmpresa.Text, out codigoEmpresa))
+			{
+				await DisplayAlert(Constantes.TIT_ERROR, Constantes.MSG_ERROR, Constantes.OK);
+				App.Load(false);
+				return;
+			}
+			WSReference.configureDevice(etNomeDispositivo.Text, codigoEmpresa);
 
 			App.configAppCodEmpresa = configAppCodEmpresa;
 			App.configAppNomeDispositivo = configAppDeviceName;
@@ -270,6 +279,7 @@ namespace ZalnoTec.Pages
 
 					if (exception != null)
 					{
+						App.Ready();
 						DisplayAlert(Constantes.TIT_ERROR, Constantes.MSG_ERROR + "\n\n" + exception.Message, Constantes.OK);
 						return;
 					}
