@@ -205,6 +205,11 @@ namespace ZalnoTec.Tests
                 phone.WaitFor("[GaleriaModalFoto]");
                 phone.Run("context " + phone.Number("P30T03016030.jpg"));
                 phone.Tap("~ Excluir");
+                // After a deletion, a picked photo still takes a name that no file has.
+                phone.Tap("(add_p.png)");
+                Assert.Contains("P30T03016030_2.jpg", phone.Run("answer Escolher da galeria"));
+                phone.Run("context " + phone.Number("P30T03016030_2.jpg"));
+                phone.Tap("~ Excluir");
                 phone.Run("context " + phone.Number("P30T03016030_1.jpg"));
                 Assert.DoesNotContain(".jpg", phone.Tap("~ Excluir"));
                 Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_IMAGEM"));

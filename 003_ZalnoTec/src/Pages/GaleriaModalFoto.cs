@@ -50,10 +50,10 @@ namespace ZalnoTec.Pages
                 _parcela = parcela;
                 iDevice deviceFiles = DependencyService.Get<iDevice>();
 
-                // The plot id is used as a regex pattern, so any file path containing it matches,
-                // case-insensitive; regex metacharacters in the id change the match.
-                Regex reg = new Regex(_parcela, RegexOptions.IgnoreCase);
-                lista = new ObservableCollection<ArquivoFoto>(deviceFiles.GetFiles().Where(x => reg.IsMatch(x.Caminho)));
+                // A file matches when its name is the plot id, optionally followed by "_<number>",
+                // and then the extension, case-insensitive.
+                Regex reg = new Regex("^" + Regex.Escape(_parcela) + @"(_\d+)?\.\w+$", RegexOptions.IgnoreCase);
+                lista = new ObservableCollection<ArquivoFoto>(deviceFiles.GetFiles().Where(x => reg.IsMatch(System.IO.Path.GetFileName(x.Caminho))));
                 // A list passed back from FotoPage replaces the device scan so the returned
                 // gallery shows exactly the earlier photos.
                 if (listFotos != null)
@@ -254,11 +254,16 @@ namespace ZalnoTec.Pages
                         System.IO.Directory.CreateDirectory(folder);
                     }
 
-                    // The suffix is the current file count of the folder, e.g. 3 files gives
-                    // "<parcela>_3.jpg"; if files were deleted, this can reuse an existing name,
-                    // and the overwrite flag then replaces that file.
-                    string numero = System.IO.Directory.GetFiles(folder).Length.ToString();
+                    // The suffix starts at the current file count of the folder, e.g. 3 files gives
+                    // "<parcela>_3.jpg", and is raised until the name is not already used.
+                    int indice = System.IO.Directory.GetFiles(folder).Length;
+                    string numero = indice.ToString();
                     string local = System.IO.Path.Combine(folder, _parcela + "_" + numero + ".jpg");
+                    while (System.IO.File.Exists(local))
+                    {
+                        numero = (++indice).ToString();
+                        local = System.IO.Path.Combine(folder, _parcela + "_" + numero + ".jpg");
+                    }
 
                     System.IO.File.Copy(file.Path, local, true);
 
