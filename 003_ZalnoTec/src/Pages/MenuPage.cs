@@ -49,9 +49,12 @@ namespace ZalnoTec.Pages
         {
             // A count of 3 gives "(3)" appended to the name. A count of 0 adds nothing.
             string txtContador = App.contadorResultado > 0 ? "(" + App.contadorResultado.ToString() + ")" : "";
-            // MenuItem raises no property-change events, so the bound label keeps its old text
-            // until the cell is bound again.
+            // MenuItem raises no property-change events, so the items source is set again to
+            // bind the cells anew and show the new text.
             menuBaixa.Nome = AppResources.sendData + txtContador;
+            var itens = Menu.ItemsSource;
+            Menu.ItemsSource = null;
+            Menu.ItemsSource = itens;
         }
 
         public ListView Menu { get; set; }
