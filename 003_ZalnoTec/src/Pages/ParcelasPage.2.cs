@@ -559,8 +559,8 @@ namespace ZalnoTec.Pages
                         // read.
                         position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
                         locator.PositionChanged += Locator_PositionChanged;
-                        cordX = position.Longitude.ToString();
-                        cordY = position.Latitude.ToString();
+                        cordX = position.Longitude.ToString(usCulture);
+                        cordY = position.Latitude.ToString(usCulture);
 
                         if (objetivoMedicao != null && objetivoMedicao.FLAG_TIPO_COORDENADA == FLAG_TIPO_COORDENADA_VALUES.minutos)
                         {
@@ -681,6 +681,7 @@ namespace ZalnoTec.Pages
             // 7 and 9 gives "0,7,9".
             string lista = await Task.Run(() =>
             {
+                LISTA_PARCELA = "0";
                 foreach (var item in listaParcelas)
                 {
                     LISTA_PARCELA += "," + item.CD_PARCELA;
