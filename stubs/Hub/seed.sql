@@ -354,10 +354,11 @@ INSERT INTO app.SPP_ITENS_MED_INTENSIDADE VALUES
  (202, 9322, 'G', NULL, 200, 'N', 100, 'N', 1);
 -- DAP: refused at or below 5 and at or above 50, confirmed below 10 and above 40.
 INSERT INTO app.SPP_LIMITES_VALIDACOES VALUES (200, 9304, 232, 5, 50, 10, 40, 200, NULL, 'N');
--- Previous measurement of tree 1 on plot 2: DAP 30 (a smaller one asks), healthy (a change of
--- class with no transition rule is noted).
+-- Previous measurement of tree 1 on plot 2: DAP 30 (a smaller one asks), normal and healthy (a
+-- change of class with no transition rule is noted).
 INSERT INTO app.SPP_RESULTADO_ANTERIOR_VAR VALUES (5020, 6020, 90201, 1, 1, 1, 9304, 30, '>', 1, 'N');
-INSERT INTO app.SPP_RESULTADO_ANTERIOR_GC VALUES (5020, 6020, 90201, 1, 1, 1, 9303, 210, 0, 'N');
+INSERT INTO app.SPP_RESULTADO_ANTERIOR_GC VALUES (5020, 6020, 90201, 1, 1, 1, 9303, 210, 0, 'N'),
+ (5020, 6020, 90201, 1, 1, 1, 9302, 200, 0, 'N');
 INSERT INTO app.SPP_CLASSIFICACOES VALUES (200, 9303, 'F', 201, 201, 'N');
 -- Cubing sections: the first at 1 m, then at 50% and 100% of the total height.
 INSERT INTO app.SPP_CONFIG_SECOES VALUES (200, 521, 1, '1', 'N'), (201, 521, 2, '50', 'S'), (202, 521, 3, '100', 'S');

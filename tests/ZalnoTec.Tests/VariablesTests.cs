@@ -71,6 +71,22 @@ namespace ZalnoTec.Tests
             Assert.Equal(5L, Stored(phone, "CD_OCORRENCIA", 9304));
             Assert.Equal(20.0, Stored(phone, "VLR_VARIAVEL", 9305));
             Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE CD_ITENS_MEDICAO = 9300"));
+
+            // On plot 2, a pressed button that differs from the previous class is noted and stored,
+            // and a minus sign in the list entry matches no item.
+            phone.Tap("<- (bar)");
+            phone.WaitFor("[ParcelasPage]");
+            phone.Tap("2 - Permanente");
+            phone.WaitFor("Deseja continuar sem a coordenada");
+            phone.Run("yes");
+            phone.WaitFor("[VariaveisPage]");
+            phone.Answer("12");
+            phone.Tap("12-Quebrada");
+            phone.WaitFor("diferente do valor da medição anterior");
+            phone.Run("yes");
+            phone.WaitFor("tap: SANIDADE");
+            Assert.Equal(202L, phone.DeviceScalar("SELECT CD_GRUPO_ATRIBUTO FROM SPP_RESULTADOS2 WHERE CD_ITENS_MEDICAO = 9302 AND CD_PARCELA = 90201"));
+            Assert.Contains("picker: - {", phone.Run("type " + phone.Number("entry:") + " -"));
         }
 
         [Fact]

@@ -658,16 +658,16 @@ namespace ZalnoTec.Pages
             var pageBO = new VariaveisPageBO();
             if (App.Respondendo.TIPO_ALTURA)
             {
-                // This ordering is the reverse of the one in reloadListaMedicoes and
-                // OnBindingContextChanged. Because the sort is stable, the list ends up grouped by
-                // CD_NIVEL descending, with NUM_ITEM_MEDICAO_SEQ ordering items only inside each
-                // level. Positions cached by refreshPosicao index into whichever ordering was in
+                // This ordering is the same as the one in reloadListaMedicoes and
+                // OnBindingContextChanged. Because the sort is stable, the list ends up ordered by
+                // NUM_ITEM_MEDICAO_SEQ, with CD_NIVEL descending ordering items only inside equal
+                // sequence numbers. Positions cached by refreshPosicao index into whichever ordering was in
                 // place when they were computed.
-                lItens = pageBO.getSppObjetivosMedicaoComAltura(App.Respondendo.MEDICAO.CD_OBJETIVO_MEDICAO).OrderBy(a => a.NUM_ITEM_MEDICAO_SEQ).OrderByDescending(a => a.CD_NIVEL).ToList();
+                lItens = pageBO.getSppObjetivosMedicaoComAltura(App.Respondendo.MEDICAO.CD_OBJETIVO_MEDICAO).OrderByDescending(a => a.CD_NIVEL).OrderBy(a => a.NUM_ITEM_MEDICAO_SEQ).ToList();
             }
             else
             {
-                lItens = pageBO.getSppObjetivosMedicaoSemAltura(App.Respondendo.MEDICAO.CD_OBJETIVO_MEDICAO).OrderBy(a => a.NUM_ITEM_MEDICAO_SEQ).OrderByDescending(a => a.CD_NIVEL).ToList();
+                lItens = pageBO.getSppObjetivosMedicaoSemAltura(App.Respondendo.MEDICAO.CD_OBJETIVO_MEDICAO).OrderByDescending(a => a.CD_NIVEL).OrderBy(a => a.NUM_ITEM_MEDICAO_SEQ).ToList();
             }
         }
         /// <summary>
@@ -908,7 +908,7 @@ namespace ZalnoTec.Pages
             vPosicaoFila = vPosicaoArvore - 1;
             if (vPosicaoSecao != null)
             {
-                vPosicaoSecao = 1;
+                App.Respondendo.Secao = 1;
             }
             fcResponderProximo(null, false);
             stFila.BackgroundColor = Color.FromHex("dbb573");
@@ -933,7 +933,7 @@ namespace ZalnoTec.Pages
                 vPosicaoFila = vPosicaoArvore - 1;
                 if (vPosicaoSecao != null)
                 {
-                    vPosicaoSecao = 1;
+                    App.Respondendo.Secao = 1;
                 }
 
                 fcResponderProximo(null, false);
@@ -966,8 +966,9 @@ namespace ZalnoTec.Pages
                 {
                     if (eRespostaLista.Text != "")
                     {
-                        // Non-numeric text makes Convert.ToInt32 throw.
-                        int encontraLista = System.Convert.ToInt32(eRespostaLista.Text);
+                        // Non-numeric text matches no item.
+                        int encontraLista;
+                        bool numeroValido = int.TryParse(eRespostaLista.Text, out encontraLista);
                         //***********Verifica na lista de itens do picker exatamente o que foi digitado
                         string itemSelecionado = string.Empty;
                         bool encontrouItem = false;
@@ -977,7 +978,7 @@ namespace ZalnoTec.Pages
                             {
                                 // Only an exact id match selects an item. Example: typing 1 does
                                 // not select "12 - name".
-                                if (System.Convert.ToInt32(item.Split('-')[0]) == encontraLista)
+                                if (numeroValido && System.Convert.ToInt32(item.Split('-')[0]) == encontraLista)
                                 {
                                     encontrouItem = true;
                                     if (pkListaValores.SelectedItem != (object)item)
@@ -1285,11 +1286,11 @@ namespace ZalnoTec.Pages
                 {
 
                     
-                    // The typed collector id is turned into a group attribute. The query then
+                    // The typed or pressed collector id is turned into a group attribute. The query then
                     // looks for a transition rule (origin 'F') from the previous class to the new
                     // one. With no rule found, the change is flagged: only a notice when
                     // CD_VALIDACAO is 0, otherwise the operator has to confirm it.
-                    var valorColetor = System.Convert.ToInt32(eRespostaLista.Text);
+                    var valorColetor = item.FLAG_NATUREZA == FLAG_NATUREZA_VALUES.botoes && botao != null && !flagNext ? Int32.Parse(botao.Text.Substring(0, botao.Text.IndexOf("-"))) : System.Convert.ToInt32(eRespostaLista.Text);
                     var valorAtributo=App.Database.Get<SPP_GRUPOS_ATRIBUTOS>().Where(g=>g.ID_COLETOR==valorColetor).FirstOrDefault().CD_GRUPO_ATRIBUTO;
                     int classificacao = System.Convert.ToInt32(resultadoAnterior.CD_CLASSE_GRUPO_ATRIB);
                     string sqlClassificacoes = @"select *
@@ -1735,8 +1736,8 @@ namespace ZalnoTec.Pages
 
                 if (!botoesDesabilitados)
                 {
-                    // The shared list is changed from a worker thread through Task.Run.
-                    Task.Run(() =>
+                    // The shared list is changed on the main thread.
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         ResultadosPage.retGrupo.Insert(0, listaGrupo);
                 
@@ -1744,7 +1745,7 @@ namespace ZalnoTec.Pages
                 }
                 else
                 {
-                    Task.Run(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         ResultadosPage.retGrupo.Add(listaGrupo);
                     });
@@ -1770,7 +1771,7 @@ namespace ZalnoTec.Pages
 
                     if (!botoesDesabilitados)
                     {
-                        Task.Run(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             ResultadosPage.retGrupo.Insert(0, novoGrupo);
 
@@ -1778,7 +1779,7 @@ namespace ZalnoTec.Pages
                     }
                     else
                     {
-                        Task.Run(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             ResultadosPage.retGrupo.Add(novoGrupo);
                         });
@@ -1933,7 +1934,7 @@ namespace ZalnoTec.Pages
 
             // In cubing, going back inside a section past the first one stays at the start of the
             // section block rather than leaving it.
-            if (flagPrevious && App.Respondendo.MEDICAO.FLAG_CUBAGEM == "S" && lItensArray[vPOSICAO.Value].NIVEL != 0 && App.Respondendo.Secao > 1)
+            if (flagPrevious && App.Respondendo.MEDICAO.FLAG_CUBAGEM == "S" && vPOSICAO >= 0 && lItensArray[vPOSICAO.Value].NIVEL != 0 && App.Respondendo.Secao > 1)
             {
                 vPOSICAO = vPosicaoSecao;
             }
@@ -2083,8 +2084,8 @@ namespace ZalnoTec.Pages
 
             // A skippable item is passed over by recursing into the next one. In quality mode, any
             // stored answer for this tree, section, row and shaft is deleted first, so no value
-            // remains for a skipped item. The rest of this method still runs for the skipped item
-            // after the recursive call returns.
+            // remains for a skipped item. The rest of this method does not run for the skipped
+            // item.
             if (isPulavel)
             {
 
@@ -2100,6 +2101,7 @@ namespace ZalnoTec.Pages
 
 
                 fcResponderProximo(null, true, true);
+                return;
             }
 
 
@@ -2713,12 +2715,13 @@ namespace ZalnoTec.Pages
 
         /// <summary>
         /// Restores the visible selection for a stored answer: the picker item starting with "id -
-        /// ", or otherwise the button whose text contains "id-".
+        /// ", or otherwise the button whose text starts with "id-". With no answer, the picker
+        /// shows its first item.
         /// </summary>
         private void carregaValor()
         {
             //*********** Atualiza o valor EntryText e PickerText
-            string pegaresprima = pkListaValores.Items.Where(a => a.Contains(eRespostaLista.Text + " - ")).FirstOrDefault();
+            string pegaresprima = pkListaValores.Items.Where(a => string.IsNullOrEmpty(eRespostaLista.Text) || a.StartsWith(eRespostaLista.Text + " - ")).FirstOrDefault();
             string pegaresp = eRespostaLista.Text + " - ";
 
             if (pegaresprima != null && pegaresprima != "")
@@ -2733,7 +2736,7 @@ namespace ZalnoTec.Pages
                 foreach (Button btns in conteudoBotoesLayout.Children)
                 {
                     pegaresp = pegaresp.Replace(" ", "");
-                    if (btns.Text.Contains(pegaresp))
+                    if (btns.Text.StartsWith(pegaresp))
                     {
                         btns.BackgroundColor = Color.FromHex("#5FA078");
                         verificaResultado = 1;
@@ -2750,7 +2753,7 @@ namespace ZalnoTec.Pages
                     foreach (Button btns in conteudoBotoes.Children)
                     {
                         pegaresp = pegaresp.Replace(" ", "");
-                        if (btns.Text.Contains(pegaresp))
+                        if (btns.Text.StartsWith(pegaresp))
                         {
                             btns.BackgroundColor = Color.FromHex("#5FA078");
                             break;
