@@ -661,6 +661,7 @@ namespace ZalnoTec.Pages
 			}
 			string lista = await Task.Run(delegate
 			{
+				LISTA_PARCELA = "0";
 				foreach (SPP_MEDICOES_PARCELAS item in listaParcelas)
 				{
 					// Each plot code is appended after the current value, e.g. "0" followed by
