@@ -838,7 +838,7 @@ namespace ZalnoTec.Pages
 
             if(this.vPosicaoSecao != null)
             {
-                this.vPosicaoSecao = 1;
+                App.Respondendo.Secao = 1;
             }
 
             this.fcResponderProximo(null, false);
@@ -864,7 +864,7 @@ namespace ZalnoTec.Pages
 
                 if (this.vPosicaoSecao != null)
                 {
-                    this.vPosicaoSecao = 1;
+                    App.Respondendo.Secao = 1;
                 }
                 this.fcResponderProximo(null, false);
                 this.stNroParcela.BackgroundColor = Color.FromHex("dbb573");
@@ -878,7 +878,7 @@ namespace ZalnoTec.Pages
             if (this.eRespostaLista.Text != "")
             {
                 string valorBusca = this.eRespostaLista.Text;
-                string Item = this.pkListaValores.Items.FirstOrDefault(a => a.Contains(valorBusca + " -"));
+                string Item = this.pkListaValores.Items.FirstOrDefault(a => a.StartsWith(valorBusca + " -"));
                 if (Item != null || Item != "")
                 {
                     this.pkListaValores.SelectedIndex = this.pkListaValores.Items.IndexOf(Item);
@@ -1152,10 +1152,11 @@ namespace ZalnoTec.Pages
                 }
                 if (resultadoAnterior != null)
                 {
-                    // The typed list code is matched to a group attribute by ID_COLETOR, and the
-                    // previous class is accepted only if some SPP_CLASSIFICACOES row links the
-                    // previous and new attribute through functional groups.
-                    var valorColetor = Convert.ToInt32(this.eRespostaLista.Text);
+                    // The typed list code, or the pressed button's code, is matched to a group
+                    // attribute by ID_COLETOR, and the previous class is accepted only if some
+                    // SPP_CLASSIFICACOES row links the previous and new attribute through
+                    // functional groups.
+                    var valorColetor = item.FLAG_NATUREZA == "B" && botao != null && !this.flagNext ? Int32.Parse(botao.Text.Substring(0, botao.Text.IndexOf("-"))) : Convert.ToInt32(this.eRespostaLista.Text);
                     var cdAtributo = App.Database.Get<SPP_GRUPOS_ATRIBUTOS>().Where(a => a.ID_COLETOR == valorColetor).FirstOrDefault().CD_GRUPO_ATRIBUTO;
                     var classe = Convert.ToInt32(resultadoAnterior.CD_CLASSE_GRUPO_ATRIB);
                     var sql = @"select *
@@ -2614,7 +2615,7 @@ namespace ZalnoTec.Pages
 
         private void carregaValor()
         {
-            string Item = this.pkListaValores.Items.FirstOrDefault(a => a.Contains(this.eRespostaLista.Text + " - "));
+            string Item = this.pkListaValores.Items.FirstOrDefault(a => string.IsNullOrEmpty(this.eRespostaLista.Text) || a.StartsWith(this.eRespostaLista.Text + " - "));
             string busca = this.eRespostaLista.Text + " - ";
 
             if (Item != null && Item != "")
@@ -2627,7 +2628,7 @@ namespace ZalnoTec.Pages
                 foreach (Button botao in this.conteudoBotoesLayout.Children)
                 {
                     busca = busca.Replace(" ", "");
-                    if (botao.Text.Contains(busca))
+                    if (botao.Text.StartsWith(busca))
                     {
                         botao.BackgroundColor = Color.FromHex("#5FA078");
                         find = 1;
@@ -2645,7 +2646,7 @@ namespace ZalnoTec.Pages
                     foreach (Button botaoAux in this.conteudoBotoes.Children)
                     {
                         busca = busca.Replace(" ", "");
-                        if (botaoAux.Text.Contains(busca))
+                        if (botaoAux.Text.StartsWith(busca))
                         {
                             botaoAux.BackgroundColor = Color.FromHex("#5FA078");
                             break;
