@@ -4,6 +4,7 @@ using ZalnoTec.Model;
 using ZalnoTec.Pages;
 using ZalnoTec.Resx;
 using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,7 @@ namespace ZalnoTec
         Label lblUg;
 
         string cordx, cordy;
+        EventHandler<PositionEventArgs> positionHandler;
         int? CD_PLANTIO_MEDICAO;
 
         public NovaMedicaoPage()
@@ -525,9 +527,11 @@ namespace ZalnoTec
                 await locator.StartListeningAsync(TimeSpan.FromMilliseconds(1000), 10, false);
 
 
-                // A new handler is attached on every call. OnAppearing calls this each time the
-                // page shows, so handlers build up on the shared locator.
-                locator.PositionChanged += (sender, e) =>
+                // The handler from an earlier call is removed before a new one is added, so the
+                // shared locator holds at most one handler from this page.
+                if (positionHandler != null)
+                    locator.PositionChanged -= positionHandler;
+                positionHandler = (sender, e) =>
                 {
                     var position = e.Position;
 
@@ -537,6 +541,7 @@ namespace ZalnoTec
                     locator.StopListeningAsync();
 
                 };
+                locator.PositionChanged += positionHandler;
             }
         }
 
@@ -605,6 +610,11 @@ namespace ZalnoTec
             CD_PLANTIO_MEDICAO = null;
             base.OnDisappearing();
             CrossGeolocator.Current.StopListeningAsync();
+            if (positionHandler != null)
+            {
+                CrossGeolocator.Current.PositionChanged -= positionHandler;
+                positionHandler = null;
+            }
         }
 
         /// <summary>
