@@ -10,7 +10,12 @@ namespace ZalnoTec.Tests
         public void ConfigureRegistersTheDeviceAndDownloadsTheCompanysUsers()
         {
             using var hub = new Hub();
-            var phone = Phone.Configured(hub);
+            var phone = new Phone();
+            // An empty timeout keeps the current one, here and at the next start.
+            phone.WaitFor("[ConfiguracaoPage]");
+            phone.Run("type 6 ");
+            Phone.Configured(hub, phone);
+            Assert.DoesNotContain("== Erro ==", new Phone(phone.Folder).WaitFor("[LoginPage]"));
 
             Assert.Equal(1L, hub.Scalar("SELECT COUNT(*) FROM DISPOSITIVO WHERE NOME = 'tablet-test' AND CD_EMPRESA = 7"));
             var users = File.ReadAllText(Path.Combine(phone.Folder, "users.dat"));

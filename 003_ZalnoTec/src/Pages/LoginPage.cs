@@ -321,9 +321,11 @@ namespace ZalnoTec.Pages
             try
             {
                 var objConfigPorta = App.Database.Get<Config>().LastOrDefault(a => a.Nome == listaConfig.PortaHUB.ToString());
-                if (objConfigPorta != null)
+                // An empty or non-numeric stored timeout keeps the current value.
+                int timeoutHub;
+                if (objConfigPorta != null && int.TryParse(objConfigPorta.Valor, out timeoutHub))
                 {
-                    Constantes.timeout = int.Parse(objConfigPorta.Valor);
+                    Constantes.timeout = timeoutHub;
                 }
                 var objConfigIP = App.Database.Get<Config>().LastOrDefault(a => a.Nome == listaConfig.UrlHUB.ToString());
                 if (objConfigIP != null)
