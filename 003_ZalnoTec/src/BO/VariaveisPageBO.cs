@@ -249,9 +249,9 @@ namespace ZalnoTec.BO
         }
 
         /// <summary>
-        /// Despite the parameter name, objetivoMedicao is matched against CD_ITENS_MEDICAO.
+        /// The previous class of the item at the current row, tree and stem of the plot.
         /// </summary>
-        public SPP_RESULTADO_ANTERIOR_GC getResultadoAnterior(int objetivoMedicao)
+        public SPP_RESULTADO_ANTERIOR_GC getResultadoAnterior(int cdItensMedicao)
         {
             string sql = @"
                 select * 
@@ -266,7 +266,7 @@ namespace ZalnoTec.BO
                 limit 1";
 
  
-            sql = String.Format(sql, objetivoMedicao, 
+            sql = String.Format(sql, cdItensMedicao, 
                                      App.Respondendo.MEDICAO.CD_MEDICAO,
                                      App.Respondendo.MEDICAO.CD_MEDICAO_PLANTIO,
                                      App.Respondendo.PARCELA.CD_PARCELA, 
