@@ -612,12 +612,11 @@ namespace ZalnoTec.Pages
             resultadoExistenteComprimento = App.Database.Get<SPP_RESULTADOS2>().Where(a => a.CD_MEDICAO == App.Respondendo.MEDICAO.CD_MEDICAO && a.CD_MEDICAO_PARCELA == App.Respondendo.PARCELA.CD_MEDICAO_PARCELA && a.CD_PARCELA == App.Respondendo.PARCELA.CD_PARCELA && a.CD_CHAVE == comprimentoData.CD_VARIAVEL).FirstOrDefault(); //Procura se ja existe algum resultado para esse comprimento
             resultadoExistenteLargura = App.Database.Get<SPP_RESULTADOS2>().Where(a => a.CD_MEDICAO == App.Respondendo.MEDICAO.CD_MEDICAO && a.CD_MEDICAO_PARCELA == App.Respondendo.PARCELA.CD_MEDICAO_PARCELA && a.CD_PARCELA == App.Respondendo.PARCELA.CD_PARCELA && a.CD_CHAVE == larguraData.CD_VARIAVEL).FirstOrDefault(); //Procura se ja existe algum resultado para essa largura
             double largEsquerda, largCentro, largDireita, compEsquerda, compCentro, compDireita;
-            // Running totals for the extra rows only. Names ending in Esq collect the length rows
-            // and names ending in Dir collect the width rows, despite the Larg prefix.
-            double somaLargMetDeEsq = 0;
-            double somaLargCenDeEsq = 0;
-            double somaLargMetDeDir = 0;
-            double somaLargCenDeDir = 0;
+            // Running totals for the extra rows only: the length rows and the width rows.
+            double somaCompMetade = 0;
+            double somaCompCentro = 0;
+            double somaLargMetade = 0;
+            double somaLargCentro = 0;
 
             try
             {
@@ -653,13 +652,13 @@ namespace ZalnoTec.Pages
                             // The parse uses the current culture. An extra centre entry left empty
                             // has null text, and calling ToString on it throws, so the alert is
                             // shown and nothing is saved.
-                            somaLargMetDeEsq = somaLargMetDeEsq + (Convert.ToDouble(campoTexto.Text.ToString()) / 2); //Converte o conteudo das entrys para somar todos resultados
+                            somaCompMetade = somaCompMetade + (Convert.ToDouble(campoTexto.Text.ToString()) / 2); //Converte o conteudo das entrys para somar todos resultados
 
                         }
                         if (item.StyleId == "entryCnova")
                         {
                             Xamarin.Forms.Entry campoTexto = (Xamarin.Forms.Entry)item;
-                            somaLargCenDeEsq = somaLargCenDeEsq + Convert.ToDouble(campoTexto.Text.ToString());
+                            somaCompCentro = somaCompCentro + Convert.ToDouble(campoTexto.Text.ToString());
                         }
                     }
                 }
@@ -671,13 +670,13 @@ namespace ZalnoTec.Pages
                         if (item.StyleId == "entryLEnova" || item.StyleId == "entryLDnova")
                         {
                             Xamarin.Forms.Entry campoTexto = (Xamarin.Forms.Entry)item;
-                            somaLargMetDeDir = somaLargMetDeDir + (Convert.ToDouble(campoTexto.Text.ToString()) / 2); //Converte o conteudo das entrys para somar todos resultados
+                            somaLargMetade = somaLargMetade + (Convert.ToDouble(campoTexto.Text.ToString()) / 2); //Converte o conteudo das entrys para somar todos resultados
 
                         }
                         if (item.StyleId == "entryCnova")
                         {
                             Xamarin.Forms.Entry campoTexto = (Xamarin.Forms.Entry)item;
-                            somaLargCenDeDir = somaLargCenDeDir + Convert.ToDouble(campoTexto.Text.ToString());
+                            somaLargCentro = somaLargCentro + Convert.ToDouble(campoTexto.Text.ToString());
 
                         }
                     }
@@ -685,10 +684,10 @@ namespace ZalnoTec.Pages
                 comprimento = compEsquerda + compCentro + compDireita; //Soma as 3 entry de comprimento
                 // The divisor is the number of extra rows plus the base row. Example: base row 24
                 // and one extra row 26 give (24 + 26) / 2 = 25.
-                double mediaComprimento = (somaLargCenDeEsq + somaLargMetDeEsq + comprimento) / (novaGridComprimento.Count() + 1);
+                double mediaComprimento = (somaCompCentro + somaCompMetade + comprimento) / (novaGridComprimento.Count() + 1);
                 largura = largDireita + largCentro + largEsquerda;
                 // Example: a width mean of 25 and a length mean of 40 give an area of 1000.
-                double mediaLargura = (somaLargCenDeDir + somaLargMetDeDir + largura) / (novaGridLargura.Count() + 1);
+                double mediaLargura = (somaLargCentro + somaLargMetade + largura) / (novaGridLargura.Count() + 1);
                 area = mediaComprimento * mediaLargura;
                 // The labels show values rounded to 2 decimals, while the stored values keep full
                 // precision.
