@@ -33,15 +33,15 @@ namespace ZalnoTec.Droid
                 return;
 
             // Instantiate the native control and assign it to the Control property
-            var control2 = new Android.Widget.Switch(global::Xamarin.Forms.Forms.Context) { TextOn = Element.TextOn, TextOff = Element.TextOff };
+            var control = new Android.Widget.Switch(global::Xamarin.Forms.Forms.Context) { TextOn = Element.TextOn, TextOff = Element.TextOff };
             // Checked changes on the native switch write back to IsToggled, and Toggled writes to
             // Checked; the echo stops because setting an unchanged value raises no further change.
-            control2.CheckedChange += ControlValueChanged;
+            control.CheckedChange += ControlValueChanged;
 
             // Subscribe
             this.Element.Toggled += ElementToggled;
 
-            this.SetNativeControl(control2);
+            this.SetNativeControl(control);
         }
 
         protected override void Dispose(bool disposing)
