@@ -292,30 +292,35 @@ namespace ZalnoTec
                 // user must type the coordinates.
                 if (location == PermissionStatus.Granted)
                 {
-                    // Waits up to 10 seconds for a fix.
-                    position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
-                    x = position.Longitude.ToString(usCulture);
-                    y = position.Latitude.ToString(usCulture);
+                    // Waits up to 10 seconds for a fix; without one the fields stay empty.
+                    try
+                    {
+                        position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
+                        x = position.Longitude.ToString(usCulture);
+                        y = position.Latitude.ToString(usCulture);
 
-                    if (parcela.IsDmsFlagged == true) {
-                        SexagesimalAngle coordenadaX = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude));
-                        SexagesimalAngle coordenadaY = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Latitude));
+                        if (parcela.IsDmsFlagged == true) {
+                            SexagesimalAngle coordenadaX = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude));
+                            SexagesimalAngle coordenadaY = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Latitude));
 
-                        lbCordXd.Text = coordenadaX.Degrees.ToString();
-                        lbCordXm.Text = coordenadaX.Minutes.ToString();
-                        // Seconds and milliseconds are joined with "." to match the 00.0000 layout
-                        // of the seconds field.
-                        lbCordXs.Text = coordenadaX.Seconds.ToString() + "." + coordenadaX.Milliseconds.ToString();
-                        lbCordXp.Text = coordenadaX.getPontoCardeal("WE");
-                        lbCordYd.Text = coordenadaY.Degrees.ToString();
-                        lbCordYm.Text = coordenadaY.Minutes.ToString();
-                        lbCordYs.Text = coordenadaY.Seconds.ToString() + "." + coordenadaY.Milliseconds.ToString();
-                        lbCordYp.Text = coordenadaY.getPontoCardeal("NS");
-                    } else {
-                        lbCordX.Text = x;
-                        lbCordY.Text = y;
+                            lbCordXd.Text = coordenadaX.Degrees.ToString();
+                            lbCordXm.Text = coordenadaX.Minutes.ToString();
+                            // Seconds and milliseconds are joined with "." to match the 00.0000 layout
+                            // of the seconds field.
+                            lbCordXs.Text = coordenadaX.Seconds.ToString() + "." + coordenadaX.Milliseconds.ToString();
+                            lbCordXp.Text = coordenadaX.getPontoCardeal("WE");
+                            lbCordYd.Text = coordenadaY.Degrees.ToString();
+                            lbCordYm.Text = coordenadaY.Minutes.ToString();
+                            lbCordYs.Text = coordenadaY.Seconds.ToString() + "." + coordenadaY.Milliseconds.ToString();
+                            lbCordYp.Text = coordenadaY.getPontoCardeal("NS");
+                        } else {
+                            lbCordX.Text = x;
+                            lbCordY.Text = y;
+                        }
                     }
-
+                    catch (TaskCanceledException)
+                    {
+                    }
                 } else {
                     lbCordX.Text = x;
                     lbCordY.Text = y;
@@ -672,9 +677,9 @@ namespace ZalnoTec
 
             if(isDmsFlagged) {
                 // Cardinal letters are upper-cased first, so lowercase input passes the W/E and
-                // N/S checks and is shown corrected.
-                lbCordXp.Text = lbCordXp.Text.ToUpper();
-                lbCordYp.Text = lbCordYp.Text.ToUpper();
+                // N/S checks and is shown corrected. A field never typed stays empty.
+                lbCordXp.Text = lbCordXp.Text?.ToUpper();
+                lbCordYp.Text = lbCordYp.Text?.ToUpper();
                 if (lbCordXd.Text.isEmptyOrNull() || lbCordXm.Text.isEmptyOrNull()
                              || lbCordXs.Text.isEmptyOrNull() || lbCordXp.Text.isEmptyOrNull()
                              || lbCordYd.Text.isEmptyOrNull() || lbCordYm.Text.isEmptyOrNull()

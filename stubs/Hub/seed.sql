@@ -250,8 +250,9 @@ INSERT INTO app.SPP_MEDICOES_PARCELAS VALUES
 
 ------------------------------------------------------------------------------------------------
 -- Plot lists and quality mode: order 1010 (inventory) has a plain measurement with a finished
--- and a remeasured plot (5010), a finished measurement of another stand and inventory type
--- (5011), research plots in two blocks (5012) and a stand-level (level 3) measurement (5013).
+-- and a remeasured plot (5010), a finished measurement of another stand and inventory type with
+-- coordinates in degrees, minutes and seconds (5011), research plots in two blocks (5012) and a
+-- stand-level (level 3) measurement (5013).
 -- Order 1011 (quality) has research plots (5014) and what a new quality measurement needs: the
 -- process's service order, a scheduled operation on the land use of stand 7013 (which the download
 -- then carries), and its region.
@@ -267,7 +268,7 @@ INSERT INTO app.SPP_PLANTIOS VALUES
 INSERT INTO app.SPP_OBJETIVOS_MEDICAO VALUES
  (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9200, 1, 2, 'Parcela', 'V', 'N', 30, 'DECLIVIDADE', '%',    'N', 'N', 'N', 'N', 'N', 0, 'N', 'Declividade', 'N', 1, 'G', 'N'),
  (510, 4, 'INV', 'Inventário de parcelas', 'IPP', 9201, 2, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 2, 'G', 'N'),
- (511, 4, 'INV', 'Inventário final',       'IFI', 9210, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N'),
+ (511, 4, 'INV', 'Inventário final',       'IFI', 9210, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'M', 'N'),
  (512, 4, 'INV', 'Inventário de talhão',   'ITA', 9220, 1, 3, 'Talhão',  'V', 'N', 32, 'IDADE',       'anos', 'N', 'N', 'N', 'N', 'N', 0, 'N', 'Idade do talhão', 'N', 1, 'G', 'N'),
  (513, 5, 'QLD', 'Auditoria de parcelas',  'AUP', 9230, 1, 1, 'Árvore',  'V', 'N', 12, 'DAP',         'cm',   'N', 'N', 'N', 'N', 'N', 0, 'N', 'Diâmetro à altura do peito', 'N', 1, 'G', 'N');
 INSERT INTO app.SPP_OPERACOES VALUES (100, 100, 'Auditoria de parcelas', 100, 513, 'AUP', 1, 400, 'S', 'S');

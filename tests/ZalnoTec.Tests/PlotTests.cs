@@ -111,6 +111,18 @@ namespace ZalnoTec.Tests
         {
             using var hub = new Hub();
             var phone = Phone.WithOrders(hub, "joao", "1234", "1010");
+            // A plot in degrees, minutes and seconds, with no GPS fix, asks for every field.
+            phone.Run("check " + phone.Number("Ver todas"));
+            phone.Tap("Operação:IFI");
+            phone.WaitFor("47° 06' 36\".7200 W");
+            Context(phone, "1 - Temporária", "Editar parcela");
+            phone.Tap("button: Salvar Coordenada");
+            phone.WaitFor("É necessário preencher todos os campos");
+            phone.Run("yes");
+            phone.Run("back");
+            phone.Run("back");
+            phone.WaitFor("[ObjetivoPage]");
+
             phone.Tap("R3-P30-T010 | Operação:IPP");
             phone.WaitFor("3 - Permanente");
 
