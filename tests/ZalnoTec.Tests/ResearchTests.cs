@@ -94,6 +94,21 @@ namespace ZalnoTec.Tests
 
             phone.Answer("33");
             Assert.Equal(50404L, phone.DeviceScalar("SELECT CD_MEDICAO_PARCELA FROM SPP_RESULTADOS2 WHERE VLR_VARIAVEL = 33"));
+
+            // A fixed area with no operation to pick is refused.
+            phone.Answer("1");
+            phone.Answer("18");
+            phone.Tap("Calcular área(6)");
+            phone.WaitFor("F - Fixo");
+            Assert.Contains("Ocorreu um erro", phone.Tap("button: OK"));
+            phone.Run("yes");
+            phone.Run("back");
+            phone.WaitFor("[VariaveisPage]");
+            phone.Run("back");
+            phone.Run("yes");
+            // Back on the list, the GIS app gets each plot once.
+            phone.WaitFor("[ParcelasPesquisaPage]");
+            Assert.Contains("CD_PARCELA IN (0,90401,90402,90403,90404)\"", SendTests.Printed(phone, "tap " + phone.Number("toolbar: Norbebex"), "StartActivityForResult"));
         }
     }
 }

@@ -364,30 +364,30 @@ namespace ZalnoTec.Pages
 
         private void BotaoClickedFixo(object sender, EventArgs e)
         {
-            // SelectedIndex is -1 when nothing is picked.
-            string NOM_OPERACAO = picker.Items[picker.SelectedIndex].ToString();
-
-            // Operations are matched by name, and the first row wins when several share a name.
-            SPP_OPERACOES operacao = App.Database.Get<SPP_OPERACOES>().Where(x => x.NOM_OPERACAO == NOM_OPERACAO).FirstOrDefault();
-            SPP_MEDICOES_PARCELAS parcela = App.Respondendo.PARCELA;
-            SPP_MEDICOES_PARCELAS parcelas = App.Database.Get<SPP_MEDICOES_PARCELAS>().Where(a => a.CD_MEDICAO_PARCELA == parcela.CD_MEDICAO_PARCELA).First();
-
-            // The plot size code is written to the session, to the plot row and to the result
-            // record, so all three agree.
-            App.Respondendo.CD_TAMANHO_PARCELA = operacao.CD_TAMANHO_PARCELA;
-            parcelas.CD_TAMANHO_PARCELA = operacao.CD_TAMANHO_PARCELA;
-            // In fixed mode the area is the operation's preset plot size, not a value the user
-            // typed.
-            parcelas.AREA_PARCELA = Convert.ToDecimal(operacao.NUM_TAMANHO_PARCELA);
-
-            String cmdRes2 = "update SPP_RESULTADOS2 set " +
-                "CD_TAMANHO_PARCELA="+App.Respondendo.CD_TAMANHO_PARCELA+", "+
-                "CD_OPERACAO=" + operacao.CD_OPERACAO +   
-                           " where SPP_RESULTADOS2.CD_MEDICAO=" + parcelas.CD_MEDICAO.ToString() +
-                           " and  SPP_RESULTADOS2.CD_PARCELA=" + parcela.CD_PARCELA.ToString();
-
             try
             {
+                // SelectedIndex is -1 when nothing is picked, and the catch below reports it.
+                string NOM_OPERACAO = picker.Items[picker.SelectedIndex].ToString();
+
+                // Operations are matched by name, and the first row wins when several share a name.
+                SPP_OPERACOES operacao = App.Database.Get<SPP_OPERACOES>().Where(x => x.NOM_OPERACAO == NOM_OPERACAO).FirstOrDefault();
+                SPP_MEDICOES_PARCELAS parcela = App.Respondendo.PARCELA;
+                SPP_MEDICOES_PARCELAS parcelas = App.Database.Get<SPP_MEDICOES_PARCELAS>().Where(a => a.CD_MEDICAO_PARCELA == parcela.CD_MEDICAO_PARCELA).First();
+
+                // The plot size code is written to the session, to the plot row and to the result
+                // record, so all three agree.
+                App.Respondendo.CD_TAMANHO_PARCELA = operacao.CD_TAMANHO_PARCELA;
+                parcelas.CD_TAMANHO_PARCELA = operacao.CD_TAMANHO_PARCELA;
+                // In fixed mode the area is the operation's preset plot size, not a value the user
+                // typed.
+                parcelas.AREA_PARCELA = Convert.ToDecimal(operacao.NUM_TAMANHO_PARCELA);
+
+                String cmdRes2 = "update SPP_RESULTADOS2 set " +
+                    "CD_TAMANHO_PARCELA="+App.Respondendo.CD_TAMANHO_PARCELA+", "+
+                    "CD_OPERACAO=" + operacao.CD_OPERACAO +   
+                               " where SPP_RESULTADOS2.CD_MEDICAO=" + parcelas.CD_MEDICAO.ToString() +
+                               " and  SPP_RESULTADOS2.CD_PARCELA=" + parcela.CD_PARCELA.ToString();
+
                 App.Database.UpdateTable<SPP_MEDICOES_PARCELAS>(parcelas);
                 App.Database.ExecuteEscalar<SPP_RESULTADOS2>(cmdRes2);
                 App.Respondendo.PARCELA.AREA_PARCELA = Convert.ToDecimal(operacao.NUM_TAMANHO_PARCELA);

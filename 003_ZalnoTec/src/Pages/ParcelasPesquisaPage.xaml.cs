@@ -357,19 +357,23 @@ namespace ZalnoTec.Pages
                     if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
                     {
 
-                        // Waits up to 10 s for a first fix; a timeout throws inside an async void
-                        // method, so nothing here catches it.
-                        this.position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
-                        // The handler is attached on every call, and getlocation runs on each
-                        // OnAppearing, so each return to the page adds one more subscription; the
-                        // page never detaches it, as OnDisappearing is empty.
-                        locator.PositionChanged += Locator_PositionChanged;
-                        // Replacing the comma gives the dot decimal that the en-US parsing in
-                        // LsParcelas_ItemSelected expects, e.g. "-40,3000476" becomes
-                        // "-40.3000476". X is longitude and Y is latitude.
-                        longitude = this.position.Longitude.ToString().Replace(",", ".");
-                        latitude = this.position.Latitude.ToString().Replace(",", ".");
-                        timeStamp = this.position.Timestamp.ToLocalTime().ToString();
+                        // Waits up to 10 s for a first fix; without one the labels stay empty.
+                        try
+                        {
+                            this.position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000));
+                            // The handler is attached on each OnAppearing that gets a fix and
+                            // detached in OnDisappearing, so the page holds one subscription.
+                            locator.PositionChanged += Locator_PositionChanged;
+                            // Replacing the comma gives the dot decimal that the en-US parsing in
+                            // LsParcelas_ItemSelected expects, e.g. "-40,3000476" becomes
+                            // "-40.3000476". X is longitude and Y is latitude.
+                            longitude = this.position.Longitude.ToString().Replace(",", ".");
+                            latitude = this.position.Latitude.ToString().Replace(",", ".");
+                            timeStamp = this.position.Timestamp.ToLocalTime().ToString();
+                        }
+                        catch (TaskCanceledException)
+                        {
+                        }
 
                     }
 
@@ -403,6 +407,7 @@ namespace ZalnoTec.Pages
 
         protected override void OnDisappearing()
         {
+            CrossGeolocator.Current.PositionChanged -= Locator_PositionChanged;
         }
 
         protected override async void OnAppearing()
@@ -449,11 +454,12 @@ namespace ZalnoTec.Pages
 
                });
 
-                // LISTA_PARCELA starts as "0" and is never reset, so each appearance appends the
-                // plot codes again to the previous string, e.g. "0,11,12" then "0,11,12,11,12".
-                // The leading "0" keeps the IN clause valid when there are no plots.
+                // LISTA_PARCELA starts again from "0" on each appearance, then takes the plot
+                // codes, e.g. "0,11,12". The leading "0" keeps the IN clause valid when there are
+                // no plots.
                 var teste = await Task<string>.Run(() =>
               {
+                  LISTA_PARCELA = "0";
                   foreach (var item in listaParcelas)
                   {
                       LISTA_PARCELA = LISTA_PARCELA + ',' + item.CD_PARCELA;
