@@ -89,9 +89,15 @@ namespace ZalnoTec.Tests
         /// <summary>Logs the configured phone in and downloads the service orders.</summary>
         public Phone LoggedInWithOrders(string login, string password, params string[] orders)
         {
+            Login(login, password);
+            WaitFor("[ObjetivoPage]");
+            return Download(orders);
+        }
+
+        /// <summary>From the measurement list, downloads the service orders.</summary>
+        public Phone Download(params string[] orders)
+        {
             var phone = this;
-            phone.Login(login, password);
-            phone.WaitFor("[ObjetivoPage]");
             phone.Run("menu");
             phone.Tap("Baixar operações");
             phone.WaitFor(orders[0] + " - ");

@@ -33,7 +33,7 @@ namespace ZalnoTec.Tests
         }
 
         /// <summary>Runs the command and returns what the phone prints on the console (the Android stand-in's requests and toasts), waiting until it prints the text if one is given.</summary>
-        static string Printed(Phone phone, string command, string until = null)
+        internal static string Printed(Phone phone, string command, string until = null)
         {
             var console = Console.Out;
             var printed = new StringWriter();
@@ -115,6 +115,11 @@ namespace ZalnoTec.Tests
             phone.WaitFor("Nova versão disponível");
             var printed = Printed(phone, "yes", "Install package");
             Assert.Contains("Install package: file://" + Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk"), printed);
+
+            // Without the hub, the loading dialog is closed before the error shows.
+            hub.Dispose();
+            phone.Tap("Procurar atualizações");
+            Assert.DoesNotContain("Carregando", phone.WaitFor("Sem conexão com a internet"));
         }
 
         [Fact]
@@ -135,7 +140,11 @@ namespace ZalnoTec.Tests
         public void APlotPickedInTheGisAppOpensItsVariablesAfterTheGpsQuestion()
         {
             using var hub = new Hub();
-            var phone = Phone.WithOrders(hub, "joao", "1234", "1001", "1002");
+            var phone = LoggedIn(hub);
+            // With no measurements stored, the request goes with the default key.
+            Assert.Contains("\"application_key\": \"norbebex_analytics_17\"", Printed(phone, "tap " + phone.Number("toolbar: Norbebex"), "StartActivityForResult"));
+            phone.Run("cancel");
+            phone.Download("1001", "1002");
             // A measurement opened before stays loaded; the picked plot belongs to another one.
             phone.Tap("R2-P20-T010");
             phone.WaitFor("[ParcelasPage]");

@@ -43,8 +43,8 @@ namespace ZalnoTec.Dependencias
             }
             catch (Exception)
             {
-                await context.DisplayAlert(AppResources.alert, AppResources.errorInternetConnection, AppResources.ok);
                 hideLoadingDialog();
+                await context.DisplayAlert(AppResources.alert, AppResources.errorInternetConnection, AppResources.ok);
             }
         }
 

@@ -183,7 +183,7 @@ namespace ZalnoTec.Pages
                 var keys = App.Database.Get<SPP_MEDICOES>()
                     .GroupBy(a => a.CD_UNIDADE_OPERACIONAL)
                     .Select(a => a.First());
-                if (keys != null)
+                if (keys.Any())
                 {
                     // With more than one unit, the user picks a work order. Each unit's first
                     // measurement provides that work order name.
