@@ -555,18 +555,25 @@ namespace ZalnoTec.Pages
 					string text3 = string.Empty;
 					if (status == PermissionStatus.Granted)
 					{
-						position = (await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000.0)));
-						// Live updates are wired only after a first fix has been obtained with
-						// permission granted.
-						locator.PositionChanged += Locator_PositionChanged;
-						text = position.Longitude.ToString().Replace(",", ".");
-						text2 = position.Latitude.ToString().Replace(",", ".");
-						if (objetivoMedicao != null && objetivoMedicao.FLAG_TIPO_COORDENADA == FLAG_TIPO_COORDENADA_VALUES.minutos)
+						// Without a fix within 10 s the labels stay empty.
+						try
 						{
-							text = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude)).ToString("WE");
-							text2 = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Latitude)).ToString("NS");
+							position = (await locator.GetPositionAsync(TimeSpan.FromMilliseconds(10000.0)));
+							// Live updates are wired only after a first fix has been obtained with
+							// permission granted, and unwired when the page disappears.
+							locator.PositionChanged += Locator_PositionChanged;
+							text = position.Longitude.ToString().Replace(",", ".");
+							text2 = position.Latitude.ToString().Replace(",", ".");
+							if (objetivoMedicao != null && objetivoMedicao.FLAG_TIPO_COORDENADA == FLAG_TIPO_COORDENADA_VALUES.minutos)
+							{
+								text = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Longitude)).ToString("WE");
+								text2 = SexagesimalAngle.FromDouble(Convert.ToDecimal(position.Latitude)).ToString("NS");
+							}
+							text3 = position.Timestamp.ToLocalTime().ToString();
 						}
-						text3 = position.Timestamp.ToLocalTime().ToString();
+						catch (TaskCanceledException)
+						{
+						}
 					}
 					lbCordX.Text = text;
 					lbCordY.Text = text2;
@@ -599,6 +606,7 @@ namespace ZalnoTec.Pages
 
 		protected override void OnDisappearing()
 		{
+			CrossGeolocator.Current.PositionChanged -= Locator_PositionChanged;
 		}
 
 		/// <summary>
