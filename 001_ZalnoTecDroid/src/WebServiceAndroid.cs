@@ -573,6 +573,10 @@ namespace ZalnoTec.Droid
             {
 
                 Console.WriteLine(ex.Message);
+                if (onPostResultadoError != null)
+                {
+                    onPostResultadoError(ex, new ConfigArgs { ok = false, message = AppResources.hubError + " : " + ex.Message });
+                }
 
             }
 

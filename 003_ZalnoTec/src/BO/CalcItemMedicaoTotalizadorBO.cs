@@ -176,12 +176,12 @@ namespace ZalnoTec.BO
         }
 
         /// <summary>
-        /// Either operand equal to zero, or no operator, returns valor1 unchanged; e.g. 5 * 0 gives
-        /// 5, and 0 / 4 gives 0.
+        /// A second operand of zero (no aggregated totalizer, no constant), or no operator, returns
+        /// valor1 unchanged; e.g. 5 * 0 gives 5, and 0 + 4 gives 4.
         /// </summary>
         private static double calcByOperadorString(string operadorString, double valor1, double valor2)
         {
-            if(operadorString == null || operadorString == "" || valor1 == 0 || valor2 == 0)
+            if(operadorString == null || operadorString == "" || valor2 == 0)
             {
                 return valor1;
             }

@@ -36,6 +36,11 @@ namespace ZalnoTec.Class
                 //If it does, we can subscribe to that event
                 observable.CollectionChanged += (sender, args) =>
                 {
+                    // A reset (e.g. Clear) names no old items, so the picker is emptied with it.
+                    if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+                    {
+                        picker.Items.Clear();
+                    }
                     if (args.NewItems != null)
                     {
                         foreach (var item in args.NewItems)

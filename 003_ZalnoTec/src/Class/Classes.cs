@@ -487,10 +487,8 @@ namespace ZalnoTec.Class
 		{
 			int pos = -1;
 
+			// A fresh enumerator already stands before the first item.
 			var enumerator = self.GetEnumerator();
-			// Reset is called on a fresh enumerator, and some enumerators throw
-			// NotSupportedException from Reset.
-			enumerator.Reset();
 			int i = 0;
 
 			while (enumerator.MoveNext())
