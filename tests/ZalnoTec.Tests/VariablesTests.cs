@@ -233,6 +233,11 @@ namespace ZalnoTec.Tests
             var neural = phone.WaitFor("Ver todas");
             Assert.DoesNotContain("F1 A1 Fu1", neural);
             Assert.Equal(4, Regex.Matches(neural, "row: F1 A").Count);
+
+            // Off the dominant list, the next tree is the first dominant one.
+            phone.Tap("arrowTop.png");
+            phone.Tap("arrowRight.png");
+            Assert.Equal("1 2 1", Position(phone));
         }
 
         [Fact]
@@ -249,6 +254,15 @@ namespace ZalnoTec.Tests
             {
                 Assert.Contains("entry: \"" + height + "\"", phone.WaitFor("tap: HSEC"));
                 phone.Tap("Próximo");
+                if (height == "10")
+                {
+                    // A diameter above the one below is refused: it stays in the entry, unstored.
+                    phone.Answer("30");
+                    phone.WaitFor("O diâmetro não pode ser maior que o da seção anterior.");
+                    phone.Run("yes");
+                    Assert.Contains("entry: \"30\"", phone.Text);
+                    Assert.Equal(0L, phone.DeviceScalar("SELECT COUNT(*) FROM SPP_RESULTADOS2 WHERE NUM_SECAO = 2 AND CD_ITENS_MEDICAO = 9313"));
+                }
                 phone.Answer(diameter);
             }
             phone.WaitFor("tap: DAP");

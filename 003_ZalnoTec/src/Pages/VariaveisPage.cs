@@ -1418,6 +1418,7 @@ namespace ZalnoTec.Pages
             }
 
             SPP_RESULTADOS2 result = variaveisPageBO.getResultadosPageSalvaResposta(item.CD_ITENS_MEDICAO, App.Respondendo.MEDICAO.CD_PLANTIO);
+            bool resultadoNovo = result == null;
 
             // A button item with no stored answer cannot be skipped with "next" when it is
             // mandatory or in quality mode. Stand-level items (NIVEL 3) are exempt.
@@ -1568,14 +1569,9 @@ namespace ZalnoTec.Pages
                     return false;
                 }
             }
-            // Both entries are cleared after the value has been read, so the next item starts
-            // empty unless it has a stored answer or a default.
-            eRespostaLista.Text = "";
-            eRespostaVariavelTexto.Text = "";
-
             // Along the stem, a section diameter may not exceed the one stored for the section
             // below it (Secao - 1) on the same tree and shaft. The first section has nothing to
-            // compare with.
+            // compare with. A refused value stays in the entry, and a row created for it is removed.
             if (item.FLAG_CUB_SEC_DI == FLAG_VALUES.S)
             {
                 SPP_RESULTADOS2 resultadoDiametroAnterior1 = App.Database.Get<SPP_RESULTADOS2>().Where(a => a.CD_PLANTIO == objetivo.CD_PLANTIO && a.CD_MEDICAO == objetivo.CD_MEDICAO && a.CD_PARCELA == App.Respondendo.PARCELA.CD_PARCELA && a.NUM_ARVORE == App.Respondendo.Arvore && a.NUM_FILA == App.Respondendo.Fila && a.NUM_FUSTE == App.Respondendo.Fuste && a.NUM_SECAO == (App.Respondendo.Secao - 1) && a.CD_ITENS_MEDICAO == item.CD_ITENS_MEDICAO).FirstOrDefault();
@@ -1583,12 +1579,18 @@ namespace ZalnoTec.Pages
                 {
                     if (result.VLR_VARIAVEL > resultadoDiametroAnterior1.VLR_VARIAVEL)
                     {
+                        if (resultadoNovo)
+                            App.Database.Delete<SPP_RESULTADOS2>(result.Id);
                         await DisplayAlert(AppResources.error, AppResources.diamterLargerPreviousError, AppResources.ok);
                         return false;
                     }
                 }
 
             }
+            // Both entries are cleared after the value has been read, so the next item starts
+            // empty unless it has a stored answer or a default.
+            eRespostaLista.Text = "";
+            eRespostaVariavelTexto.Text = "";
 
 
 
@@ -1801,10 +1803,10 @@ namespace ZalnoTec.Pages
                 if (DOMINANTES && !ARRARVORESDOMINANTES.isEmptyOrNull())
                 {
                     Tuple<int, int, int> item = ARRARVORESDOMINANTES.Where(x => x.Item1 == (App.Respondendo.Fila) && x.Item2 == (App.Respondendo.Arvore) && x.Item3 == (App.Respondendo.Fuste)).FirstOrDefault();
-                    // When the current position is not in the list, item is null and pos is -1.
-                    // The indexer then throws, and the catch below logs it.
+                    // When the current position is not in the list, item is null and pos is -1,
+                    // and the walk moves on to the first tree of the list.
                     int pos = ARRARVORESDOMINANTES.IndexOf<Tuple<int, int, int>>(item);
-                    if (ARRARVORESDOMINANTES[pos] != ARRARVORESDOMINANTES.Last())
+                    if (pos < 0 || ARRARVORESDOMINANTES[pos] != ARRARVORESDOMINANTES.Last())
                     {
                         App.Respondendo.Fila = ARRARVORESDOMINANTES[pos + 1].Item1;
                         App.Respondendo.Arvore = ARRARVORESDOMINANTES[pos + 1].Item2;
@@ -1824,6 +1826,7 @@ namespace ZalnoTec.Pages
                     App.Respondendo.Secao = 1;
                     App.Respondendo.Fuste = 1;
                     ALTURA_CUB_MAX = 0;
+                    ALTURA_CUB_ATUAL = 0;
                 }
             }
             catch (Exception ex)
@@ -1844,7 +1847,7 @@ namespace ZalnoTec.Pages
                 {
                     Tuple<int, int, int> item = ARRARVORESDOMINANTES.Where(x => x.Item1 == (App.Respondendo.Fila) && x.Item2 == (App.Respondendo.Arvore) && x.Item3 == (App.Respondendo.Fuste)).FirstOrDefault();
                     int pos = ARRARVORESDOMINANTES.IndexOf<Tuple<int, int, int>>(item);
-                    if (ARRARVORESDOMINANTES[pos] != ARRARVORESDOMINANTES.FirstOrDefault())
+                    if (pos >= 0 && ARRARVORESDOMINANTES[pos] != ARRARVORESDOMINANTES.FirstOrDefault())
                     {
                         App.Respondendo.Fila = ARRARVORESDOMINANTES[pos - 1].Item1;
                         App.Respondendo.Arvore = ARRARVORESDOMINANTES[pos - 1].Item2;
@@ -1864,6 +1867,7 @@ namespace ZalnoTec.Pages
                     App.Respondendo.Secao = 1;
                     App.Respondendo.Fuste = 1;
                     ALTURA_CUB_MAX = 0;
+                    ALTURA_CUB_ATUAL = 0;
                 }
             }
             catch (Exception ex)

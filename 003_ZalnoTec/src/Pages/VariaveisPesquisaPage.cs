@@ -1427,12 +1427,8 @@ namespace ZalnoTec.Pages
                     return false;
                 }
             }
-            this.eRespostaLista.Text = "";
-
-            this.eRespostaVariavelTexto.Text = "";
-
             // Section diameters must not grow up the stem: a value larger than the same item in
-            // the previous section of the same tree is refused.
+            // the previous section of the same tree is refused, and a row created for it is removed.
             if (item.FLAG_CUB_SEC_DI == "S")
             {
                 var rSecaoAnterior = App.Database.Get<SPP_RESULTADOS2>().Where(a => a.CD_PLANTIO == this.objetivo.CD_PLANTIO
@@ -1445,10 +1441,15 @@ namespace ZalnoTec.Pages
                                                                                 && a.CD_ITENS_MEDICAO == item.CD_ITENS_MEDICAO).FirstOrDefault();
                 if (rSecaoAnterior != null && resultado.VLR_VARIAVEL > rSecaoAnterior.VLR_VARIAVEL)
                 {
+                    if (!editar)
+                        App.Database.Delete<SPP_RESULTADOS2>(resultado.Id);
                     await this.DisplayAlert(AppResources.error, AppResources.diamterLargerPreviousError, AppResources.ok);
                     return false;
                 }
             }
+            this.eRespostaLista.Text = "";
+
+            this.eRespostaVariavelTexto.Text = "";
 
             this.textoGrid = this.btnVisualizar.Text == AppResources.viewAll ? AppResources.viewDominant + "(" + Convert.ToInt16(this.status.AREA_PARCELA / this.ValorFator).ToString() + ")" : AppResources.viewAll;
 
@@ -1726,14 +1727,14 @@ namespace ZalnoTec.Pages
         /// </summary>
         public void responderProxArvore()
         {
-            if (DOMINANTES)
+            if (DOMINANTES && !ARRARVORESDOMINANTES.isEmptyOrNull())
             {
                 Tuple<int, int, int> item = ARRARVORESDOMINANTES.Where(x => x.Item1 == App.Respondendo.Fila && x.Item2 == App.Respondendo.Arvore && x.Item3 == App.Respondendo.Fuste).FirstOrDefault();
                 int sequencia = ARRARVORESDOMINANTES.IndexOf(item);
 
                 // Tuple inequality here compares references, which works because both sides are
-                // elements of the same array.
-                if (ARRARVORESDOMINANTES[sequencia] != ARRARVORESDOMINANTES.Last())
+                // elements of the same array. A tree off the list moves on to the first entry.
+                if (sequencia < 0 || ARRARVORESDOMINANTES[sequencia] != ARRARVORESDOMINANTES.Last())
                 {
                     App.Respondendo.Fila = ARRARVORESDOMINANTES[sequencia + 1].Item1;
                     App.Respondendo.Arvore = ARRARVORESDOMINANTES[sequencia + 1].Item2;
@@ -1752,6 +1753,7 @@ namespace ZalnoTec.Pages
             App.Respondendo.Secao = 1;
             App.Respondendo.Fuste = 1;
             this.ALTURA_CUB_MAX = 0;
+            this.ALTURA_CUB_ATUAL = 0;
         }
 
         /// <summary>
@@ -1760,12 +1762,12 @@ namespace ZalnoTec.Pages
         /// </summary>
         public void responderAntArvore()
         {
-            if (DOMINANTES)
+            if (DOMINANTES && !ARRARVORESDOMINANTES.isEmptyOrNull())
             {
                 Tuple<int, int, int> item = ARRARVORESDOMINANTES.Where(x => x.Item1 == App.Respondendo.Fila && x.Item2 == App.Respondendo.Arvore && x.Item3 == App.Respondendo.Fuste).FirstOrDefault();
                 int sequencia = ARRARVORESDOMINANTES.IndexOf(item);
 
-                if (ARRARVORESDOMINANTES[sequencia] != ARRARVORESDOMINANTES.FirstOrDefault())
+                if (sequencia >= 0 && ARRARVORESDOMINANTES[sequencia] != ARRARVORESDOMINANTES.FirstOrDefault())
                 {
                     App.Respondendo.Fila = ARRARVORESDOMINANTES[sequencia - 1].Item1;
                     App.Respondendo.Arvore = ARRARVORESDOMINANTES[sequencia - 1].Item2;
@@ -1784,6 +1786,7 @@ namespace ZalnoTec.Pages
             App.Respondendo.Secao = 1;
             App.Respondendo.Fuste = 1;
             this.ALTURA_CUB_MAX = 0;
+            this.ALTURA_CUB_ATUAL = 0;
         }
 
         /// <summary>
@@ -2245,7 +2248,8 @@ namespace ZalnoTec.Pages
             // "N", otherwise a percentage of total height, e.g. 25 with a 20 m tree gives 5.
             if(item.FLAG_CUB_SEC_ALT == "S")
             {
-                // This changes the NumberDecimalSeparator on the CultureInfo object held in ci.
+                // The separator is changed on a copy, so the device culture stays as it is.
+                ci = (CultureInfo)ci.Clone();
                 ci.NumberFormat.NumberDecimalSeparator = ".";
                 var config = App.Database.Get<SPP_CONFIG_SECOES>().Where(a => a.CD_OBJETIVO_MEDICAO == App.Respondendo.MEDICAO.CD_OBJETIVO_MEDICAO && a.NUM_SEQ == App.Respondendo.Secao).FirstOrDefault();
                 if(config != null)
