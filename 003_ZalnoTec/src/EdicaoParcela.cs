@@ -106,8 +106,9 @@ namespace ZalnoTec
                     if (await validarCordenadasAsync(parcela.IsDmsFlagged))
                     {
                         // Converts the input into parcela.COORD_X/COORD_Y before saving. A parse
-                        // failure only shows an alert, and the save below still runs.
-                        await formatarCordenadasAsync();
+                        // failure shows an alert and nothing is saved.
+                        if (!await formatarCordenadasAsync())
+                            return;
                         this.parcela.NRO_PARCELA = this.lbNumero.Text;
                         this.parcela.DCR_RAZAO = this.lbRazao.Text;
 
@@ -376,7 +377,7 @@ namespace ZalnoTec
             }
         }
 
-        async Task formatarCordenadasAsync()
+        async Task<bool> formatarCordenadasAsync()
         {
             try
             {
@@ -416,10 +417,12 @@ namespace ZalnoTec
                     parcela.COORD_X = this.lbCordX.Text;
                     parcela.COORD_Y = this.lbCordY.Text;
                 }
+                return true;
             }
             catch
             {
                 await App.Navegador.DisplayAlert(AppResources.error, AppResources.errorWhenFormattingCoordinates, AppResources.ok);
+                return false;
             }
         }
 

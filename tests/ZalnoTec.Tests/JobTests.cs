@@ -48,6 +48,11 @@ namespace ZalnoTec.Tests
             using var hub = new Hub();
             var phone = Phone.Configured(hub);
 
+            // An empty password is a failed login, and the loading page closes.
+            phone.Run("type " + phone.Number("entry:") + " joao");
+            phone.Tap("button: Entrar");
+            Assert.DoesNotContain("[LoadingPage]", phone.WaitFor("Falha no login"));
+            phone.Run("yes");
             Assert.Contains("Falha no login", phone.Login("joao", "errada"));
             phone.Run("yes");
             phone.Login("joao", "1234");

@@ -119,6 +119,15 @@ namespace ZalnoTec.Tests
             phone.Tap("button: Salvar Coordenada");
             phone.WaitFor("É necessário preencher todos os campos");
             phone.Run("yes");
+            // Degrees that are not a whole number are reported, and the plot is not saved.
+            int first = phone.Number("entry (00°)");
+            var parts = new[] { "47.5", "6", "36.72", "W", "22", "57", "37.08", "S" };
+            for (int i = 0; i < parts.Length; i++)
+                phone.Run("type " + (first + i) + " " + parts[i]);
+            phone.Tap("button: Salvar Coordenada");
+            phone.WaitFor("Erro ao formatar as coordenadas.");
+            phone.Run("yes");
+            Assert.Contains("[EdicaoParcela]", phone.Text);
             phone.Run("back");
             phone.Run("back");
             phone.WaitFor("[ObjetivoPage]");

@@ -175,7 +175,7 @@ namespace ZalnoTec.Pages
 
         private string obterHashSenha(string pass)
         {
-            return DependencyService.Get<ICriptografia>().Criptografa(pass.Trim());
+            return DependencyService.Get<ICriptografia>().Criptografa((pass ?? "").Trim());
         }
 
         private void eEmail_TextChanged(object sender, TextChangedEventArgs e)
