@@ -975,12 +975,13 @@ namespace ZalnoTec.Pages
                                 finalizarMedicaoDominante = true;
                             }
                         }
+                        var verificados = ret.ToList();
                         ret.Clear();
                         retGrupo.Clear();
                         dominantesGrupo.Clear();
-                        // The list is rebuilt from the static retAux snapshot in descending
-                        // CD_RESULTADO order, not from the trees checked above.
-                        foreach (var aux in retAux.OrderByDescending(a => a.CD_RESULTADO))
+                        // The list is rebuilt from the trees checked above, in descending
+                        // CD_RESULTADO order.
+                        foreach (var aux in verificados.OrderByDescending(a => a.CD_RESULTADO))
                         {
                             var AuxRetGroup = getOneSppGrupoBySppResultados2(aux);
                             if (!AuxRetGroup.isEmptyOrNull())
@@ -1291,6 +1292,8 @@ namespace ZalnoTec.Pages
             }
             catch (Exception exe)
             {
+                // A validation that did not run to the end does not let the measurement finish.
+                finalizarMedicaoNivel3 = false;
                 listaItens.IsPullToRefreshEnabled = true;
                 App.Navegador.DisplayAlert(AppResources.erro, exe.Message, AppResources.ok);
             }
@@ -1329,6 +1332,7 @@ namespace ZalnoTec.Pages
                 if (!dominantes.isEmptyOrNull())
                 {
                     var tupleDominates = new Tuple<int, int, int>[dominantes.Count()];
+                    var proximo = 1;
 
                     // Adiciona um tuple a mais onde da para a fila,arvore clicada, por motivo de tabulação no resultadopage
                     for (var i = 0; i < tupleDominates.Count(); i++)
@@ -1345,11 +1349,8 @@ namespace ZalnoTec.Pages
                             }
                             else
                             {
-                                // When a row is selected, any tree that sits before it in the list
-                                // has its slot taken by the next tree, and the last tree written
-                                // goes past the end of the array. Index errors are caught below
-                                // and only logged.
-                                tupleDominates[i + 1] = new Tuple<int, int, int>(
+                                // The other trees keep their order in the slots after it.
+                                tupleDominates[proximo++] = new Tuple<int, int, int>(
                                     dominantes[i].NUM_FILA.Value,
                                     dominantes[i].NUM_ARVORE.Value,
                                     dominantes[i].NUM_FUSTE.Value
