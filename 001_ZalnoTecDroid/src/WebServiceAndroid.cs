@@ -416,8 +416,8 @@ namespace ZalnoTec.Droid
                         operacao.cdProgramMedicao = Convert.ToInt32(item["cdProgramMedicao"].InnerText);
                         operacao.dataPrevista = Convert.ToDateTime(item["dataPrevista"].InnerText);
                         operacao.dcrProgramMedicao = item["dcrProgramMedicao"].InnerText;
-                        operacao.numParcelasMed = item["numParcelasMed"] != null ? Convert.ToDouble(item["numParcelasMed"].InnerText) : 0;
-                        operacao.numParcelasPrev = item["numParcelasPrev"] != null ? Convert.ToDouble(item["numParcelasPrev"].InnerText) : 0;
+                        operacao.numParcelasMed = item["numParcelasMed"] != null ? Convert.ToDouble(item["numParcelasMed"].InnerText, usCulture) : 0;
+                        operacao.numParcelasPrev = item["numParcelasPrev"] != null ? Convert.ToDouble(item["numParcelasPrev"].InnerText, usCulture) : 0;
                         operacao.nomFornecedor = item["nomFornecedor"]?.InnerText;
                         operacao.abrevUnidadeGestao = item["AbrevUnidadeGestao"] == null ? "null" : item["AbrevUnidadeGestao"].InnerText;
                         operacao.FlagQualidade = item["FlagQualidade"]?.InnerText;
@@ -427,7 +427,7 @@ namespace ZalnoTec.Droid
                         operacao.dcrOrdemServ = item["dcrOrdemServ"] != null ? item["dcrOrdemServ"].InnerText : "";
                         operacao.CdProcesso = item["CdProcesso"] != null ? item["CdProcesso"].InnerText : "";
                         operacao.UnidadeOperacional = item["ListaUnidadeOperacional"] == null ? "norbebex_analytics_17" : item["ListaUnidadeOperacional"].InnerText; 
-                        operacao.CdUnidadeGestao = item["CdUnidadeGestao"]== null ? 0 : Convert.ToInt32(Convert.ToDouble(item["CdUnidadeGestao"].InnerText));
+                        operacao.CdUnidadeGestao = item["CdUnidadeGestao"]== null ? 0 : Convert.ToInt32(Convert.ToDouble(item["CdUnidadeGestao"].InnerText, usCulture));
 
                         operacoes.Add(operacao);
                     }

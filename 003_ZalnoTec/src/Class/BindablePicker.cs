@@ -43,9 +43,14 @@ namespace ZalnoTec.Class
                     }
                     if (args.NewItems != null)
                     {
+                        // New items take their place in the source, so Items keeps its order.
+                        int posicao = args.NewStartingIndex;
                         foreach (var item in args.NewItems)
                         {
-                            picker.Items.Add((item ?? "").ToString());
+                            if (posicao < 0)
+                                picker.Items.Add((item ?? "").ToString());
+                            else
+                                picker.Items.Insert(posicao++, (item ?? "").ToString());
                         }
                     }
                     if (args.OldItems != null)

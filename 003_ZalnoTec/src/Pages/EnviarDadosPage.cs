@@ -34,6 +34,10 @@ namespace ZalnoTec.Pages
         /// Value written to ENVIADO and FLAG_ENVIADO once a post succeeds.
         /// </summary>
         private const string statusEnviado = "S";
+        /// <summary>
+        /// Ids of the images packed into a posted package; only these are marked as sent.
+        /// </summary>
+        private List<int> imagensEnviadas = new List<int>();
         private EnviarDadosPageBO enviarDadosPageBO;
 
 
@@ -388,6 +392,7 @@ namespace ZalnoTec.Pages
                                 // it, IMAGEM holds the file's bytes as Base64 text.
                                 byte[] bytes = System.IO.File.ReadAllBytes(img.IMAGEM);
                                 img.IMAGEM = Convert.ToBase64String(bytes);
+                                imagensEnviadas.Add(img.Id);
                         }
 
                         // A table is added only when its list has rows, so a unit without images
@@ -548,10 +553,10 @@ namespace ZalnoTec.Pages
         {
             try
             {
-                // Re-reads the unsent images at callback time. Images captured after the package
-                // was built are marked too.
+                // Re-reads the unsent images at callback time and marks those that went in the
+                // package. Images captured after it was built stay unsent.
                 var lstImagens = getImagensNaoEnviadas(cdUnidadeGestao);
-                foreach (SPP_IMAGEM li in lstImagens)
+                foreach (SPP_IMAGEM li in lstImagens.Where(i => imagensEnviadas.Contains(i.Id)))
                 {
                     li.ENVIADO = statusEnviado;
                     App.Database.Save(li);
