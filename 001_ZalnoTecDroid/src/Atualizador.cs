@@ -9,6 +9,7 @@ using System.Text;
 using Android.OS;
 using Android.Net;
 using Android.App;
+using AndroidX.Core.Content;
 
 [assembly: Xamarin.Forms.Dependency(typeof(ZalnoTec.Droid.Atualizador))]
 namespace ZalnoTec.Droid
@@ -39,8 +40,13 @@ namespace ZalnoTec.Droid
                 Android.Content.Intent intent = new Android.Content.Intent(Android.Content.Intent.ActionInstallPackage);
                 Android.Net.Uri data = null;
 
-                data = Android.Net.Uri.FromFile(new Java.IO.File(arquivo));
-                intent.SetFlags(ActivityFlags.NewTask);
+                // From Android 7 a file URI may not leave the app, so the package goes to the
+                // installer through the app's FileProvider, with read access granted.
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
+                    data = FileProvider.GetUriForFile(Contexto, Contexto.PackageName + ".fileprovider", new Java.IO.File(arquivo));
+                else
+                    data = Android.Net.Uri.FromFile(new Java.IO.File(arquivo));
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
                 intent.SetData(data);
                 Contexto.StartActivity(intent);
             });

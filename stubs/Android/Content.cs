@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android (Android.Content, Android.Content.Res): the context of the app on the device folder, intents, file-backed shared preferences, raw resources.
+// Stand-in for Mono.Android (Android.Content, Android.Content.Res): the context of the app on the device folder, intents, file-backed shared preferences, raw resources;
+// and for AndroidX.Core's FileProvider: content URIs for the app's files from the provider declared in its manifest.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,6 +84,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        GrantReadUriPermission = 0x00000001,
         SingleTop = 0x20000000,
         NewTask = 0x10000000
     }
@@ -249,6 +251,33 @@ namespace Android.Content.Res
                 .First(f => f.IsLiteral && (int)f.GetRawConstantValue() == id).Name;
             var dir = Path.Combine(AppContext.BaseDirectory, "Resources", "raw");
             return File.OpenRead(Directory.GetFiles(dir).First(f => Path.GetFileNameWithoutExtension(f) == name));
+        }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public class FileProvider
+    {
+        /// <summary>
+        /// content://authority/name/path for a file under one of the roots that the provider of that
+        /// authority lists in its paths resource (AndroidManifest.xml and Resources/xml beside the
+        /// app). This app's roots are external-files-path ones.
+        /// </summary>
+        public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var provider = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Descendants("provider")
+                .First(p => (string)p.Attribute(android + "authorities") == authority);
+            var paths = ((string)provider.Element("meta-data").Attribute(android + "resource")).Replace("@xml/", "");
+            foreach (var root in XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "xml", paths + ".xml")).Root.Elements("external-files-path"))
+            {
+                var folder = Path.GetFullPath(Path.Combine(context.GetExternalFilesDir(null).AbsolutePath, (string)root.Attribute("path") ?? ""));
+                var relative = Path.GetRelativePath(folder, file.AbsolutePath);
+                if (!relative.StartsWith(".."))
+                    return Android.Net.Uri.Parse("content://" + authority + "/" + (string)root.Attribute("name") + "/" + relative.Replace(Path.DirectorySeparatorChar, '/'));
+            }
+            throw new ArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.OS): bundles, the device's storage folders and battery.
+// Stand-in for Mono.Android (Android.OS): bundles, the device's Android version, storage folders and battery.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,6 +13,21 @@ namespace Android.OS
         public string GetString(string key) => Map.TryGetValue(key, out var value) ? value as string : null;
 
         public override string ToString() => "{" + string.Join(", ", Map.Select(p => p.Key + "=" + p.Value)) + "}";
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            /// <summary>The device runs Android 9, the version the app targets.</summary>
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        N = 24,
+        P = 28
     }
 
     public static class Environment

@@ -114,7 +114,8 @@ namespace ZalnoTec.Tests
             phone.Tap("Procurar atualizações");
             phone.WaitFor("Nova versão disponível");
             var printed = Printed(phone, "yes", "Install package");
-            Assert.Contains("Install package: file://" + Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk"), printed);
+            Assert.Contains("Install package: content://br.com.dratevik.inventario.fileprovider/download/analytics.apk", printed);
+            Assert.True(File.Exists(Path.Combine(phone.Folder, "sdcard/Android/data/br.com.dratevik.inventario/files/Download/analytics.apk")));
 
             // Without the hub, the loading dialog is closed before the error shows.
             hub.Dispose();
